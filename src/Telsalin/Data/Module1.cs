@@ -1,0 +1,463 @@
+/*
+ * Supports the bridge between .NET and the interpreter. MakeDataType builds row types at run time,
+ * each deriving from a given base type, and DefineRowProperties emits each type's static
+ * descriptor and its MyProperties override. Small static helpers pass interpreter output to the
+ * host, report whether the interpreter is loaded, and free native blocks. Below them come the
+ * bridge's exception types, the app-domain thunk wrappers, and ByRef, which holds a value passed
+ * by reference and can write it back into an original array.
+ */
+using System;
+using System.Text;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Telsalin.Data;
+using DyalogNet;
+using System.Reflection.Emit;
+using Telsalin;
+#pragma warning disable 1570, 1591
+
+internal partial class Module1 {
+
+	/// <summary>
+	/// prop_names and prop_types are parallel arrays and must have equal length, since each name is
+	/// read with the type at the same index.
+	/// </summary>
+	internal static void DefineRowProperties(TypeBuilder _TypeBuilder, Type btype, string[] prop_names, Type[] prop_types) {
+
+		ILGenerator ILGen_;
+
+		FieldInfo FI_addr;
+
+		int i;
+
+		int j;
+
+		int k;
+
+		ILGenerator ILGen_2;
+
+		MethodBuilder MethodBuilder_;
+
+		FieldInfo FieldInfo_names;
+
+		FieldInfo FieldInfo_types;
+
+		string memberName;
+
+		Type type;
+
+		int length;
+
+		string text;
+
+		int length2;
+
+		string memberName2;
+
+		string memberName3;
+
+		string memberName4;
+
+		MethodInfo method;
+
+		string memberName5 = "GetTypeFromHandle";
+		method = typeof(Type).GetMethod(memberName5);
+
+		for (i = 0; i < prop_names.Length; i++) {
+			bms(_TypeBuilder, btype, i, prop_names[i], prop_types[i]);
+		}
+
+		// The emitted static initializer runs once per generated type. It builds one descriptor
+		// for the type and fills in its name and type arrays.
+		ConstructorBuilder ConstructorBuilder_ = _TypeBuilder.DefineTypeInitializer();
+
+		memberName4 = "_property_descriptor";
+		FI_addr = _TypeBuilder.DefineField(memberName4, typeof(DyalogRowPropertyDescriptor), FieldAttributes.Private | FieldAttributes.Static);
+
+		memberName3 = "_prop_names";
+		FieldInfo_names = typeof(DyalogRowPropertyDescriptor).GetField(memberName3, BindingFlags.Instance | BindingFlags.Public);
+
+		memberName2 = "_prop_types";
+		FieldInfo_types = typeof(DyalogRowPropertyDescriptor).GetField(memberName2, BindingFlags.Instance | BindingFlags.Public);
+
+		ILGen_ = ConstructorBuilder_.GetILGenerator();
+		// The new descriptor is stored in the static field and then loaded again, so that it is on
+		// the stack as the target of the stfld that follows.
+		ILGen_.Emit(OpCodes.Newobj, typeof(DyalogRowPropertyDescriptor).GetConstructor(DyalogNet.Utils.EmptyTypeArray));
+		ILGen_.Emit(OpCodes.Stsfld, FI_addr);
+		ILGen_.Emit(OpCodes.Ldsfld, FI_addr);
+		length = prop_names.Length;
+		ILGen_.Emit(OpCodes.Ldc_I4, length);
+		ILGen_.Emit(OpCodes.Newarr, typeof(String));
+		ILGen_.Emit(OpCodes.Stfld, FieldInfo_names);
+
+		// For each index j, this loads the descriptor's name array, then j, then the literal name,
+		// and stores with stelem.ref; this mirrors prop_names into the descriptor.
+		for (j = 0; j < prop_names.Length; j++) {
+			ILGen_.Emit(OpCodes.Ldsfld, FI_addr);
+			ILGen_.Emit(OpCodes.Ldfld, FieldInfo_names);
+			ILGen_.Emit(OpCodes.Ldc_I4, j);
+			text = prop_names[j];
+			ILGen_.Emit(OpCodes.Ldstr, text);
+			ILGen_.Emit(OpCodes.Stelem_Ref);
+		}
+
+		ILGen_.Emit(OpCodes.Ldsfld, FI_addr);
+		length2 = prop_names.Length;
+		ILGen_.Emit(OpCodes.Ldc_I4, length2);
+		ILGen_.Emit(OpCodes.Newarr, typeof(Type));
+		ILGen_.Emit(OpCodes.Stfld, FieldInfo_types);
+
+		for (k = 0; k < prop_names.Length; k++) {
+			ILGen_.Emit(OpCodes.Ldsfld, FI_addr);
+			ILGen_.Emit(OpCodes.Ldfld, FieldInfo_types);
+			ILGen_.Emit(OpCodes.Ldc_I4, k);
+			type = prop_types[k];
+			// ldtoken yields a runtime type handle, not a Type, so GetTypeFromHandle turns it into
+			// the Type object that the array holds.
+			ILGen_.Emit(OpCodes.Ldtoken, type);
+			ILGen_.Emit(OpCodes.Call, method);
+			ILGen_.Emit(OpCodes.Stelem_Ref);
+		}
+
+		ILGen_.Emit(OpCodes.Ret);
+
+		memberName = "MyProperties";
+		// FamANDAssem and Family combine into the FamORAssem access bits, so the override is
+		// protected internal. It returns the shared static descriptor.
+		MethodBuilder_ = _TypeBuilder.DefineMethod(memberName, MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.SpecialName, typeof(DyalogRowPropertyDescriptor), DyalogNet.Utils.EmptyTypeArray);
+		_TypeBuilder.DefineMethodOverride(MethodBuilder_, btype.GetMethod("MyProperties"));
+
+		ILGen_2 = MethodBuilder_.GetILGenerator();
+		ILGen_2.Emit(OpCodes.Ldsfld, FI_addr);
+		ILGen_2.Emit(OpCodes.Ret);
+	}
+
+	/// <summary>
+	/// Returns null when assembly is null, or the Type that bmt returns, or a newly created type.
+	/// Each new type goes in its own dynamic module of the assembly.
+	/// </summary>
+	internal unsafe static Type MakeDataType(DATA_HANDLER_INFO* info, Type btype, AssemblyBuilder assembly, string name_root, int nprops) {
+
+		StringBuilder stringBuilder;
+
+		Type typeFromModule;
+
+		ILGenerator ILGen_;
+
+		TypeBuilder TypeBuilder_;
+
+		string[] array;
+
+		Type[] types;
+
+		string text;
+
+		String text2;
+
+		types = null;
+		array = null;
+		typeFromModule = null;
+
+		if (assembly != null) {
+
+			Type[] types2 = assembly.GetTypes();
+			types = null;
+			array = null;
+
+			// array and types are reset to null and then filled by reference before bmt is asked
+			// for a matching type that already exists.
+			GetPropsFromNames(info, ref array, ref types, nprops);
+			typeFromModule = bmt(types2, array, types);
+
+			if (null == typeFromModule) {
+
+				stringBuilder = new StringBuilder();
+				// The name is made unique by the current number of types in the assembly, as eight
+				// hex digits. For example, root "Row" with 26 existing types gives "Row_0000001a"
+				// and the module "Row_0000001a_module".
+				stringBuilder.AppendFormat("{0}_{1:x8}", name_root, types2.Length);
+				text = stringBuilder.ToString();
+				stringBuilder.Length = 0;
+
+				stringBuilder.AppendFormat("{0}_module", text);
+				text2 = stringBuilder.ToString();
+
+				ModuleBuilder moduleBuilder = assembly.DefineDynamicModule(text2);
+
+				TypeBuilder_ = moduleBuilder.DefineType(text, TypeAttributes.Public, btype);
+
+				// The emitted public parameterless constructor only calls the base type's
+				// parameterless constructor, so btype must have one.
+				ILGen_ = TypeBuilder_.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, DyalogNet.Utils.EmptyTypeArray).GetILGenerator();
+				ILGen_.Emit(OpCodes.Ldarg_0);
+				ILGen_.Emit(OpCodes.Call, btype.GetConstructor(DyalogNet.Utils.EmptyTypeArray));
+				ILGen_.Emit(OpCodes.Ret);
+
+				DefineRowProperties(TypeBuilder_, btype, array, types);
+
+				typeFromModule = TypeBuilder_.CreateType();
+			}
+		}
+
+		return typeFromModule;
+	}
+
+	/// <summary>
+	/// The result is marshalled as a single byte. A null interpreter counts as still loaded.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool DyalogInterpreter_CheckStillLoaded(
+		Telsalin.DyalogInterpreter interpreter
+	) {
+		bool result;
+		if (null != interpreter) {
+			result = interpreter.IsLoaded();
+		} else {
+			result = true;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Output is dropped when no interpreter is given. ch points to count int-sized characters.
+	/// </summary>
+	internal static unsafe void DyalogInterpreter_SendOutput(Telsalin.DyalogInterpreter interpreter, int* ch, int count)
+	{
+		if (null != interpreter) {
+			interpreter.ReceiveOutput(ch, count);
+		}
+	}
+
+	/// <summary>
+	/// lp must point to memory that Marshal.AllocHGlobal allocated, and it must not be used after
+	/// this call.
+	/// </summary>
+	internal static unsafe void FreeLocalp(LOCALP* lp) {
+		Marshal.FreeHGlobal((IntPtr) lp);
+	}
+}
+
+namespace Telsalin.Data {
+	[Serializable]
+	public class DataException : Exception {
+		public DataException(string msg) :
+			base(msg) { }
+	}
+}
+
+namespace Telsalin.Markup {
+	[Serializable]
+	public class MarkupException : Exception {
+		public MarkupException(string msg) :
+			base(msg) { }
+	}
+}
+
+namespace Telsalin {
+	[Serializable]
+	public class WSFULLException : Exception {
+		public WSFULLException() :
+			base("A WS_FULL occurred during the operation") { }
+	}
+}
+
+[Serializable]
+internal class DyalogNoConversionException : Exception {
+	public DyalogNoConversionException(string msg) :
+		base(msg) { }
+}
+
+[Serializable]
+public class DyalogLoadException : Exception {
+	public unsafe DyalogLoadException(char* msg) :
+		this(new String(msg)) { }
+
+	public DyalogLoadException(string msg) :
+		base(msg) { }
+}
+
+[Serializable]
+public class DyalogErrorException : Exception {
+	public DyalogErrorException(string msg) :
+		base(msg) {
+		// en starts at zero; callers may set it afterwards because it is a public field.
+		en = 0;
+	}
+
+	public int en;
+}
+
+[Serializable]
+public class DyalogSyserrorException : Exception {
+	public DyalogSyserrorException() {
+	}
+
+	/// <summary>
+	/// The code appears both in the message and in the public code field, so a syserror of 999
+	/// reads "A syserror 999 occurred".
+	/// </summary>
+	public DyalogSyserrorException(int code_) :
+		base(string.Format("A syserror {0} occurred", code_)) {
+		code = code_;
+	}
+
+	public int code;
+}
+
+[Serializable]
+public class DyalogHadSyserrorException : Exception {
+	public DyalogHadSyserrorException(Exception inner) :
+		base("Interpreter not accessible after a syserror", inner) { }
+}
+
+[Serializable]
+public class DyalogUnloadedException : Exception {
+	public DyalogUnloadedException() :
+		base("The interpreter has been unloaded") { }
+}
+
+namespace Telsalin.TypeConverters {
+	[Serializable]
+	public class ConversionException : Exception {
+		public ConversionException(Exception inner)
+			: base("An exception occurred during the conversion", inner) { }
+	}
+}
+
+/// <summary>
+/// Deriving from MarshalByRefObject makes calls from another app domain go through a proxy instead
+/// of copying the object.
+/// </summary>
+public class ToDyalogDelegatesWrapper : System.MarshalByRefObject {
+	public long GetThunksAndStick() {
+		return AppDomainThunksImplementation.Thunks;
+	}
+
+	public unsafe void SetHostSDyalog(nint idyalog) {
+		Module1.DataMarkupSetHostSDyalog((sDyalogInterfaces*) idyalog);
+		// KeepAlive keeps the wrapper reachable until the native call has returned.
+		GC.KeepAlive(this);
+	}
+}
+
+public class AppDomainThunks {
+	public static long Thunks => AppDomainThunksImplementation.Thunks;
+
+	/// <summary>
+	/// Treats the Thunks value as the address of a 64-bit slot and writes zero into it.
+	/// </summary>
+	public static unsafe void Invalidate() {
+		*(long*) AppDomainThunksImplementation.Thunks = 0L;
+	}
+
+	public static void AddNamespaceToDisposeList(INamespaceDisposer ns) {
+	    AppDomainThunksImplementation.AddNamespaceToDisposeList(ns);
+	}
+}
+
+namespace Telsalin {
+	public class ByRef {
+		private object _original;
+
+		private object _value;
+
+		private uint _flags;
+
+		private Type _type;
+
+		public static ByRef[] EmptyByRefArray;
+
+		public object Value {
+			set {
+				// Flag bit 4 means the new value is copied element by element into the original
+				// array. A value that is not an array leaves array2 null, so its Length throws
+				// inside the try and becomes a ByRefException.
+				if ((_flags & 4u) != 0) {
+					Type type = _original?.GetType();
+					Type type2 = value?.GetType();
+					if (type != null && type2 != null) {
+						Array array = _original as Array;
+						Array array2 = value as Array;
+						try {
+							for (int i = 0; i < array2.Length; i++) {
+								array.SetValue(array2.GetValue(i), i);
+							}
+						} catch (Exception) {
+							throw new ByRefException();
+						}
+					} else {
+						throw new ByRefException();
+					}
+				}
+				// Value-type targets are converted with ChangeType, so a value of 3.0 stored in an
+				// int ByRef becomes 3. A null value or one that cannot be converted raises
+				// ByRefException.
+				if (_type.IsValueType) {
+					try {
+						_value = System.Convert.ChangeType(value, _type);
+						return;
+					} catch (Exception) {
+						throw new ByRefException();
+					}
+				}
+				_value = value;
+			}
+			get => _value;
+		}
+
+		/// <summary>
+		/// When _type was never set it falls back to object, which is not a value type, so the
+		/// setter then stores values without converting them.
+		/// </summary>
+		public virtual void _ByRef(object v, object o, Int32 flags) {
+			_value = v;
+			_original = o;
+			_flags = (uint) flags;
+			if (_type == null)
+				_type = typeof(object);
+			GC.KeepAlive(this);
+		}
+
+		static ByRef() {
+			EmptyByRefArray = new ByRef[0];
+		}
+
+		/// <summary>
+		/// Returns null for anything that is not a ByRef.
+		/// </summary>
+		public static ByRef Convert(object obj) {
+			return obj as ByRef;
+		}
+
+		public unsafe void SetValue(sDyalogInterfaces* sdyalog, LOCALP* lp) {
+			// The first 64 bits at lp are passed as the value to convert to _type, and the result
+			// goes through the Value setter with all its checks.
+			Value = Module1.PockToType(sdyalog, *(long*) lp, -1, _type);
+			GC.KeepAlive(this);
+		}
+
+		/// <summary>
+		/// A value that is not an array becomes a one-element vector. Elements that are not strings
+		/// become null, so object[] {"a", 1} gives {"a", null}.
+		/// </summary>
+		public static string[] ToStringVector(object obj) {
+			string[] array = null;
+			try {
+				if (!DyalogNet.Utils.ObjectIsArray(obj)) {
+					array = new string[1];
+					array[0] = obj as string;
+				} else {
+					Array array2 = obj as Array;
+					array = new string[array2.Length];
+					for (int i = 0; i < array2.Length; i++) {
+						array[i] = array2.GetValue(i) as String;
+					}
+				}
+			} catch (Exception) {
+				throw new ByRefException();
+			}
+			return array;
+		}
+	}
+}
