@@ -66,7 +66,7 @@ partial class Module1
          if (isEnumerator.MoveNext())
          {
              Object OB = isEnumerator.Current;
-             *(Int64*)lp = ObjectToPock(sdyalog, OB);
+             *(Int64*)lp = (Int64)ObjectToPock(sdyalog, OB);
          }
          result = 0;
 
@@ -442,7 +442,7 @@ partial class Module1
             {   Object[] pp = null;
                 
                 ConstructorInfo[] constructorInfo = t.GetConstructors();
-                constructor = (ConstructorInfo)FindMatch(sdyalog,constructorInfo, args, 1, null);
+                constructor = (ConstructorInfo)FindMatch(sdyalog,constructorInfo, args, (FindFlags)1, null);
                  
                 if (constructor != null)
                 {

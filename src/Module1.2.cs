@@ -20,7 +20,7 @@ using System.Security.Permissions;
 using System.Security.Policy;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using DyalogNet;
+using TelsalinNet;
 using Telsalin;
 
 
@@ -300,7 +300,7 @@ internal partial class Module1 {
       fi = (FieldInfo[])GetSavedObject(method);
       String name = fi[0].Name;
       result = fi[0].GetValue(obj);
-      *(Int64 *)args = ObjectToPock(sdyalog, result);
+      *(Int64 *)args = (Int64)ObjectToPock(sdyalog, result);
     } catch (Exception e) {
       e = GetInnerException(e);
       if (map != null) {
@@ -634,7 +634,7 @@ internal partial class Module1 {
         pi = t.GetProperty(name);
         if (pi != null) {
           Object result = pi.GetValue(o, null);
-          *(Int64 *)lp = ObjectToPock(sdyalog, result);
+          *(Int64 *)lp = (Int64)ObjectToPock(sdyalog, result);
         }
       }
     } catch (Exception) {
@@ -795,9 +795,9 @@ internal partial class Module1 {
       else
         str = o.ToString();
 
-      *(Int64 *)lp = StringToPock(sdyalog, str);
+      *(Int64 *)lp = (Int64)StringToPock(sdyalog, str);
     } catch (Exception e) {
-      *(Int64 *)lp = StringToPock(sdyalog, GetInnerException(e).Message);
+      *(Int64 *)lp = (Int64)StringToPock(sdyalog, GetInnerException(e).Message);
     }
     return 0;
   }
@@ -1126,7 +1126,7 @@ internal partial class Module1 {
 
         Int32 val = System.Convert.ToInt32(or) | System.Convert.ToInt32(ol);
         enq = Enum.ToObject(tl, val);
-        *(Int64 *)rslt = ObjectToPock(sdyalog, enq);
+        *(Int64 *)rslt = (Int64)ObjectToPock(sdyalog, enq);
         return 1;
       }
     }

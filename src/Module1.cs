@@ -109,32 +109,30 @@ internal partial class Module1
 	/// truncation.
 	/// </summary>
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "GetModuleFileNameW", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern uint GetModuleFileNameW(HINSTANCE__* p0, char* p1, uint p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "_dtest", SetLastError = true)]
 	internal unsafe static extern short _dtest(double* p0);
 
 	/// <summary>
 	/// Returns the default heap of the process; blocks taken from it with HeapAlloc must go back to
 	/// the same heap through HeapFree.
 	/// </summary>
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void* GetProcessHeap();
+	internal unsafe static partial void* GetProcessHeap();
 
 	/// <summary>
 	/// Allocates p2 bytes from heap p0 with flags p1 and returns null on failure unless the flags
 	/// ask for an exception instead.
 	/// </summary>
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void* HeapAlloc(void* p0, uint p1, ulong p2);
+	internal unsafe static partial void* HeapAlloc(void* p0, uint p1, ulong p2);
 
 	/// <summary>
 	/// Returns nonzero on success; freeing a block from a different heap, or freeing it twice, is
@@ -142,24 +140,22 @@ internal partial class Module1
 	/// </summary>
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
-	internal unsafe static extern int HeapFree(void* p0, uint p1, void* p2);
+	internal unsafe static partial int HeapFree(void* p0, uint p1, void* p2);
 
 	/// <summary>
 	/// Drops one reference to a loaded module; the module unloads only when its count reaches zero,
 	/// so each LoadLibraryW or counting GetModuleHandleExW needs one matching call.
 	/// </summary>
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern int FreeLibrary(HINSTANCE__* p0);
+	internal unsafe static partial int FreeLibrary(HINSTANCE__* p0);
 
 	/// <summary>
 	/// Fills p2 with a module handle; unless p0 asks for an unchanged reference count, the count
 	/// rises and must later be balanced by FreeLibrary.
 	/// </summary>
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "GetModuleHandleExW", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern int GetModuleHandleExW(uint p0, char* p1, HINSTANCE__** p2);
 
@@ -176,16 +172,15 @@ internal partial class Module1
 	/// with set "=" it returns 3.
 	/// </summary>
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern ulong wcscspn(char* p0, char* p1);
+	internal unsafe static partial ulong wcscspn(char* p0, char* p1);
 
 	/// <summary>
 	/// Blocks from malloc are released only through free below, never through HeapFree or another
 	/// allocator.
 	/// </summary>
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "malloc", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void* malloc(ulong p0);
 
@@ -195,17 +190,15 @@ internal partial class Module1
 	/// </summary>
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
-	internal unsafe static extern int wcsncmp(char* p0, char* p1, ulong p2);
+	internal unsafe static partial int wcsncmp(char* p0, char* p1, ulong p2);
 
 	/// <summary>
 	/// Character conversions take and return 16-bit values, so only UTF-16 code units map, not
 	/// surrogate pairs.
 	/// </summary>
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern ushort towupper(ushort p0);
+	internal static partial ushort towupper(ushort p0);
 
 	/// <summary>
 	/// Returns a pointer into p0 at the last occurrence of p1, or null when absent; wcschr below
@@ -213,142 +206,124 @@ internal partial class Module1
 	/// </summary>
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
-	internal unsafe static extern char* wcsrchr(char* p0, [MarshalAs(UnmanagedType.U2)] char p1);
+	internal unsafe static partial char* wcsrchr(char* p0, [MarshalAs(UnmanagedType.U2)] char p1);
 
 	/// <summary>
 	/// Writes p0 in radix p2 into p1; a buffer of 33 characters covers the longest case, a negative
 	/// value in radix 2.
 	/// </summary>
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern char* _ltow(int p0, char* p1, int p2);
+	internal unsafe static partial char* _ltow(int p0, char* p1, int p2);
 
 	/// <summary>
 	/// Returns the length of the leading run made only of characters in p1; for "  x" with set " "
 	/// it returns 2.
 	/// </summary>
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern ulong wcsspn(char* p0, char* p1);
+	internal unsafe static partial ulong wcsspn(char* p0, char* p1);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern char* wcsstr(char* p0, char* p1);
+	internal unsafe static partial char* wcsstr(char* p0, char* p1);
 
 	/// <summary>
 	/// Parses a double and sets p1 to the first unparsed character; when p1 equals p0 afterwards,
 	/// nothing was read.
 	/// </summary>
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern double wcstod(char* p0, char** p1);
+	internal unsafe static partial double wcstod(char* p0, char** p1);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern char* _itow(int p0, char* p1, int p2);
+	internal unsafe static partial char* _itow(int p0, char* p1, int p2);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern char* wcschr(char* p0, [MarshalAs(UnmanagedType.U2)] char p1);
+	internal unsafe static partial char* wcschr(char* p0, [MarshalAs(UnmanagedType.U2)] char p1);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern int iswalpha(ushort p0);
+	internal static partial int iswalpha(ushort p0);
 
 	/// <summary>
 	/// Splits p0 in place by writing terminators over delimiters; p2 carries the position between
 	/// calls, so a null p0 continues the earlier scan and p0 must stay writable.
 	/// </summary>
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern char* wcstok(char* p0, char* p1, char** p2);
+	internal unsafe static partial char* wcstok(char* p0, char* p1, char** p2);
 
 	/// <summary>
 	/// Returns a pointer to the first character of p0 that appears in p1, or null when none does.
 	/// </summary>
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
-	internal unsafe static extern char* wcspbrk(char* p0, char* p1);
+	internal unsafe static partial char* wcspbrk(char* p0, char* p1);
 
 	/// <summary>
 	/// Copies at most p2 characters and pads with terminators; when the source is p2 or longer the
 	/// result is left unterminated.
 	/// </summary>
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern char* wcsncpy(char* p0, char* p1, ulong p2);
+	internal unsafe static partial char* wcsncpy(char* p0, char* p1, ulong p2);
 
 	/// <summary>
 	/// Builds a message string; when p0 requests an allocated buffer, p4 receives a pointer to
 	/// memory the caller must release, and a zero return signals failure.
 	/// </summary>
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern uint FormatMessageW(uint p0, void* p1, uint p2, uint p3, char* p4, uint p5, byte** p6);
+	internal unsafe static partial uint FormatMessageW(uint p0, void* p1, uint p2, uint p3, char* p4, uint p5, byte** p6);
 
 	/// <summary>
 	/// Both integer parsers take base p2, with zero meaning the prefix chooses; out-of-range input
 	/// clamps to the type's limit, so "99999999999" through wcstol yields 2147483647.
 	/// </summary>
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern uint wcstoul(char* p0, char** p1, int p2);
+	internal unsafe static partial uint wcstoul(char* p0, char** p1, int p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
-	internal unsafe static extern int wcstol(char* p0, char** p1, int p2);
+	internal unsafe static partial int wcstol(char* p0, char** p1, int p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern ushort towlower(ushort p0);
+	internal static partial ushort towlower(ushort p0);
 
 	/// <summary>
 	/// Case-insensitive counterpart of wcsncmp over at most p2 characters.
 	/// </summary>
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern int wcsnicmp(char* p0, char* p1, ulong p2);
+	internal unsafe static partial int wcsnicmp(char* p0, char* p1, ulong p2);
 
 	/// <summary>
 	/// Appends at most p2 characters and always terminates, so p0 needs room for its own length
 	/// plus p2 plus one.
 	/// </summary>
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern char* wcsncat(char* p0, char* p1, ulong p2);
+	internal unsafe static partial char* wcsncat(char* p0, char* p1, ulong p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "Sleep", SetLastError = true)]
 	internal static extern void Sleep(uint p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
-	internal static extern uint GetCurrentThreadId();
+	internal static partial uint GetCurrentThreadId();
 
 	/// <summary>
 	/// Waits up to p1 milliseconds, or forever for 0xFFFFFFFF; a return of zero means the object
 	/// was signaled.
 	/// </summary>
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "WaitForSingleObject", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern uint WaitForSingleObject(void* p0, uint p1);
@@ -359,7 +334,7 @@ internal partial class Module1
 	/// </summary>
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("user32.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "PostThreadMessageW", SetLastError = true)]
 	internal static extern int PostThreadMessageW(uint p0, uint p1, ulong p2, long p3);
 
 	/// <summary>
@@ -367,11 +342,11 @@ internal partial class Module1
 	/// total would exceed the maximum.
 	/// </summary>
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "ReleaseSemaphore", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern int ReleaseSemaphore(void* p0, int p1, int* p2);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("advapi32.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "RegCloseKey", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int RegCloseKey(HKEY__* p0);
@@ -380,7 +355,7 @@ internal partial class Module1
 	/// Registry calls return the error code directly rather than through GetLastError, with zero
 	/// for success; every key opened here must be closed with RegCloseKey.
 	/// </summary>
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("advapi32.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "RegOpenKeyExW", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int RegOpenKeyExW(HKEY__* p0, char* p1, uint p2, uint p3, HKEY__** p4);
@@ -389,7 +364,7 @@ internal partial class Module1
 	/// p5 holds the buffer size in bytes on entry and the data size on return; a buffer too small
 	/// returns an error with the needed size, and string data may lack a terminator.
 	/// </summary>
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("advapi32.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "RegQueryValueExW", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int RegQueryValueExW(HKEY__* p0, char* p1, uint* p2, uint* p3, byte* p4, uint* p5);
@@ -397,7 +372,7 @@ internal partial class Module1
 	/// <summary>
 	/// Returns an HRESULT; COM must already be initialized on the calling thread.
 	/// </summary>
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("ole32.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "CoGetClassObject", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int CoGetClassObject(_GUID* p0, uint p1, void* p2, _GUID* p3, void** p4);
@@ -407,7 +382,7 @@ internal partial class Module1
 	internal unsafe static extern void* @new(ulong p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "free", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void free(void* p0);
 
@@ -415,7 +390,7 @@ internal partial class Module1
 	/// Copies p2 bytes so that overlapping ranges come out correct, then returns p0.
 	/// </summary>
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "memmove", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void* memmove(void* p0, void* p1, ulong p2);
 
@@ -437,7 +412,7 @@ internal partial class Module1
 	/// </summary>
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal static extern unaligned_BID_UINT128 unaligned_decf_from_int32(int p0);
+	internal static partial unaligned_BID_UINT128 unaligned_decf_from_int32(int p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -519,7 +494,7 @@ internal partial class Module1
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal static extern long unaligned_decf_to_int64(unaligned_BID_UINT128 p0);
+	internal static partial long unaligned_decf_to_int64(unaligned_BID_UINT128 p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
@@ -531,7 +506,7 @@ internal partial class Module1
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern double unaligned_decf_to_double(unaligned_BID_UINT128 p0);
+	internal static partial double unaligned_decf_to_double(unaligned_BID_UINT128 p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
@@ -600,7 +575,7 @@ internal partial class Module1
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal static extern unaligned_BID_UINT128 unaligned_decf_from_int64(long p0);
+	internal static partial unaligned_BID_UINT128 unaligned_decf_from_int64(long p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
@@ -611,9 +586,8 @@ internal partial class Module1
 	/// overwriting it.
 	/// </summary>
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern int CopyFileW(char* p0, char* p1, int p2);
+	internal unsafe static partial int CopyFileW(char* p0, char* p1, int p2);
 
 	/// <summary>
 	/// Searches the directories listed in environment variable p1 for file p0 and writes the full
@@ -621,60 +595,57 @@ internal partial class Module1
 	/// </summary>
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "_wsearchenv", SetLastError = true)]
 	internal unsafe static extern void _wsearchenv(char* p0, char* p1, char* p2);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "GetCurrentProcessId", SetLastError = true)]
 	internal static extern uint GetCurrentProcessId();
 
 	/// <summary>
 	/// Returns null on failure; each successful load adds a reference that FreeLibrary must
 	/// release.
 	/// </summary>
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern HINSTANCE__* LoadLibraryW(char* p0);
+	internal unsafe static partial HINSTANCE__* LoadLibraryW(char* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "CloseHandle", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern int CloseHandle(void* p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
-	internal unsafe static extern int DeleteFileW(char* p0);
+	internal unsafe static partial int DeleteFileW(char* p0);
 
 	/// <summary>
 	/// Read immediately after the failing call, because any later native call, including runtime
 	/// work between the two, can replace the thread's last-error value.
 	/// </summary>
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal static extern uint GetLastError();
+	internal static partial uint GetLastError();
 
 	/// <summary>
 	/// Failure returns the all-ones handle value, not null, so a null check alone misses errors.
 	/// </summary>
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "CreateFileW", SetLastError = true)]
 	internal unsafe static extern void* CreateFileW(char* p0, uint p1, uint p2, _SECURITY_ATTRIBUTES* p3, uint p4, uint p5, void* p6);
 
 	/// <summary>
 	/// Calls must pair with EnterCriticalSection on the same thread; nested entries need as many
 	/// leaves before another thread can enter.
 	/// </summary>
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "LeaveCriticalSection", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void LeaveCriticalSection(_RTL_CRITICAL_SECTION* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("kernel32.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "EnterCriticalSection", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void EnterCriticalSection(_RTL_CRITICAL_SECTION* p0);
@@ -691,12 +662,12 @@ internal partial class Module1
 	/// Runs the registered termination routines and flushes the C runtime without ending the
 	/// process; abort below ends it at once without them.
 	/// </summary>
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "_cexit", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal static extern void _cexit();
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "abort", SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal static extern void abort();
@@ -710,7 +681,7 @@ internal partial class Module1
 	internal static extern void __security_init_cookie();
 
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, EntryPoint = "", SetLastError = true)]
+	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "__FrameUnwindFilter", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 }

@@ -15,7 +15,7 @@ using System.Reflection.Emit; // Allows building of bridge assembly on the fly
 using Telsalin; // Telsalin namespace
 using System.IO;
 
-class TelsalinWorkspace
+partial class TelsalinWorkspace
 {
 
     /// <summary>

@@ -8,12 +8,12 @@ namespace Telsalin
     {
         public static long CreateCount
         {
-            get { return Module1.ToTelsalinCreateCount(); }
+            get { return Module1.ToDyalogCreateCount(); }
         }
 
         public static long DisposeCount
         {
-            get { return Module1.ToTelsalinDisposeCount(); }
+            get { return Module1.ToDyalogDisposeCount(); }
         }
 
         /// <summary>

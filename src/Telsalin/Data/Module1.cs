@@ -11,7 +11,7 @@ using System.Text;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Telsalin.Data;
-using DyalogNet;
+using TelsalinNet;
 using System.Reflection.Emit;
 using Telsalin;
 #pragma warning disable 1570, 1591
@@ -64,7 +64,7 @@ internal partial class Module1 {
 		method = typeof(Type).GetMethod(memberName5);
 
 		for (i = 0; i < prop_names.Length; i++) {
-			bms(_TypeBuilder, btype, i, prop_names[i], prop_types[i]);
+			DefineItemProperty(_TypeBuilder, btype, i, prop_names[i], prop_types[i]);
 		}
 
 		// The emitted static initializer runs once per generated type. It builds one descriptor
@@ -83,7 +83,7 @@ internal partial class Module1 {
 		ILGen_ = ConstructorBuilder_.GetILGenerator();
 		// The new descriptor is stored in the static field and then loaded again, so that it is on
 		// the stack as the target of the stfld that follows.
-		ILGen_.Emit(OpCodes.Newobj, typeof(DyalogRowPropertyDescriptor).GetConstructor(DyalogNet.Utils.EmptyTypeArray));
+		ILGen_.Emit(OpCodes.Newobj, typeof(DyalogRowPropertyDescriptor).GetConstructor(TelsalinNet.Utils.EmptyTypeArray));
 		ILGen_.Emit(OpCodes.Stsfld, FI_addr);
 		ILGen_.Emit(OpCodes.Ldsfld, FI_addr);
 		length = prop_names.Length;
@@ -125,7 +125,7 @@ internal partial class Module1 {
 		memberName = "MyProperties";
 		// FamANDAssem and Family combine into the FamORAssem access bits, so the override is
 		// protected internal. It returns the shared static descriptor.
-		MethodBuilder_ = _TypeBuilder.DefineMethod(memberName, MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.SpecialName, typeof(DyalogRowPropertyDescriptor), DyalogNet.Utils.EmptyTypeArray);
+		MethodBuilder_ = _TypeBuilder.DefineMethod(memberName, MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.SpecialName, typeof(DyalogRowPropertyDescriptor), TelsalinNet.Utils.EmptyTypeArray);
 		_TypeBuilder.DefineMethodOverride(MethodBuilder_, btype.GetMethod("MyProperties"));
 
 		ILGen_2 = MethodBuilder_.GetILGenerator();
@@ -168,7 +168,7 @@ internal partial class Module1 {
 			// array and types are reset to null and then filled by reference before bmt is asked
 			// for a matching type that already exists.
 			GetPropsFromNames(info, ref array, ref types, nprops);
-			typeFromModule = bmt(types2, array, types);
+			typeFromModule = FindTypeWithProperties(types2, array, types);
 
 			if (null == typeFromModule) {
 
@@ -189,9 +189,9 @@ internal partial class Module1 {
 
 				// The emitted public parameterless constructor only calls the base type's
 				// parameterless constructor, so btype must have one.
-				ILGen_ = TypeBuilder_.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, DyalogNet.Utils.EmptyTypeArray).GetILGenerator();
+				ILGen_ = TypeBuilder_.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, TelsalinNet.Utils.EmptyTypeArray).GetILGenerator();
 				ILGen_.Emit(OpCodes.Ldarg_0);
-				ILGen_.Emit(OpCodes.Call, btype.GetConstructor(DyalogNet.Utils.EmptyTypeArray));
+				ILGen_.Emit(OpCodes.Call, btype.GetConstructor(TelsalinNet.Utils.EmptyTypeArray));
 				ILGen_.Emit(OpCodes.Ret);
 
 				DefineRowProperties(TypeBuilder_, btype, array, types);
@@ -208,7 +208,7 @@ internal partial class Module1 {
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool DyalogInterpreter_CheckStillLoaded(
-		Telsalin.DyalogInterpreter interpreter
+		Telsalin.TelsalinInterpreter interpreter
 	) {
 		bool result;
 		if (null != interpreter) {
@@ -222,7 +222,7 @@ internal partial class Module1 {
 	/// <summary>
 	/// Output is dropped when no interpreter is given. ch points to count int-sized characters.
 	/// </summary>
-	internal static unsafe void DyalogInterpreter_SendOutput(Telsalin.DyalogInterpreter interpreter, int* ch, int count)
+	internal static unsafe void DyalogInterpreter_SendOutput(Telsalin.TelsalinInterpreter interpreter, int* ch, int count)
 	{
 		if (null != interpreter) {
 			interpreter.ReceiveOutput(ch, count);
@@ -444,7 +444,7 @@ namespace Telsalin {
 		public static string[] ToStringVector(object obj) {
 			string[] array = null;
 			try {
-				if (!DyalogNet.Utils.ObjectIsArray(obj)) {
+				if (!TelsalinNet.Utils.ObjectIsArray(obj)) {
 					array = new string[1];
 					array[0] = obj as string;
 				} else {

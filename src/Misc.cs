@@ -1,0 +1,41 @@
+/*
+ * Pieces of the bridge for Windows Forms hosting, install support, application domains and
+ * metadata.
+ */
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+
+internal partial class Module1
+{
+    internal static DirectoryInfo GetNetInstallDir(int is64bit) { throw new NotImplementedException(); }
+    internal static unsafe int _wcsistrtowcs(string s, char* buf, int len) { throw new NotImplementedException(); }
+    internal static unsafe void gstrcpy(char* dst, char* src) { throw new NotImplementedException(); }
+    internal static unsafe void CreateDumpObjectsPocket(void* vdyalog, void* lp, int flags) { throw new NotImplementedException(); }
+}
+
+public class TelsalinControlContainer : UserControl
+{
+    public TelsalinControlContainer(Control c) { throw new NotImplementedException(); }
+}
+
+internal static class AppDomainThunksImplementation
+{
+    internal static long Thunks { get { throw new NotImplementedException(); } }
+    internal static void AddNamespaceToDisposeList(INamespaceDisposer ns) { throw new NotImplementedException(); }
+}
+
+namespace Telsalin.Markup
+{
+    public class MarkupBase
+    {
+        internal static unsafe sDyalogInterfaces* host_sdyalog;
+    }
+}
+
+internal class MetadataReader
+{
+    internal unsafe MetadataReader(sDyalogInterfaces* sdyalog) { throw new NotImplementedException(); }
+    internal int ReadAssembly(Assembly a) { throw new NotImplementedException(); }
+}
