@@ -31,11 +31,11 @@ public class AssemblyMetaDataCache
         public String fullName;
         public MatchTypes match;
         /// <summary>
-        /// Holds the recognised type or member; _TypeMembers sets it to the searched type even on a
-        /// miss, so a non-null value alone does not mean the atom was found.
+        /// Holds the recognised type or member; null while the atom is not found.
         /// </summary>
         public MemberInfo mi;
     }
+    private Assembly assembly;
     private Dictionary<String, String> exportedTypes;
     /// <summary>
     /// Holds every namespace prefix seen, with each key mapped to itself as a set, like
@@ -186,7 +186,7 @@ public class AssemblyMetaDataCache
         {
             if (0 == subCur.IndexOf('.'))
                 subCur = subCur.Substring(1);
-            _FindAll(Type.GetType(cur), subCur, false, MemberTypes.All, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy, result);
+            _FindAll(this.assembly.GetType(cur), subCur, false, MemberTypes.All, BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy, result);
         }
         GC.KeepAlive(this);
     }
@@ -235,7 +235,7 @@ public class AssemblyMetaDataCache
     }
     /// <summary>
     /// Searches for a member named exactly spc.atom, with no wildcard, and records the first field,
-    /// method, property or nested type found. fullName and mi change even on a miss. Other kinds,
+    /// method, property or nested type found. fullName changes even on a miss. Other kinds,
     /// such as events or constructors, leave match UNKNOWN, so the loop goes on.
     /// </summary>
     private static void _TypeMembers(Type type, ref SearchPatternContext spc)
@@ -245,7 +245,6 @@ public class AssemblyMetaDataCache
         String         sName;
 
         spc.fullName = type.FullName + "." + spc.atom;
-        spc.mi = type;
         sName = spc.atom;
         exportedMembers = type.FindMembers(
             MemberTypes.All,
@@ -382,7 +381,7 @@ public class AssemblyMetaDataCache
                 if (this.exportedTypes.ContainsKey(curContext.fullName))
                 {
                     curContext.match = MatchTypes.CLASS;
-                    curContext.mi = Type.GetType(curContext.fullName);
+                    curContext.mi = this.assembly.GetType(curContext.fullName);
                 }
                 if ((MatchTypes.UNKNOWN == curContext.match) && i > 0)
                 {
@@ -390,7 +389,7 @@ public class AssemblyMetaDataCache
                     if (null != prevContext)
                     {
                         if (MatchTypes.CLASS == prevContext.match)
-                            _TypeMembers(Type.GetType(prevContext.fullName), ref curContext);
+                            _TypeMembers(this.assembly.GetType(prevContext.fullName), ref curContext);
                         if (((MatchTypes.UNKNOWN == curContext.match) && ((MemberInfo)null != context[(i - 1)].mi)))
                             _TypeMembers(_TypeFromSearchPatternContext(context[(i - 1)]), ref curContext);
                     }
@@ -490,6 +489,7 @@ public class AssemblyMetaDataCache
     {
         this.exportedTypes = new Dictionary<string, string>();
         this.namespaces = new Dictionary<string, string>();
+        this.assembly = assembly;
 
         this._InitialiseCacheData(assembly);
     }
