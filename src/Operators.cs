@@ -46,7 +46,7 @@ internal partial class Module1
                 for (i = 0; i < 2; i++)
                 {
                     Type pt = pi[i].ParameterType;
-                    if (given[i] && ops[i] != null && pt.IsInstanceOfType(ops[i]))
+                    if (given[i] && pt.IsInstanceOfType(ops[i]))
                         parms[i] = ops[i];
                     else if (given[i] || args == null)
                         break;
