@@ -21,7 +21,6 @@ internal partial class Module1
     internal static unsafe object SyncAccessField(sDyalogInterfaces* sdyalog, int idx, int idx_class, string name, object value, Type t) { throw new NotImplementedException(); }
     internal static unsafe void SyncUnloadDomain(sDyalogInterfaces* sdyalog, char* domainName, char* asmName, int domainId) { throw new NotImplementedException(); }
     internal static unsafe void LoadDataWorkspace(sDyalogInterfaces* sdyalog, byte[] image, string name) { throw new NotImplementedException(); }
-    internal static int bfb(int bits, int variant, int flags) { throw new NotImplementedException(); }
     internal static unsafe tagGCHANDLE* SaveObjectWeak(object o) { return DoSaveObject(o, System.Runtime.InteropServices.GCHandleType.Weak); }
 }
 

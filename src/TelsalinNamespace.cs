@@ -341,7 +341,7 @@ if (_ptrs != 0){
 }else{
 	if (interpreter_arg_index >= 0){
 		// The constructor signature is matched against the eight values pushed below, in the same
-		// order: executing assembly, assembly name, type name, debug flag, type token, two nulls,
+		// order: executing assembly, assembly name, type name, debug flag, the type (from its token), two nulls,
 		// then the interpreter argument.
 		Type[] c = { typeof(System.Reflection.Assembly), typeof(string), typeof(string), typeof(int), typeof(System.Type), typeof(string), typeof(string), typeof(Telsalin.TelsalinInterpreter) };
 		ConstructorInfo tc = tToTelsalin.GetConstructor(c);
@@ -354,6 +354,7 @@ if (_ptrs != 0){
 		IL.Emit(OpCodes.Ldstr, _Name);
 		IL.Emit(OpCodes.Ldc_I4, _debug);
 		IL.Emit(OpCodes.Ldtoken, _TypeBuilder);
+		IL.Emit(OpCodes.Call, typeof(Type).GetMethod("GetTypeFromHandle"));
 		IL.Emit(OpCodes.Ldnull);
 		IL.Emit(OpCodes.Ldnull);
 		IL.Emit(OpCodes.Ldarg, interpreter_arg_index);
@@ -845,15 +846,14 @@ public unsafe MethodBuilder DefineTriggeredSetter(NETFIELDINFO * fld, string nam
 	null, params0);
 	IL = mb.GetILGenerator();
 	EmitToTelsalinFieldGetter(IL,0);
-	IL.Emit(OpCodes.Ldsfld, _StaticToTelsalinField);
 	EmitIDXGetterCall(IL);
 	IL.Emit(OpCodes.Ldstr, name);
 	IL.Emit(OpCodes.Ldarg_1);
+	if (FieldType.IsValueType)
+		IL.Emit(OpCodes.Box, FieldType);
 	MethodInfo GetTypeFromHandle = typeof(Type).GetMethod("GetTypeFromHandle");
 	IL.Emit(OpCodes.Ldtoken, FieldType);
 	IL.Emit(OpCodes.Call, GetTypeFromHandle);
-	if (FieldType.IsValueType)
-		IL.Emit(OpCodes.Box, FieldType);
 	MethodInfo SetTriggeredField = typeof(ToTelsalin).GetMethod("SetTriggeredField");
 	IL.Emit(OpCodes.Call, SetTriggeredField);
 	IL.Emit(OpCodes.Ret);

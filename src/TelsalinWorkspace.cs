@@ -384,7 +384,7 @@ partial class TelsalinWorkspace
             ilg.Emit(OpCodes.Callvirt, typeof(Assembly).GetProperty("CodeBase").GetGetMethod());
             ilg.Emit(OpCodes.Ldc_I4_8);
             ilg.Emit(OpCodes.Call, typeof(String).GetMethod("Substring",tI));
-            ilg.Emit(OpCodes.Call, typeof(Path).GetMethod("GetDirectoryName"));
+            ilg.Emit(OpCodes.Call, typeof(Path).GetMethod("GetDirectoryName", tS));
 
             {
                 // Dup keeps a copy of the directory for the second Combine; the first copy is
