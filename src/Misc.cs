@@ -10,8 +10,25 @@ using System.Windows.Forms;
 internal partial class Module1
 {
     internal static DirectoryInfo GetNetInstallDir(int is64bit) { throw new NotImplementedException(); }
-    internal static unsafe int _wcsistrtowcs(string s, char* buf, int len) { throw new NotImplementedException(); }
-    internal static unsafe void gstrcpy(char* dst, char* src) { throw new NotImplementedException(); }
+    /// <summary>
+    /// Copies s into buf, which holds len characters, cutting it to len - 1 characters so that the
+    /// terminator fits; returns the number of characters copied.
+    /// </summary>
+    internal static unsafe int _wcsistrtowcs(string s, char* buf, int len)
+    {
+        if (len <= 0)
+            return 0;
+        int n = Math.Min(s.Length, len - 1);
+        for (int i = 0; i < n; i++)
+            buf[i] = s[i];
+        buf[n] = '\0';
+        return n;
+    }
+
+    internal static unsafe void gstrcpy(char* dst, char* src)
+    {
+        while ((*dst++ = *src++) != 0) ;
+    }
     internal static unsafe void CreateDumpObjectsPocket(void* vdyalog, void* lp, int flags) { throw new NotImplementedException(); }
 }
 
