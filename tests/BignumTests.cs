@@ -1,0 +1,116 @@
+using System;
+using System.Numerics;
+using Xunit;
+using double_conversion;
+using Double = double_conversion.Double;
+using Single = double_conversion.Single;
+
+public unsafe class BignumTests
+{
+    static BigInteger V(Bignum* b)
+    {
+        Assert.True(b->used == 0 || b->d[b->used - 1] != 0);
+        BigInteger r = 0;
+        for (int i = b->used - 1; i >= 0; i--)
+            r = (r << 32) + b->d[i];
+        return r;
+    }
+
+    [Fact]
+    public void AssignPower()
+    {
+        Bignum a;
+        foreach (var c in new[] { (10, 20), (5, 27), (3, 41), (10, 340), (7, 0), (2, 100) })
+        {
+            Module1.BignumAssignPower(&a, (ushort)c.Item1, c.Item2);
+            Assert.Equal(BigInteger.Pow(c.Item1, c.Item2), V(&a));
+        }
+    }
+
+    [Theory]
+    [InlineData(0.1, "1000000000000000055511")]
+    [InlineData(123.456, "1234560000000000030695")]
+    [InlineData(1.0, "1000000000000000000000")]
+    [InlineData(5e-324, "4940656458412465441765")]
+    [InlineData(1.7976931348623157e308, "1797693134862315708145")]
+    public void ScaledStartValuesGiveDigits(double v, string digits)
+    {
+        Double* d = (Double*)&v;
+        ulong f = Module1.DoubleSignificand(d);
+        int e = Module1.DoubleExponent(d);
+        bool closer = Module1.DoubleLowerBoundaryIsCloser(d);
+        int est = Module1.EstimatePower(Module1.NormalizedExponent(f, e)), point;
+        Bignum num, den, minus, plus;
+        Module1.InitialScaledStartValues(f, e, closer, est, true, &num, &den, &minus, &plus);
+        Module1.FixupMultiply10(est, (f & 1) == 0, &point, &num, &den, &minus, &plus);
+        Assert.Equal((int)Math.Floor(Math.Log10(v)) + 1, point);
+        // num / den = v / 10^(point-1); delta_plus / den = (ulp / 2) / 10^(point-1), delta_minus the
+        // same or, below a power of two, half that
+        BigInteger p10 = BigInteger.Pow(10, Math.Abs(point - 1)), two = BigInteger.Pow(2, Math.Abs(e));
+        BigInteger left = point > 0 ? V(&den) : V(&den) * p10, right = point > 0 ? p10 : 1;
+        if (e >= 0) left *= two; else right *= two;
+        Assert.Equal(left * f, right * V(&num));
+        Assert.Equal(left, right * V(&minus) * (closer ? 4 : 2));
+        Assert.Equal(left, right * V(&plus) * 2);
+        string got = "";
+        BigInteger n = V(&num), q = V(&den);
+        for (int i = 0; i < digits.Length; i++, n = n % q * 10)
+            got += (char)('0' + (int)(n / q));
+        Assert.Equal(digits, got);
+    }
+
+    [Fact]
+    public void FixupWhenEstimateIsLow()
+    {
+        Bignum num, den, minus, plus;
+        int point;
+        // 9.5 with its upper boundary at exactly 10: an even significand counts as reaching it
+        Module1.bid(&num, 95); Module1.bid(&den, 100); Module1.bid(&minus, 4); Module1.bid(&plus, 5);
+        Module1.FixupMultiply10(0, true, &point, &num, &den, &minus, &plus);
+        Assert.Equal(1, point);
+        Assert.Equal(95, (int)V(&num));
+        Module1.FixupMultiply10(0, false, &point, &num, &den, &minus, &plus);
+        Assert.Equal(0, point);
+        Assert.Equal(new BigInteger[] { 950, 40, 50 }, new[] { V(&num), V(&minus), V(&plus) });
+        Module1.bie(&num, ulong.MaxValue); Module1.bif(&plus, &num); Module1.bip(&plus, ulong.MaxValue);
+        Module1.bir(&num);
+        Assert.Equal(0, Module1.bix(&num, &plus));
+        Assert.Equal(1, Module1.biy(&num, &num, &plus));
+        Module1.bie(&den, uint.MaxValue); Module1.bid(&minus, 1); Module1.bie(&plus, 1UL << 32);
+        Assert.Equal((0, -1), (Module1.biy(&den, &minus, &plus), Module1.biy(&den, &den, &num)));
+    }
+
+    [Fact]
+    public void EstimateAndNormalize()
+    {
+        Assert.Equal(-1126, Module1.NormalizedExponent(1, -1074));
+        Assert.Equal(5, Module1.NormalizedExponent(1UL << 52, 5));
+        Assert.Equal(new[] { 0, 16, -323, 308 }, Array.ConvertAll(new[] { -52, 0, -1126, 971 }, Module1.EstimatePower));
+    }
+
+    [Fact]
+    public void BitReaders()
+    {
+        double[] ds = { 1.0, -0.1, 5e-324, double.NegativeInfinity, double.NaN };
+        fixed (double* p = ds)
+        {
+            Double* one = (Double*)p, tenth = (Double*)(p + 1), tiny = (Double*)(p + 2), inf = (Double*)(p + 3), nan = (Double*)(p + 4);
+            Assert.Equal(0x3FF0000000000000UL, Module1.DoubleAsUInt64(one));
+            Assert.Equal((-52, 1UL << 52, true, false), (Module1.DoubleExponent(one), Module1.DoubleSignificand(one), Module1.DoubleLowerBoundaryIsCloser(one), Module1.DoubleIsDenormal(one)));
+            Assert.Equal((-56, 0x1999999999999AUL, false, -1), (Module1.DoubleExponent(tenth), Module1.DoubleSignificand(tenth), Module1.DoubleLowerBoundaryIsCloser(tenth), Module1.DoubleSign(tenth)));
+            Assert.Equal((-1074, 1UL, false, true), (Module1.DoubleExponent(tiny), Module1.DoubleSignificand(tiny), Module1.DoubleLowerBoundaryIsCloser(tiny), Module1.DoubleIsDenormal(tiny)));
+            Assert.Equal((true, true, false), (Module1.DoubleIsSpecial(inf), Module1.DoubleIsInfinite(inf), Module1.DoubleIsNan(inf)));
+            Assert.Equal((true, false, true), (Module1.DoubleIsSpecial(nan), Module1.DoubleIsInfinite(nan), Module1.DoubleIsNan(nan)));
+            Assert.False(Module1.DoubleIsSpecial(tiny) || Module1.DoubleIsInfinite(one) || Module1.DoubleIsNan(one));
+        }
+        float[] fs = { 1.0f, 1e-45f, float.PositiveInfinity, float.NaN };
+        fixed (float* p = fs)
+        {
+            Single* one = (Single*)p, tiny = (Single*)(p + 1);
+            Assert.Equal((0x3F800000u, -23, 1u << 23, true, false), (Module1.SingleAsUInt32(one), Module1.SingleExponent(one), Module1.SingleSignificand(one), Module1.SingleLowerBoundaryIsCloser(one), Module1.SingleIsDenormal(one)));
+            Assert.Equal((-149, 1u, false, true), (Module1.SingleExponent(tiny), Module1.SingleSignificand(tiny), Module1.SingleLowerBoundaryIsCloser(tiny), Module1.SingleIsDenormal(tiny)));
+            Assert.Equal((105, 1u << 23, false), (Module1.SingleExponent((Single*)(p + 2)), Module1.SingleSignificand((Single*)(p + 2)), Module1.SingleIsDenormal((Single*)(p + 2))));
+            Assert.Equal(105, Module1.SingleExponent((Single*)(p + 3)));
+        }
+    }
+}
