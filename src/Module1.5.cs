@@ -807,7 +807,7 @@ internal partial class Module1
 
 	internal static string AssemblyDir(Assembly ass)
 	{
-		string text = ass.CodeBase.Substring(8);
+		string text = new Uri(ass.CodeBase).LocalPath;
 		if (text != null)
 		{
 			if (0 == text.Length)
