@@ -200,7 +200,9 @@ public unsafe struct NETFIELDINFO
 /// <summary>Column names and types asked for a data row type.</summary>
 public unsafe struct DATA_HANDLER_INFO
 {
+    /// <summary>A nested vector of the column names, each a character (APLWCHAR16) vector.</summary>
     public LOCALP* names;
+    /// <summary>A reference (APLREF) vector of the column types, in the order of the names.</summary>
     public LOCALP* types;
 }
 

@@ -123,8 +123,8 @@ internal partial class Module1 {
 		ILGen_.Emit(OpCodes.Ret);
 
 		memberName = "MyProperties";
-		// FamANDAssem and Family combine into the FamORAssem access bits, so the override is
-		// protected internal. It returns the shared static descriptor.
+		// FamANDAssem and Family combine into the Public access bits, so the override is public,
+		// as GetMethod needs of the base method. It returns the shared static descriptor.
 		MethodBuilder_ = _TypeBuilder.DefineMethod(memberName, MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.SpecialName, typeof(DyalogRowPropertyDescriptor), TelsalinNet.Utils.EmptyTypeArray);
 		_TypeBuilder.DefineMethodOverride(MethodBuilder_, btype.GetMethod("MyProperties"));
 
