@@ -161,7 +161,7 @@ internal partial class Module1 {
 
 		if (assembly != null) {
 
-			Type[] types2 = assembly.GetTypes();
+			Type[] types2 = ModuleTypes(assembly);
 			types = null;
 			array = null;
 

@@ -3,6 +3,8 @@
  * of a row type's columns and the base of every row.
  */
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 
 internal partial class Module1
 {
@@ -21,6 +23,18 @@ internal partial class Module1
             names[i] = new string((char*)Pocket.Data(np[i]), 0, (int)np[i]->count);
             types[i] = GetSavedType(null, tp[i]);
         }
+    }
+
+    /// <summary>
+    /// The types of all of the assembly's modules, as GetTypes gives them on .NET Framework; on
+    /// Mono, GetTypes of a dynamic assembly gives only its first module's.
+    /// </summary>
+    internal static Type[] ModuleTypes(Assembly assembly)
+    {
+        var all = new List<Type>();
+        foreach (Module m in assembly.GetModules())
+            all.AddRange(m.GetTypes());
+        return all.ToArray();
     }
 }
 
