@@ -20,7 +20,7 @@ internal partial class Module1
         tagGCHANDLE** tp = (tagGCHANDLE**)Pocket.Data(info->types->p);
         for (int i = 0; i < nprops; i++)
         {
-            names[i] = new string((char*)Pocket.Data(np[i]), 0, (int)np[i]->count);
+            names[i] = PockToString((long)np[i]);
             types[i] = GetSavedType(null, tp[i]);
         }
     }
