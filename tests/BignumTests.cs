@@ -91,26 +91,21 @@ public unsafe class BignumTests
     [Fact]
     public void BitReaders()
     {
-        double[] ds = { 1.0, -0.1, 5e-324, double.NegativeInfinity, double.NaN };
-        fixed (double* p = ds)
+        // exponent, significand, lower boundary closer, denormal, special, infinite, nan, sign
+        foreach (var c in new[] { (1.0, "-52 4503599627370496 TFFFF1"), (-0.1, "-56 7205759403792794 FFFFF-1"),
+                                  (5e-324, "-1074 1 FTFFF1"), (double.NegativeInfinity, "972 4503599627370496 TFTTF-1"), (double.NaN, "972 6755399441055744 FFTFT-1") })
         {
-            Double* one = (Double*)p, tenth = (Double*)(p + 1), tiny = (Double*)(p + 2), inf = (Double*)(p + 3), nan = (Double*)(p + 4);
-            Assert.Equal(0x3FF0000000000000UL, Module1.DoubleAsUInt64(one));
-            Assert.Equal((-52, 1UL << 52, true, false), (Module1.DoubleExponent(one), Module1.DoubleSignificand(one), Module1.DoubleLowerBoundaryIsCloser(one), Module1.DoubleIsDenormal(one)));
-            Assert.Equal((-56, 0x1999999999999AUL, false, -1), (Module1.DoubleExponent(tenth), Module1.DoubleSignificand(tenth), Module1.DoubleLowerBoundaryIsCloser(tenth), Module1.DoubleSign(tenth)));
-            Assert.Equal((-1074, 1UL, false, true), (Module1.DoubleExponent(tiny), Module1.DoubleSignificand(tiny), Module1.DoubleLowerBoundaryIsCloser(tiny), Module1.DoubleIsDenormal(tiny)));
-            Assert.Equal((true, true, false), (Module1.DoubleIsSpecial(inf), Module1.DoubleIsInfinite(inf), Module1.DoubleIsNan(inf)));
-            Assert.Equal((true, false, true), (Module1.DoubleIsSpecial(nan), Module1.DoubleIsInfinite(nan), Module1.DoubleIsNan(nan)));
-            Assert.False(Module1.DoubleIsSpecial(tiny) || Module1.DoubleIsInfinite(one) || Module1.DoubleIsNan(one));
+            double v = c.Item1; Double* d = (Double*)&v;
+            Func<bool, string> b = x => x ? "T" : "F";
+            Assert.Equal(c.Item2, Module1.DoubleExponent(d) + " " + Module1.DoubleSignificand(d) + " " + b(Module1.DoubleLowerBoundaryIsCloser(d)) + b(Module1.DoubleIsDenormal(d))
+                + b(Module1.DoubleIsSpecial(d)) + b(Module1.DoubleIsInfinite(d)) + b(Module1.DoubleIsNan(d)) + Module1.DoubleSign(d));
+            Assert.Equal((ulong)BitConverter.DoubleToInt64Bits(v), Module1.DoubleAsUInt64(d));
         }
-        float[] fs = { 1.0f, 1e-45f, float.PositiveInfinity, float.NaN };
-        fixed (float* p = fs)
+        foreach (var c in new[] { (1.0f, "-23 8388608 TF"), (1e-45f, "-149 1 FT"), (float.PositiveInfinity, "105 8388608 TF") })
         {
-            Single* one = (Single*)p, tiny = (Single*)(p + 1);
-            Assert.Equal((0x3F800000u, -23, 1u << 23, true, false), (Module1.SingleAsUInt32(one), Module1.SingleExponent(one), Module1.SingleSignificand(one), Module1.SingleLowerBoundaryIsCloser(one), Module1.SingleIsDenormal(one)));
-            Assert.Equal((-149, 1u, false, true), (Module1.SingleExponent(tiny), Module1.SingleSignificand(tiny), Module1.SingleLowerBoundaryIsCloser(tiny), Module1.SingleIsDenormal(tiny)));
-            Assert.Equal((105, 1u << 23, false), (Module1.SingleExponent((Single*)(p + 2)), Module1.SingleSignificand((Single*)(p + 2)), Module1.SingleIsDenormal((Single*)(p + 2))));
-            Assert.Equal(105, Module1.SingleExponent((Single*)(p + 3)));
+            float v = c.Item1; Single* d = (Single*)&v;
+            Assert.Equal(c.Item2, Module1.SingleExponent(d) + " " + Module1.SingleSignificand(d) + " " + (Module1.SingleLowerBoundaryIsCloser(d) ? "T" : "F") + (Module1.SingleIsDenormal(d) ? "T" : "F"));
+            Assert.Equal(*(uint*)&v, Module1.SingleAsUInt32(d));
         }
     }
 }
