@@ -24,19 +24,19 @@ public unsafe struct sTelsalinInterfaces
     /// <summary>Shows a line of text from the bridge in the session; source tells where from.</summary>
     /// <remarks>delegate*&lt;void*, int, char*, int, void&gt;</remarks>
     public void* StatusOutput;
-    /// <summary>Runs the named function on the argument array; the result goes into the slot.</summary>
-    /// <remarks>delegate*&lt;void*, char*, Pocket*, Pocket**, int&gt;</remarks>
+    /// <summary>Runs the named function of a class (0: outside any class) for an instance (0: the class) on the argument array; the result, or the error's message, goes into the slot.</summary>
+    /// <remarks>delegate*&lt;void*, int, int, char*, Pocket*, Pocket**, int&gt;</remarks>
     public void* CallFunction;
-    /// <summary>Loads a workspace image of the given length under a name.</summary>
-    /// <remarks>delegate*&lt;void*, byte*, int, char*, int&gt;</remarks>
+    /// <summary>Loads a workspace image of the given length under a name; returns the index of the named class (0 for none).</summary>
+    /// <remarks>delegate*&lt;void*, byte*, int, char*, char*, int&gt;</remarks>
     public void* LoadWorkspace;
     /// <summary>Makes an instance of a class; returns its index, 0 when refused.</summary>
     /// <remarks>delegate*&lt;void*, int, tagGCHANDLE*, int, int&gt;</remarks>
     public void* CreateInstance;
-    /// <summary>Reads a field of an instance (or of the class) into the slot, or sets it when value is not null.</summary>
+    /// <summary>Reads a field of a class's instance (0: of the class) into the slot, or sets it when value is not null.</summary>
     /// <remarks>delegate*&lt;void*, int, int, char*, Pocket*, Pocket**, int&gt;</remarks>
     public void* AccessField;
-    /// <summary>Disposes of an instance.</summary>
+    /// <summary>Disposes of an instance of a class.</summary>
     /// <remarks>delegate*&lt;void*, int, int, int&gt;</remarks>
     public void* DisposeInstance;
     /// <summary>Unloads what was loaded for a domain and assembly.</summary>

@@ -102,7 +102,7 @@ public unsafe partial class ToDyalog: INamespaceDisposer, IDisposable
         Free_sdyalog();
     }
 
-    private void Finalize()
+    ~ToDyalog()
     {
         cancelRef();
     }
@@ -417,7 +417,7 @@ public unsafe partial class ToDyalog: INamespaceDisposer, IDisposable
             if (sdy != null)
                 return sdy.sdyalog;
         }
-        fiSTD = tps.GetField("$ToDyalogStatic", BindingFlags.Instance | BindingFlags.NonPublic);
+        fiSTD = tps.GetField("$ToDyalogStatic", BindingFlags.Static | BindingFlags.NonPublic);
         if (fiSTD != null)
         {
             ToDyalog sdy = (ToDyalog)fiSTD.GetValue(obj);

@@ -6,6 +6,8 @@ using Xunit;
 
 public unsafe class ExportTests
 {
+    private static readonly object Exporting = new object();
+
     /// <summary>
     /// Exports class `name` (functions Add, Longer; field Size in the engine) through the stand-in,
     /// with the member commands given (NS stands for the workspace and class), and loads the file.
@@ -17,20 +19,23 @@ public unsafe class ExportTests
         Directory.CreateDirectory(dir);
         string ws = Path.Combine(dir, name + ".tws");
         File.WriteAllText(ws, "class " + name + "\nfn Add plus\nfn Longer cmplen\nfield Size 3\n");
-        Host.Run("xac = load mscorlib.dll");
-        Host.Run($"xws = newws {dir}/{name}.dll {isolation} 1 {vers} -x 1");
-        Host.Run($"xns = newclass xws xac {name}");
-        foreach (string m in members)
-            Host.Run(m.Replace("NS", "xws xns"));
-        Assert.Equal("BOOL [] 1", Host.Show(Host.Run("save xws " + ws)));
+        lock (Exporting)
+        {
+            Host.Run("xac = load mscorlib.dll");
+            Host.Run($"{name}ws = newws {dir}/{name}.dll {isolation} 1 {vers} -x 1");
+            Host.Run($"{name}ns = newclass {name}ws xac {name}");
+            foreach (string m in members)
+                Host.Run(m.Replace("NS", $"{name}ws {name}ns"));
+            Assert.Equal("BOOL [] 1", Host.Show(Host.Run($"save {name}ws {ws}")));
+        }
         return Assembly.Load(File.ReadAllBytes(Path.Combine(dir, name + ".dll")));
     }
 
     [Fact]
     public void ExportSavedAndInspected()
     {
-        Host.Run("xvers = 2 2 rho 'AssemblyVersion' '1.2.3.4' 'AssemblyTitle' 'Calc'");
-        Assembly a = Export("Ex1", "xvers", 3, "fn NS Add System.Int32(System.Int32 a, System.Int32 b)",
+        Host.Run("ex1vers = 2 2 rho 'AssemblyVersion' '1.2.3.4' 'AssemblyTitle' 'Calc'");
+        Assembly a = Export("Ex1", "ex1vers", 3, "fn NS Add System.Int32(System.Int32 a, System.Int32 b)",
             "field NS Total System.Int32 10", "field NS Size property System.Int32", "event NS Changed System.EventHandler");
         Type t = a.GetType("Ex1");
         MethodInfo add = t.GetMethod("Add");
@@ -50,9 +55,9 @@ public unsafe class ExportTests
     [Fact]
     public void VersionRowsWarnAndGoOn()
     {
-        Host.Run("xvers = 3 2 rho 'AssemblyVersion' '1.x' 'NoSuchThing' 'v' 'AssemblyCompany' 'Co'");
+        Host.Run("ex2vers = 3 2 rho 'AssemblyVersion' '1.x' 'NoSuchThing' 'v' 'AssemblyCompany' 'Co'");
         Host.output.Clear();
-        Assembly a = Export("Ex2", "xvers", 0);
+        Assembly a = Export("Ex2", "ex2vers", 0);
         string output = Host.output.ToString();
         Assert.Contains("status 4: Invalid AssemblyVersionAttribute \"1.x\"", output);
         Assert.Contains("status 4: CustomAttribute type \"NoSuchThing\" could not be found", output);

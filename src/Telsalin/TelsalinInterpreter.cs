@@ -9,20 +9,23 @@ namespace Telsalin
   public class TelsalinInterpreter
   {
     internal unsafe sTelsalinInterfaces* sdyalog;
+    private int instances;
 
-    public bool IsLoaded()
+    public unsafe bool IsLoaded()
     {
-      throw new NotImplementedException();
+      return sdyalog != null;
     }
 
+    /// <summary>Writes count characters (as UTF-32 code points) to the console.</summary>
     public unsafe void ReceiveOutput(int* ch, int count)
     {
-      throw new NotImplementedException();
+      for (int i = 0; i < count; i++)
+        Console.Write(char.ConvertFromUtf32(ch[i]));
     }
 
     internal void InternalAddInstance()
     {
-      throw new NotImplementedException();
+      System.Threading.Interlocked.Increment(ref instances);
     }
   }
 }

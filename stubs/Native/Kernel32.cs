@@ -1,6 +1,7 @@
 /*
  * Replaces the Windows API routines the bridge calls: the process heap, the thread id, the loader,
  * files, the last error and message text.
+ * A library is a managed assembly: its handle is a handle to the loaded Assembly.
  * The process heap is the runtime's native heap; HEAP_ZERO_MEMORY (8) zeroes the block.
  * The file routines set a per-thread last-error value with Windows error codes (taken from the
  * runtime's exception, e.g. 2 file not found, 3 path not found, 5 access denied, 80 file exists);
@@ -33,7 +34,8 @@ internal partial class Module1
 
 	internal unsafe static partial int FreeLibrary(HINSTANCE__* p0)
 	{
-		throw new NotImplementedException();
+		DestroyHandle((tagGCHANDLE*)p0);
+		return 1;
 	}
 
 	[ThreadStatic]
@@ -110,7 +112,14 @@ internal partial class Module1
 
 	internal unsafe static partial HINSTANCE__* LoadLibraryW(char* p0)
 	{
-		throw new NotImplementedException();
+		try
+		{
+			return (HINSTANCE__*)SaveObject(System.Reflection.Assembly.LoadFrom(new string(p0)));
+		}
+		catch (Exception)
+		{
+			return null;
+		}
 	}
 
 	/// <summary>
