@@ -9,7 +9,6 @@ using System.Windows.Forms;
 
 internal partial class Module1
 {
-    internal static DirectoryInfo GetNetInstallDir(int is64bit) { throw new NotImplementedException(); }
     internal static unsafe int _wcsistrtowcs(string s, char* buf, int len) { throw new NotImplementedException(); }
     internal static unsafe void gstrcpy(char* dst, char* src) { throw new NotImplementedException(); }
     internal static unsafe void CreateDumpObjectsPocket(void* vdyalog, void* lp, int flags) { throw new NotImplementedException(); }
