@@ -19,12 +19,6 @@ public class TelsalinControlContainer : UserControl
     public TelsalinControlContainer(Control c) { throw new NotImplementedException(); }
 }
 
-internal static class AppDomainThunksImplementation
-{
-    internal static long Thunks { get { throw new NotImplementedException(); } }
-    internal static void AddNamespaceToDisposeList(INamespaceDisposer ns) { throw new NotImplementedException(); }
-}
-
 namespace Telsalin.Markup
 {
     public class MarkupBase
