@@ -51,7 +51,7 @@ public unsafe struct sTelsalinInterfaces
     /// <summary>Receives an exception (as a handle) that becomes the interpreter's last .NET error.</summary>
     /// <remarks>delegate*&lt;void*, tagGCHANDLE*, int, void&gt;</remarks>
     public void* SetException;
-    /// <summary>Receives one entry of metadata: kind, name, owner and signature text.</summary>
+    /// <summary>Receives one entry of metadata: kind (a System.Reflection.MemberTypes value), name, owner and signature text.</summary>
     /// <remarks>delegate*&lt;void*, int, char*, char*, char*, void&gt;</remarks>
     public void* ReceiveMetadata;
     /// <summary>The interpreter's own state, for its services.</summary>

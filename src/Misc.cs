@@ -26,9 +26,3 @@ namespace Telsalin.Markup
         internal static unsafe sDyalogInterfaces* host_sdyalog;
     }
 }
-
-internal class MetadataReader
-{
-    internal unsafe MetadataReader(sDyalogInterfaces* sdyalog) { throw new NotImplementedException(); }
-    internal int ReadAssembly(Assembly a) { throw new NotImplementedException(); }
-}
