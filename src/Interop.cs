@@ -42,13 +42,13 @@ public unsafe struct sTelsalinInterfaces
     /// <summary>Unloads what was loaded for a domain and assembly.</summary>
     /// <remarks>delegate*&lt;void*, char*, char*, int, void&gt;</remarks>
     public void* UnloadDomain;
-    /// <summary>Records a system error with its code and message.</summary>
-    /// <remarks>delegate*&lt;void*, int, char*, void&gt;</remarks>
+    /// <summary>Records a system error: its code and a handle to the exception, for CheckSyserror later.</summary>
+    /// <remarks>delegate*&lt;void*, int, tagGCHANDLE*, void&gt;</remarks>
     public void* Syserror;
     /// <summary>Aborts the interpreter thread behind the map.</summary>
     /// <remarks>delegate*&lt;void*, ThreadMap*, void&gt;</remarks>
     public void* AbortThread;
-    /// <summary>Receives an exception (as a handle) that becomes the interpreter's last .NET error.</summary>
+    /// <summary>Receives an exception (as a handle) that becomes the interpreter's last .NET error, with the error number reported.</summary>
     /// <remarks>delegate*&lt;void*, tagGCHANDLE*, int, void&gt;</remarks>
     public void* SetException;
     /// <summary>Receives one entry of metadata: kind, name, owner and signature text.</summary>
@@ -141,8 +141,11 @@ public struct tagGCHANDLE
 /// <summary>What the interpreter knows of one of its threads that called into .NET.</summary>
 public unsafe struct ThreadMap
 {
+    /// <summary>The thread's native id (GetNativeThreadId).</summary>
     public int threadId;
+    /// <summary>1 once SyncAbortThread has aborted it.</summary>
     public int aborted;
+    /// <summary>An exception from a call made for the thread (SetRequestException), for it to raise.</summary>
     public tagGCHANDLE* exception;
 }
 

@@ -12,7 +12,24 @@ internal partial class Module1
     internal static DirectoryInfo GetNetInstallDir(int is64bit) { throw new NotImplementedException(); }
     internal static unsafe int _wcsistrtowcs(string s, char* buf, int len) { throw new NotImplementedException(); }
     internal static unsafe void gstrcpy(char* dst, char* src) { throw new NotImplementedException(); }
-    internal static unsafe void CreateDumpObjectsPocket(void* vdyalog, void* lp, int flags) { throw new NotImplementedException(); }
+
+    /// <summary>
+    /// Writes into the slot lp a vector of references to the objects behind the live handles, in
+    /// the order the handles were made; handles whose object is gone are left out. The handles
+    /// themselves go into the vector, so listing makes no new ones. No flags are known; 0 is passed.
+    /// </summary>
+    internal static unsafe void CreateDumpObjectsPocket(void* vdyalog, void* lp, int flags)
+    {
+        var live = new System.Collections.Generic.List<IntPtr>();
+        lock (LiveHandles)
+            foreach (IntPtr h in LiveHandles)
+                if (GetSavedObject((tagGCHANDLE*)h) != null)
+                    live.Add(h);
+        Pocket* p = Pocket.Make(ELTYPES.APLREF, live.Count);
+        for (int i = 0; i < live.Count; i++)
+            ((tagGCHANDLE**)Pocket.Data(p))[i] = (tagGCHANDLE*)live[i];
+        ((LOCALP*)lp)->p = p;
+    }
 }
 
 public class TelsalinControlContainer : UserControl

@@ -162,9 +162,10 @@ internal partial class Module1
             var line = ss[i];
             if (line is not null)
             {
-                // Drops the six-character "   at " prefix of each frame line, which leaves the
-                // bare method signature that the StartsWith checks below compare against.
-                line = line.Remove(0, 6); // indent
+                // Drops the indented "at " prefix of each frame line (six characters on .NET
+                // Framework, five on Mono, which also puts a space before the parameter list), which
+                // leaves the bare method signature that the StartsWith checks below compare against.
+                line = line.Substring(line.IndexOf("at ") + 3).Replace(" (", "("); // indent
                 ss[i] = line;
                 if (ss[i].StartsWith("ToDyalog.Call("))
                 {
