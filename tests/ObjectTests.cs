@@ -36,6 +36,9 @@ public unsafe class ObjectTests
         var sb = new StringBuilder("abc");
         Assert.Equal("WCHAR16 [3] 'abc'", Text(sb));
         Assert.Equal("WCHAR16 [5] '1.2.3'", Text(new Version(1, 2, 3)));
+        char* buf = stackalloc char[8];
+        Module1.StringToBuf("1.2.3", buf);
+        Assert.Equal("1.2.3", new string(buf));
         Assert.Equal(1, Module1._SameReference(Module1.SaveObject(sb), Module1.SaveObject(sb)));
         Assert.Equal(0, Module1._SameReference(Module1.SaveObject(new string('x', 2)), Module1.SaveObject(new string('x', 2))));
         tagGCHANDLE* v = Module1.SaveObject(new Version(1, 2));
