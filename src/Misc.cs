@@ -9,7 +9,6 @@ using System.Windows.Forms;
 
 internal partial class Module1
 {
-    internal static DirectoryInfo GetNetInstallDir(int is64bit) { throw new NotImplementedException(); }
     /// <summary>
     /// Copies s into buf, which holds len characters, cutting it to len - 1 characters so that the
     /// terminator fits; returns the number of characters copied.
@@ -54,22 +53,10 @@ public class TelsalinControlContainer : UserControl
     public TelsalinControlContainer(Control c) { throw new NotImplementedException(); }
 }
 
-internal static class AppDomainThunksImplementation
-{
-    internal static long Thunks { get { throw new NotImplementedException(); } }
-    internal static void AddNamespaceToDisposeList(INamespaceDisposer ns) { throw new NotImplementedException(); }
-}
-
 namespace Telsalin.Markup
 {
     public class MarkupBase
     {
         internal static unsafe sDyalogInterfaces* host_sdyalog;
     }
-}
-
-internal class MetadataReader
-{
-    internal unsafe MetadataReader(sDyalogInterfaces* sdyalog) { throw new NotImplementedException(); }
-    internal int ReadAssembly(Assembly a) { throw new NotImplementedException(); }
 }
