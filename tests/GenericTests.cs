@@ -40,8 +40,10 @@ public unsafe class GenericTests
         Assert.Equal("REF [] #System.RuntimeType:" + typeof(List<string>), Run("construct gListT gStr"));
         var closed = (System.Reflection.MethodBase[])Module1.GetSavedObject(*(tagGCHANDLE**)Pocket.Data(Host.Run("close gRepeat gInt")));
         Assert.Equal(new[] { 7, 7 }, (IEnumerable<int>)closed[0].Invoke(null, new object[] { 7, 2 }));
-        // Two type arguments fit neither: no type, and no method closed
+        // Two type arguments fit neither: no type (the error reported), and no method closed
+        Host.output.Clear();
         Assert.True(Host.Run("construct gListT (gStr gStr)") == null);
+        Assert.Contains("ArgumentException", Host.output.ToString());
         Assert.True(Host.Run("close gRepeat (gInt gInt)") == null);
     }
 
