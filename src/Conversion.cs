@@ -68,7 +68,7 @@ internal partial class Module1
         ELTYPES t = ELTYPES.APLBOOL;
         foreach (double d in ds)
         {
-            ELTYPES need = d != Math.Floor(d) || Math.Abs(d) > int.MaxValue || double.IsNaN(d) ? ELTYPES.APLDOUB
+            ELTYPES need = d != Math.Floor(d) || d > int.MaxValue || d < int.MinValue || double.IsNaN(d) ? ELTYPES.APLDOUB
                 : d == 0 || d == 1 ? ELTYPES.APLBOOL
                 : d >= sbyte.MinValue && d <= sbyte.MaxValue ? ELTYPES.APLSINT
                 : d >= short.MinValue && d <= short.MaxValue ? ELTYPES.APLINTG : ELTYPES.APLLONG;
@@ -89,7 +89,7 @@ internal partial class Module1
         return p;
     }
 
-    /// <summary>An array keeps its shape: numbers and characters simple, anything else nested.</summary>
+    /// <summary>An array keeps its shape: numbers (decimals when doubles would lose digits) and characters simple, anything else nested.</summary>
     private static unsafe Pocket* ArrayToPock(sDyalogInterfaces* sdyalog, Array a, OTP_FLAGS otp_flags, uint gchandle_flags)
     {
         var shape = new long[a.Rank];
@@ -104,7 +104,18 @@ internal partial class Module1
                 ((char*)Pocket.Data(cp))[n++] = c;
             return cp;
         }
-        if (et == typeof(bool) || (IsNumber(et) && et != typeof(long) && et != typeof(ulong)))
+        bool big = et == typeof(decimal);
+        if (et == typeof(long) || et == typeof(ulong))
+            foreach (object o in a)
+                big |= !IsExactDouble(o);
+        if (big)
+        {
+            Pocket* dp = Pocket.Make(ELTYPES.APLDECF, shape);
+            foreach (object o in a)
+                ((unaligned_BID_UINT128*)Pocket.Data(dp))[n++] = new Dec128(Convert.ToDecimal(o)).value;
+            return dp;
+        }
+        if (et == typeof(bool) || IsNumber(et))
         {
             var ds = new double[a.Length];
             foreach (object o in a)

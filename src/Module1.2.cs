@@ -297,7 +297,7 @@ internal partial class Module1 {
 
 
     try {
-      fi = (FieldInfo[])GetSavedObject(method);
+      fi = Array.ConvertAll((MemberInfo[])GetSavedObject(method), m => (FieldInfo)m);
       String name = fi[0].Name;
       result = fi[0].GetValue(obj);
       *(Int64 *)args = (Int64)ObjectToPock(sdyalog, result);
@@ -329,7 +329,7 @@ internal partial class Module1 {
 
     try {
       Object obj = GetSavedObject(handle);
-      fi = (FieldInfo[])GetSavedObject(method);
+      fi = Array.ConvertAll((MemberInfo[])GetSavedObject(method), m => (FieldInfo)m);
       String name = fi[0].Name;
       Int64 arg = *(Int64 *)args;
       Object value = PockToType(sdyalog, arg, -1, fi[0].FieldType);

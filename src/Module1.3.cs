@@ -600,7 +600,7 @@ internal partial class Module1
                 {
                     if (elem[i] >= dims[i])
                     {
-                        elem[j]++;
+                        if (j >= 0) elem[j]++;
                         elem[i] = 0;
                     }
                 }
