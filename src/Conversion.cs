@@ -63,7 +63,7 @@ internal partial class Module1
     }
 
     /// <summary>Numbers in the smallest element type that holds them all.</summary>
-    private static unsafe Pocket* NumbersToPock(double[] ds, long[] shape)
+    internal static unsafe Pocket* NumbersToPock(double[] ds, long[] shape)
     {
         ELTYPES t = ELTYPES.APLBOOL;
         foreach (double d in ds)
@@ -200,14 +200,14 @@ internal partial class Module1
         }
         if (v is char ? t == typeof(char) : (IsNumber(t) || t == typeof(decimal)) && !(v is char))
         {
-            if (v is double dd && t != typeof(double) && t != typeof(float) && t != typeof(decimal) && dd != Math.Floor(dd))
-                throw new InvalidCastException(dd + " is not an integer");
+            if (t != typeof(double) && t != typeof(float) && t != typeof(decimal) && (v is double dd && dd != Math.Floor(dd) || v is decimal dm && dm != decimal.Floor(dm)))
+                throw new InvalidCastException(v + " is not an integer");
             return Convert.ChangeType(v, t);
         }
         throw new InvalidCastException("Cannot convert " + v.GetType() + " to " + t);
     }
 
-    private static bool IsChar(ELTYPES t)
+    internal static bool IsChar(ELTYPES t)
     {
         return t == ELTYPES.APLWCHAR8 || t == ELTYPES.APLWCHAR16 || t == ELTYPES.APLWCHAR32;
     }
