@@ -47,7 +47,7 @@ public unsafe class LocalpTests
         Host.Run("lx = (1 2 3) 2.5 'abc'");
         Assert.Equal("WCHAR16 [11] '3 2 2.5 abc'", Host.Show(Host.Run("call ls Read lx")));
         Host.Run("call ls Write lx");
-        Assert.Equal("PNTR [3] (DOUB [3] -7 2 0.5) (LONG [2 2] 0 0 0 100000) (WCHAR16 [5] 'abc\0\0')", Host.Show(Host.Value("lx")));
+        Assert.Equal("PNTR [3] (DOUB [3] -7 2 0.5) (LONG [2 2] 0 0 0 100000) (WCHAR16 [5] 'abc  ')", Host.Show(Host.Value("lx")));
         Assert.Equal("WCHAR16 [11] 'set by .NET'", Host.Show(Host.Run("call ls Set 5")));
     }
 

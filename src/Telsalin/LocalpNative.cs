@@ -173,13 +173,15 @@ namespace Telsalin
       return install(Pocket.Make(eltype, Array.ConvertAll(shape, n => (long)n)), path);
     }
 
-    /// <summary>Gives the array at the path a new shape, keeping its elements in order; new elements are zero.</summary>
+    /// <summary>Gives the array at the path a new shape, keeping its elements in order; new elements are zero (blank).</summary>
     public unsafe void resizearray(UInt64[] shape, UInt64[] path)
     {
       Pocket** pp = slot(path);
       Pocket* r = Pocket.Make((*pp)->eltype, Array.ConvertAll(shape, n => (long)n));
       long bytes = Math.Min((*pp)->count, r->count) * Pocket.ElementSize(r->eltype);
       Buffer.MemoryCopy(Pocket.Data(*pp), Pocket.Data(r), bytes, bytes);
+      for (long i = (*pp)->count; i < r->count && Module1.IsChar(r->eltype); i++)
+        setchar(r, i, ' ');
       *pp = r;
     }
 
