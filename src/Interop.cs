@@ -163,7 +163,12 @@ public enum ISOLATION { ISOLATION_PROCESS, ISOLATION_ASSEMBLY, ISOLATION_APP, IS
 [Flags]
 internal enum tagCLSCTX { CLSCTX_INPROC_SERVER = 1, CLSCTX_INPROC_HANDLER = 2, CLSCTX_LOCAL_SERVER = 4, CLSCTX_REMOTE_SERVER = 16 }
 
-/// <summary>A call from the interpreter: the object or type, the member list, arguments and result slot.</summary>
+/// <summary>
+/// A call from the interpreter: the object (null for a static), the type it is called through
+/// (may be null), the member list (a MemberInfo[] handle), the argument and result slots, and
+/// flags (1: call the base class's version). rtype receives the declared interface type of a
+/// result kept as an object, else null.
+/// </summary>
 public unsafe struct NET_FROM_APL
 {
     public tagGCHANDLE* obj;
@@ -172,6 +177,7 @@ public unsafe struct NET_FROM_APL
     public LOCALP* args;
     public LOCALP* result;
     public int flags;
+    public tagGCHANDLE* rtype;
 }
 
 /// <summary>What the interpreter gives for a workspace exported as an assembly.</summary>

@@ -15,9 +15,20 @@ internal partial class Module1
     internal static unsafe void CreateDumpObjectsPocket(void* vdyalog, void* lp, int flags) { throw new NotImplementedException(); }
 }
 
+/// <summary>
+/// What the interpreter places on its forms for a .NET control: a container holding the control
+/// (which fills it and sets its first size), or nothing when the object made is not a control.
+/// </summary>
 public class TelsalinControlContainer : UserControl
 {
-    public TelsalinControlContainer(Control c) { throw new NotImplementedException(); }
+    public TelsalinControlContainer(Control c)
+    {
+        if (c == null)
+            return;
+        Size = c.Size;
+        c.Dock = DockStyle.Fill;
+        Controls.Add(c);
+    }
 }
 
 internal static class AppDomainThunksImplementation

@@ -403,7 +403,7 @@ internal partial class Module1
             var mb = (MethodBase)mi[0];
             f |= 0 == ((uint)mb.Attributes & (uint)MethodAttributes.Virtual) ? 0 : 32768u;
             f |= 0 == ((uint)mb.Attributes & (uint)MethodAttributes.Static) ? 0 : 64u;
-            f |= 0 == ((uint)mb.Attributes & (uint)MethodAttributes.Public) ? 0 : 1u;
+            f |= ((uint)mb.Attributes & (uint)MethodAttributes.MemberAccessMask) != (uint)MethodAttributes.Public ? 0 : 1u;
         }
 
         return f;

@@ -39,7 +39,8 @@ namespace TelsalinNet
         /// <summary>The name of the type's default member, or null when it has none.</summary>
         internal static string FindDefaultProperty(Type t)
         {
-            throw new NotImplementedException();
+            object[] aa = t.GetCustomAttributes(typeof(DefaultMemberAttribute), true);
+            return aa.Length == 0 ? null : ((DefaultMemberAttribute)aa[0]).MemberName;
         }
 
         /// <summary>The .NET install folder, ending with a path separator.</summary>
