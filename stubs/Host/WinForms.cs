@@ -1,7 +1,8 @@
 /*
  * Commands for Windows Forms controls (run under xvfb-run -a).
- *   c = control ac System.Windows.Forms.Button 'OK'   a control made with the arguments, in a container;
- *                                                    says the inner object and both window handles
+ *   c = control ac System.Windows.Forms.Button [args]  an object made with the arguments, in a container;
+ *                                                    says both window handles; the object made is
+ *                                                    kept under the name inner (call inner Text 'OK')
  *   hwnd X                                           the window handle of X, 0 when X is no control
  *   show C [ms]                                      shows C on a form for ms milliseconds (default 1000)
  */
@@ -26,6 +27,7 @@ internal static unsafe partial class Host
         {
             Say("container hwnd " + Module1.WinFormsGetControlHandle(Module1.GetSavedObject(outer)));
             Say("inner " + (inner == null ? "null" : Show(Ref(inner))) + " hwnd " + Module1.WinFormsGetControlHandle(Module1.GetSavedObject(inner)));
+            names["inner"] = (System.IntPtr)(inner == null ? Value("0 rho 0") : Ref(inner));
         }
         return Ref(outer);
     }
