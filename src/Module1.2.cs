@@ -273,7 +273,6 @@ internal partial class Module1 {
 
     try {
       obj = GetSavedObject(methods);
-      MethodBase[] mb = (MethodBase[])obj;
       if (obj != null) {
         name = ((MemberInfo[])obj)[0].Name;
         return name;
