@@ -11,7 +11,7 @@
  * A property in a member list stands for its accessors, so reading and setting are told apart by
  * the number of arguments. Arguments passed by reference come back after the result: the result
  * slot then gets a nested vector of the result (when the member returns one) and the final values
- * of the ref and out parameters in order.
+ * of the ref, out and ByRef parameters in order.
  */
 using System;
 using System.Collections.Generic;
@@ -200,8 +200,8 @@ internal partial class Module1
             }
             ParameterInfo[] pi = method.GetParameters();
             for (int i = 0; i < pi.Length; i++)
-                if (pi[i].ParameterType.IsByRef)
-                    values.Add((IntPtr)ObjectToPock(sdyalog, parms[i]));
+                if (pi[i].ParameterType.IsByRef || pi[i].ParameterType == typeof(Telsalin.ByRef))
+                    values.Add((IntPtr)ObjectToPock(sdyalog, parms[i] is Telsalin.ByRef b ? b.Value : parms[i]));
             if (from_apl->result != null && values.Count == 1)
                 from_apl->result->p = (Pocket*)values[0];
             else if (from_apl->result != null && values.Count > 1)
