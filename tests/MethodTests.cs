@@ -118,4 +118,14 @@ public unsafe class MethodTests
         MemberInfo[] kept = Module1.CheckBaseClasses(typeof(HideDerived), mi);
         Assert.Equal(typeof(HideDerived), Assert.Single(kept).DeclaringType);
     }
+
+    [Fact]
+    public void MemberFlagsPublicOnlyForPublicMethods()
+    {
+        tagGCHANDLE* t = Module1.SaveObject(typeof(object));
+        fixed (char* cp = "MemberwiseClone")
+            Assert.Equal(0u, Module1._GetMemberFlags(t, cp, 15));
+        fixed (char* cp = "ToString")
+            Assert.Equal(32769u, Module1._GetMemberFlags(t, cp, 8));
+    }
 }

@@ -7,8 +7,8 @@
  * X is an object, or a type (from istype) for static members. Arguments are one value: a member
  * with one parameter takes it whole; a member with n parameters takes a vector of n items, item i
  * being argument i ('a' 1 2.5 or 3 4); none means no arguments. A property is read with no
- * arguments (or its indices) and set with one more, the value last. When the member has ref or
- * out parameters the result is a nested vector: the member's result, then their final values.
+ * arguments (or its indices) and set with one more, the value last. When the member has ref, out
+ * or ByRef parameters the result is a nested vector: the member's result, then their final values.
  */
 internal static unsafe partial class Host
 {
