@@ -128,4 +128,15 @@ public unsafe class MethodTests
         fixed (char* cp = "ToString")
             Assert.Equal(32769u, Module1._GetMemberFlags(t, cp, 8));
     }
+
+    [Fact]
+    public void NoOverloadFitsIsAnError()
+    {
+        Host.Start();
+        Host.Run("ac = load mscorlib.dll");
+        Host.Run("math = istype ac System.Math");
+        Host.output.Clear();
+        Assert.True(Host.Run("call math Max (1 2) 3") == null);
+        Assert.Contains("MissingMethodException: No overload of Max takes these arguments", Host.output.ToString());
+    }
 }
