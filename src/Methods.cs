@@ -65,16 +65,6 @@ internal partial class Module1
         return parms;
     }
 
-    /// <summary>
-    /// A parameter of type Localp or ByRef made from the argument slot (el -1 the whole array,
-    /// else item el) instead of a converted value; false when the type is neither.
-    /// </summary>
-    internal static unsafe bool CoerceByReference(sDyalogInterfaces* sdyalog, Type t, LOCALP* args, int el, out object value)
-    {
-        value = null;
-        return false;
-    }
-
     private static unsafe bool ArgsFit(LOCALP* args, int n)
     {
         Pocket* p = args == null ? null : args->p;
