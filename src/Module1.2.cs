@@ -283,7 +283,7 @@ internal partial class Module1 {
   }
 
   /// <summary>
-  /// Reads the first field in the saved FieldInfo array from the object behind handle, which may be
+  /// Reads the first field in the saved member list (from _IsMember) from the object behind handle, which may be
   /// null for a static field, and writes the converted value into args. With a ThreadMap, a thread
   /// abort goes to SyncAbortThread, any other exception is recorded with SetRequestException, and 0
   /// is still returned; without one, ReturnException's code is returned.
