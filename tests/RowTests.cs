@@ -14,16 +14,17 @@ public unsafe class RowTests
         Host.Run("rs = istype rac System.String");
         Host.Run("ri = istype rac System.Int32");
         Host.Run("rt = rowtype Person ('Name' 'Age') (rs ri)");
-        Host.Run("rr = rownew rt");
-        Assert.Equal("REF [] #System.Int32:0", Host.Show(Host.Run("rowget rr Age")));
-        Host.Run("rowset rr Name 'Ann'");
-        Host.Run("rowset rr Age 42");
-        Assert.Equal("REF [] #System.String:Ann", Host.Show(Host.Run("rowget rr Name")));
-        Assert.Equal("REF [] #System.Int32:42", Host.Show(Host.Run("rowget rr Age")));
+        Host.Run("rr = new rt");
+        Assert.Equal("BOOL [] 0", Host.Show(Host.Run("call rr Age")));
+        Host.Run("call rr Name 'Ann'");
+        Host.Run("call rr Age 42");
+        Assert.Equal("WCHAR16 [3] 'Ann'", Host.Show(Host.Run("call rr Name")));
+        Assert.Equal("SINT [] 42", Host.Show(Host.Run("call rr Age")));
         Host.Run("rt2 = rowtype Person ('Age' 'Name') (ri rs)");
         Assert.Same(Module1.GetSavedObject(Host.Handle("rt")), Module1.GetSavedObject(Host.Handle("rt2")));
-        Assert.Equal("PNTR [2] (PNTR [2] (WCHAR16 [4] 'Name') (WCHAR16 [3] 'Age')) (REF [2] #System.RuntimeType:System.String #System.RuntimeType:System.Int32)",
-            Host.Show(Host.Run("rowdesc rt")));
+        Host.Run("rd = call rr MyProperties");
+        Assert.Equal("PNTR [2] (WCHAR16 [4] 'Name') (WCHAR16 [3] 'Age')", Host.Show(Host.Run("getfield rd _prop_names")));
+        Assert.Equal("REF [2] #System.RuntimeType:System.String #System.RuntimeType:System.Int32", Host.Show(Host.Run("getfield rd _prop_types")));
     }
 
     /// <summary>A new row type in the assembly, with columns of the names and types.</summary>

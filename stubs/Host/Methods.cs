@@ -1,6 +1,7 @@
 /*
  * Commands for making objects, naming members and calling methods and properties.
  *   sb = new ac System.Text.StringBuilder 'abc'   an object of the type made with the arguments
+ *   r = new t [arguments]                         the same, for a type t (from istype or another command)
  *   member X Name [flags]                         what Name is in X (kind, syntax bits); result: the member list
  *   r = call X Name [arguments]                   calls the member Name of X with the arguments
  *   flags T Name                                  the member flags of T's method Name
@@ -15,6 +16,8 @@ internal static unsafe partial class Host
     internal static Pocket* Cmd_new(string rest)
     {
         tagGCHANDLE* ac = Handle(Word(ref rest));
+        if (Module1.GetSavedObject(ac) is System.Type)
+            return Ref(Module1._Load(sd, null, null, ac, Slot(rest == "" ? null : Value(rest)), null));
         string name = Word(ref rest);
         fixed (char* cp = name)
             return Ref(Module1._Load(sd, ac, cp, null, Slot(rest == "" ? null : Value(rest)), null));

@@ -2,10 +2,9 @@
  * Commands for data row types (the types are references, e.g. from istype on a cache of mscorlib.dll).
  *   t = rowtype Row ('Name' 'Age') (s i)   the row type with these columns of these types, deriving
  *                                          from TelsalinRow, in the session's dynamic assembly
- *   r = rownew t                           an instance of a row type
- *   rowset r Age 42                        sets a property to a number or 'text'
- *   rowget r Age                           the property's value
- *   rowdesc t                              the type's descriptor: its names and types
+ * Instances are made, their properties read and set, and their descriptors read with the commands
+ * of the objects and fields jobs: r = new t, call r Age 42, call r Age, d = call r MyProperties,
+ * getfield d _prop_names.
  */
 using System;
 using System.Reflection;
@@ -43,44 +42,6 @@ internal static unsafe partial class Host
     {
         Pocket* r = Pocket.Make(ELTYPES.APLPNTR, 1);
         *(Pocket**)Pocket.Data(r) = p;
-        return r;
-    }
-
-    internal static Pocket* Cmd_rownew(string rest)
-    {
-        return Ref(Module1.SaveObject(Activator.CreateInstance((Type)Module1.GetSavedObject(Handle(rest)))));
-    }
-
-    internal static Pocket* Cmd_rowset(string rest)
-    {
-        object row = Module1.GetSavedObject(Handle(Word(ref rest)));
-        PropertyInfo pi = row.GetType().GetProperty(Word(ref rest));
-        Pocket* v = Value(rest);
-        object value = IsNumber(v->eltype) ? Convert.ChangeType(ToDouble(v, 0), pi.PropertyType) : new string((char*)Pocket.Data(v), 0, (int)v->count);
-        pi.SetValue(row, value, null);
-        return null;
-    }
-
-    internal static Pocket* Cmd_rowget(string rest)
-    {
-        object row = Module1.GetSavedObject(Handle(Word(ref rest)));
-        return Ref(Module1.SaveObject(row.GetType().GetProperty(rest).GetValue(row, null)));
-    }
-
-    internal static Pocket* Cmd_rowdesc(string rest)
-    {
-        var row = (TelsalinRow)Activator.CreateInstance((Type)Module1.GetSavedObject(Handle(rest)));
-        DyalogRowPropertyDescriptor d = row.MyProperties();
-        Pocket* names = Pocket.Make(ELTYPES.APLPNTR, d._prop_names.Length);
-        Pocket* types = Pocket.Make(ELTYPES.APLREF, d._prop_types.Length);
-        for (int i = 0; i < d._prop_names.Length; i++)
-        {
-            ((Pocket**)Pocket.Data(names))[i] = Chars(d._prop_names[i], false);
-            ((tagGCHANDLE**)Pocket.Data(types))[i] = Module1.SaveObject(d._prop_types[i]);
-        }
-        Pocket* r = Pocket.Make(ELTYPES.APLPNTR, 2);
-        ((Pocket**)Pocket.Data(r))[0] = names;
-        ((Pocket**)Pocket.Data(r))[1] = types;
         return r;
     }
 }
