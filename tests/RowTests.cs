@@ -24,7 +24,7 @@ public unsafe class RowTests
         Assert.Same(Module1.GetSavedObject(Host.Handle("rt")), Module1.GetSavedObject(Host.Handle("rt2")));
         Host.Run("rd = call rr MyProperties");
         Assert.Equal("PNTR [2] (WCHAR16 [4] 'Name') (WCHAR16 [3] 'Age')", Host.Show(Host.Run("getfield rd _prop_names")));
-        Assert.Equal("REF [2] #System.RuntimeType:System.String #System.RuntimeType:System.Int32", Host.Show(Host.Run("getfield rd _prop_types")));
+        Assert.Equal("PNTR [2] (REF [] #System.RuntimeType:System.String) (REF [] #System.RuntimeType:System.Int32)", Host.Show(Host.Run("getfield rd _prop_types")));
     }
 
     /// <summary>A new row type in the assembly, with columns of the names and types.</summary>
