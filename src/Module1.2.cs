@@ -273,7 +273,6 @@ internal partial class Module1 {
 
     try {
       obj = GetSavedObject(methods);
-      MethodBase[] mb = (MethodBase[])obj;
       if (obj != null) {
         name = ((MemberInfo[])obj)[0].Name;
         return name;
@@ -284,7 +283,7 @@ internal partial class Module1 {
   }
 
   /// <summary>
-  /// Reads the first field in the saved FieldInfo array from the object behind handle, which may be
+  /// Reads the first field in the saved member list (from _IsMember) from the object behind handle, which may be
   /// null for a static field, and writes the converted value into args. With a ThreadMap, a thread
   /// abort goes to SyncAbortThread, any other exception is recorded with SetRequestException, and 0
   /// is still returned; without one, ReturnException's code is returned.
@@ -297,7 +296,7 @@ internal partial class Module1 {
 
 
     try {
-      fi = (FieldInfo[])GetSavedObject(method);
+      fi = Array.ConvertAll((MemberInfo[])GetSavedObject(method), m => (FieldInfo)m);
       String name = fi[0].Name;
       result = fi[0].GetValue(obj);
       *(Int64 *)args = (Int64)ObjectToPock(sdyalog, result);
@@ -329,7 +328,7 @@ internal partial class Module1 {
 
     try {
       Object obj = GetSavedObject(handle);
-      fi = (FieldInfo[])GetSavedObject(method);
+      fi = Array.ConvertAll((MemberInfo[])GetSavedObject(method), m => (FieldInfo)m);
       String name = fi[0].Name;
       Int64 arg = *(Int64 *)args;
       Object value = PockToType(sdyalog, arg, -1, fi[0].FieldType);
