@@ -439,8 +439,8 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// fn holds an overload set as a MethodBase[]. Every candidate whose generic arity equals the
-    /// number of type arguments is closed over those arguments.
+    /// fn holds an overload set, the member list that _IsMember saves. Every candidate whose
+    /// generic arity equals the number of type arguments is closed over those arguments.
     /// </summary>
     internal static unsafe int _MakeGenericFunction(sDyalogInterfaces* sdyalog,
                                                     tagGCHANDLE* fn, tagGCHANDLE** argtypes, tagGCHANDLE** rslt)
@@ -451,7 +451,7 @@ internal partial class Module1
         MethodBase[] mbs;
         var tt = GetTypeArray(argtypes);
 
-        mbs = (MethodBase[])GetSavedObject(fn);
+        mbs = Array.ConvertAll((MemberInfo[])GetSavedObject(fn), m => m as MethodBase);
         var a = new List<MethodBase>();
         for (i = 0L; i < (ulong)mbs.LongLength; i++)
         {

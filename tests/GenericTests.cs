@@ -36,7 +36,7 @@ public unsafe class GenericTests
         Obj("gListT", typeof(List<>));
         Obj("gStr", typeof(string));
         Obj("gInt", typeof(int));
-        Obj("gRepeat", typeof(Enumerable).GetMethods().Where(m => m.Name == "Repeat").ToArray<System.Reflection.MethodBase>());
+        Obj("gRepeat", typeof(Enumerable).GetMember("Repeat")); // a MemberInfo[], as _IsMember saves
         Assert.Equal("REF [] #System.RuntimeType:" + typeof(List<string>), Run("construct gListT gStr"));
         var closed = (System.Reflection.MethodBase[])Module1.GetSavedObject(*(tagGCHANDLE**)Pocket.Data(Host.Run("close gRepeat gInt")));
         Assert.Equal(new[] { 7, 7 }, (IEnumerable<int>)closed[0].Invoke(null, new object[] { 7, 2 }));

@@ -6,6 +6,7 @@
  *   all e                        the enumerator's remaining elements
  *   t = construct g (t1 t2 ...)  the generic type g closed over the types t1 t2 ...
  *   f = close m (t1 ...)         the generic methods of the member list m closed over the types
+ *   r = invoke X f [arguments]   calls the member list f on X (an object, or a type for statics)
  *   op op_Addition a b           the operator on a and b (references; one may be an array)
  *   boolop op_LessThan a b       the same for an operator giving a boolean
  *   addenum a b                  two values of one enum type or-ed together
@@ -65,6 +66,18 @@ internal static unsafe partial class Host
         tagGCHANDLE* r = null;
         int rc = Module1._MakeGenericFunction(sd, m, Handles(rest), &r);
         return Code(rc, Slot(Ref(r)));
+    }
+
+    internal static Pocket* Cmd_invoke(string rest)
+    {
+        Target(Word(ref rest), out object o, out Type t, out tagGCHANDLE* h);
+        NET_FROM_APL call = default(NET_FROM_APL);
+        call.members = Handle(Word(ref rest));
+        if (o == null)
+            call.type = h;
+        else
+            call.obj = h;
+        return Invoke(&call, rest);
     }
 
     /// <summary>The operands: references give handles, another value goes into the argument slot.</summary>
