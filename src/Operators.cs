@@ -76,11 +76,11 @@ internal partial class Module1
 
     /// <summary>
     /// The grade of the vector of .NET objects in args: their indices (from 0) into rslt, ordered
-    /// by the objects' type's op_LessThan and op_GreaterThan, descending when down is nonzero;
-    /// equal objects keep their order. Returns 0, 11 when the type has no such operators, or the
-    /// code ReturnException gives for a thrown exception.
+    /// by the objects' type's op_LessThan and op_GreaterThan; equal objects keep their order.
+    /// Returns 0, 11 when the type has no such operators, or the code ReturnException gives for a
+    /// thrown exception.
     /// </summary>
-    internal static unsafe int _GradeObjects(sDyalogInterfaces* sdyalog, LOCALP* args, LOCALP* rslt, int down)
+    internal static unsafe int _GradeObjects(sDyalogInterfaces* sdyalog, LOCALP* args, LOCALP* rslt)
     {
         try
         {
@@ -99,7 +99,7 @@ internal partial class Module1
                 MethodInfo gt = t.GetMethod("op_GreaterThan", new[] { t, t });
                 if (lt == null || gt == null)
                     return 11;
-                Array.Sort(idx, down == 0 ? new RefComparer(refs, lt, gt) : new RefComparer(refs, gt, lt));
+                Array.Sort(idx, new RefComparer(refs, lt, gt));
             }
             *(long*)rslt = (long)ObjectToPock(sdyalog, idx);
             return 0;

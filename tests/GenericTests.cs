@@ -76,6 +76,5 @@ public unsafe class GenericTests
         Obj("gC", new Version(2, 0));
         Obj("gD", new Version(1, 0));
         Assert.Equal("SINT [4] 3 1 0 2", Run("grade gA gB gC gD"));
-        Assert.Equal("SINT [4] 0 2 1 3", Run("gradedown gA gB gC gD"));
     }
 }

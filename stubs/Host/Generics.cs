@@ -11,7 +11,6 @@
  *   boolop op_LessThan a b       the same for an operator giving a boolean
  *   addenum a b                  two values of one enum type or-ed together
  *   grade v                      the indices (from 0) that order a vector of references
- *   gradedown v                  the indices that order it descending
  */
 using System;
 using System.Runtime.InteropServices;
@@ -118,12 +117,6 @@ internal static unsafe partial class Host
     internal static Pocket* Cmd_grade(string rest)
     {
         LOCALP* lp = Slot(null);
-        return Code(Module1._GradeObjects(sd, Slot(Value(rest)), lp, 0), lp);
-    }
-
-    internal static Pocket* Cmd_gradedown(string rest)
-    {
-        LOCALP* lp = Slot(null);
-        return Code(Module1._GradeObjects(sd, Slot(Value(rest)), lp, 1), lp);
+        return Code(Module1._GradeObjects(sd, Slot(Value(rest)), lp), lp);
     }
 }
