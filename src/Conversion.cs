@@ -24,7 +24,7 @@ internal partial class Module1
                 *(char*)Pocket.Data(cp) = c;
                 return cp;
             case bool b:
-                return NumbersToPock(new double[] { b ? 1 : 0 }, null);
+                return Pocket.Numbers(new double[] { b ? 1 : 0 });
             case decimal m:
                 Pocket* dp = Pocket.Make(ELTYPES.APLDECF);
                 *(unaligned_BID_UINT128*)Pocket.Data(dp) = new Dec128(m).value;
@@ -36,7 +36,7 @@ internal partial class Module1
         {
             if (!(obj is float || obj is double) && !IsExactDouble(obj))
                 return ObjectToPock(sdyalog, Convert.ToDecimal(obj), otp_flags, gchandle_flags);
-            return NumbersToPock(new[] { Convert.ToDouble(obj) }, null);
+            return Pocket.Numbers(new[] { Convert.ToDouble(obj) });
         }
         return RefPock(DoSaveObject(obj, gchandle_flags == 0 ? System.Runtime.InteropServices.GCHandleType.Normal : (System.Runtime.InteropServices.GCHandleType)gchandle_flags));
     }
@@ -59,33 +59,6 @@ internal partial class Module1
     {
         Pocket* p = Pocket.Make(ELTYPES.APLREF);
         *(tagGCHANDLE**)Pocket.Data(p) = h;
-        return p;
-    }
-
-    /// <summary>Numbers in the smallest element type that holds them all.</summary>
-    internal static unsafe Pocket* NumbersToPock(double[] ds, long[] shape)
-    {
-        ELTYPES t = ELTYPES.APLBOOL;
-        foreach (double d in ds)
-        {
-            ELTYPES need = d != Math.Floor(d) || d > int.MaxValue || d < int.MinValue || double.IsNaN(d) ? ELTYPES.APLDOUB
-                : d == 0 || d == 1 ? ELTYPES.APLBOOL
-                : d >= sbyte.MinValue && d <= sbyte.MaxValue ? ELTYPES.APLSINT
-                : d >= short.MinValue && d <= short.MaxValue ? ELTYPES.APLINTG : ELTYPES.APLLONG;
-            if (need > t)
-                t = need;
-        }
-        Pocket* p = Pocket.Make(t, shape ?? new long[0]);
-        byte* data = Pocket.Data(p);
-        for (int i = 0; i < ds.Length; i++)
-            switch (t)
-            {
-                case ELTYPES.APLBOOL: data[i] = (byte)ds[i]; break;
-                case ELTYPES.APLSINT: ((sbyte*)data)[i] = (sbyte)ds[i]; break;
-                case ELTYPES.APLINTG: ((short*)data)[i] = (short)ds[i]; break;
-                case ELTYPES.APLLONG: ((int*)data)[i] = (int)ds[i]; break;
-                default: ((double*)data)[i] = ds[i]; break;
-            }
         return p;
     }
 
@@ -120,7 +93,7 @@ internal partial class Module1
             var ds = new double[a.Length];
             foreach (object o in a)
                 ds[n++] = Convert.ToDouble(o);
-            return NumbersToPock(ds, shape);
+            return Pocket.Numbers(ds, shape);
         }
         Pocket* p = Pocket.Make(ELTYPES.APLPNTR, shape);
         foreach (object o in a)

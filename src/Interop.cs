@@ -108,6 +108,33 @@ public unsafe struct Pocket
         return p;
     }
 
+    /// <summary>Numbers in the smallest element type that holds them all.</summary>
+    public static Pocket* Numbers(double[] ds, params long[] shape)
+    {
+        ELTYPES t = ELTYPES.APLBOOL;
+        foreach (double d in ds)
+        {
+            ELTYPES need = d != Math.Floor(d) || d > int.MaxValue || d < int.MinValue || double.IsNaN(d) ? ELTYPES.APLDOUB
+                : d == 0 || d == 1 ? ELTYPES.APLBOOL
+                : d >= sbyte.MinValue && d <= sbyte.MaxValue ? ELTYPES.APLSINT
+                : d >= short.MinValue && d <= short.MaxValue ? ELTYPES.APLINTG : ELTYPES.APLLONG;
+            if (need > t)
+                t = need;
+        }
+        Pocket* p = Make(t, shape);
+        byte* data = Data(p);
+        for (int i = 0; i < ds.Length; i++)
+            switch (t)
+            {
+                case ELTYPES.APLBOOL: data[i] = (byte)ds[i]; break;
+                case ELTYPES.APLSINT: ((sbyte*)data)[i] = (sbyte)ds[i]; break;
+                case ELTYPES.APLINTG: ((short*)data)[i] = (short)ds[i]; break;
+                case ELTYPES.APLLONG: ((int*)data)[i] = (int)ds[i]; break;
+                default: ((double*)data)[i] = ds[i]; break;
+            }
+        return p;
+    }
+
     /// <summary>The address of the array's first element.</summary>
     public static byte* Data(Pocket* p)
     {

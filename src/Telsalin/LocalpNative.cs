@@ -158,7 +158,7 @@ namespace Telsalin
       var ds = new double[a->count];
       for (int i = 0; i < ds.Length; i++)
         ds[i] = (double)Module1.PockToType(sdyalog, a, i, typeof(double));
-      *pp = Module1.NumbersToPock(ds, Pocket.Shape(a));
+      *pp = Pocket.Numbers(ds, Pocket.Shape(a));
     }
 
     /// <summary>The address of the first element of the array at the path.</summary>

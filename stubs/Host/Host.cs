@@ -271,28 +271,7 @@ internal static unsafe partial class Host
     /// <summary>A numeric vector in the smallest type that holds all of its elements.</summary>
     internal static Pocket* Numbers(double[] ds)
     {
-        ELTYPES t = ELTYPES.APLBOOL;
-        foreach (double d in ds)
-        {
-            ELTYPES need = d != Math.Floor(d) || Math.Abs(d) > int.MaxValue ? ELTYPES.APLDOUB
-                : d == 0 || d == 1 ? ELTYPES.APLBOOL
-                : d >= sbyte.MinValue && d <= sbyte.MaxValue ? ELTYPES.APLSINT
-                : d >= short.MinValue && d <= short.MaxValue ? ELTYPES.APLINTG : ELTYPES.APLLONG;
-            if (need > t)
-                t = need;
-        }
-        Pocket* p = Pocket.Make(t, ds.Length);
-        byte* data = Pocket.Data(p);
-        for (int i = 0; i < ds.Length; i++)
-            switch (t)
-            {
-                case ELTYPES.APLBOOL: data[i] = (byte)ds[i]; break;
-                case ELTYPES.APLSINT: ((sbyte*)data)[i] = (sbyte)ds[i]; break;
-                case ELTYPES.APLINTG: ((short*)data)[i] = (short)ds[i]; break;
-                case ELTYPES.APLLONG: ((int*)data)[i] = (int)ds[i]; break;
-                default: ((double*)data)[i] = ds[i]; break;
-            }
-        return p;
+        return Pocket.Numbers(ds, ds.Length);
     }
 
     /// <summary>Element i of a numeric array as a double.</summary>
