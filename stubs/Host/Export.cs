@@ -41,14 +41,6 @@ internal static unsafe partial class Host
             return Ref(Module1._NewNamespace(ws, ac, n, null, 0));
     }
 
-    private static Pocket* Nested(params IntPtr[] items)
-    {
-        Pocket* p = Pocket.Make(ELTYPES.APLPNTR, items.Length);
-        for (int i = 0; i < items.Length; i++)
-            ((Pocket**)Pocket.Data(p))[i] = (Pocket*)items[i];
-        return p;
-    }
-
     internal static Pocket* Cmd_fn(string rest)
     {
         tagGCHANDLE* ws = Handle(Word(ref rest));

@@ -29,18 +29,12 @@ internal static unsafe partial class Host
     {
         tagGCHANDLE* lst = FieldList(ref rest, out tagGCHANDLE* obj);
         LOCALP* lp = Slot(null);
-        int rc = Module1._GetField(sd, obj, lst, lp, null);
-        if (rc != 0)
-            Say("error " + rc);
-        return rc == 0 ? lp->p : null;
+        return Code(Module1._GetField(sd, obj, lst, lp, null), lp);
     }
 
     internal static Pocket* Cmd_setfield(string rest)
     {
         tagGCHANDLE* lst = FieldList(ref rest, out tagGCHANDLE* obj);
-        int rc = Module1._SetField(sd, obj, lst, Slot(Value(rest)), null);
-        if (rc != 0)
-            Say("error " + rc);
-        return null;
+        return Code(Module1._SetField(sd, obj, lst, Slot(Value(rest)), null), Slot(null));
     }
 }

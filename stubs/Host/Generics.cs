@@ -17,13 +17,6 @@ using System.Runtime.InteropServices;
 
 internal static unsafe partial class Host
 {
-    private static Pocket* Code(int rc, LOCALP* lp)
-    {
-        if (rc != 0)
-            Say("error " + rc);
-        return rc != 0 ? null : lp->p;
-    }
-
     internal static Pocket* Cmd_enumerator(string rest)
     {
         return Ref(Module1._EnumeratorCreate(Handle(rest)));

@@ -228,10 +228,16 @@ internal static unsafe partial class Host
                 sb.Append(*(char*)Pocket.Data((Pocket*)p));
             return Chars(sb.ToString(), false);
         }
-        Pocket* r = Pocket.Make(ELTYPES.APLPNTR, items.Count);
-        for (int i = 0; i < items.Count; i++)
-            ((Pocket**)Pocket.Data(r))[i] = (Pocket*)items[i];
-        return r;
+        return Nested(items.ToArray());
+    }
+
+    /// <summary>A nested vector of the arrays.</summary>
+    internal static Pocket* Nested(params IntPtr[] items)
+    {
+        Pocket* p = Pocket.Make(ELTYPES.APLPNTR, items.Length);
+        for (int i = 0; i < items.Length; i++)
+            ((Pocket**)Pocket.Data(p))[i] = (Pocket*)items[i];
+        return p;
     }
 
     private static Pocket* Reshape(Pocket* shape, Pocket* values)
@@ -316,6 +322,14 @@ internal static unsafe partial class Host
         string w = sp < 0 ? rest : rest.Substring(0, sp);
         rest = sp < 0 ? "" : rest.Substring(sp + 1).Trim();
         return w;
+    }
+
+    /// <summary>The array in the slot when the entry point's result code is 0; otherwise says `error N` and gives none.</summary>
+    internal static Pocket* Code(int rc, LOCALP* lp)
+    {
+        if (rc != 0)
+            Say("error " + rc);
+        return rc != 0 ? null : lp->p;
     }
 
     /// <summary>A slot (LOCALP) holding the array; the bridge may replace the array in it.</summary>

@@ -22,7 +22,7 @@ internal static unsafe partial class Host
         Pocket* v = Value(rest);
         Pocket* names = ((Pocket**)Pocket.Data(v))[0], types = ((Pocket**)Pocket.Data(v))[1];
         if (names->eltype != ELTYPES.APLPNTR)
-            names = Nest(names);
+            names = Nested((IntPtr)names);
         if (types->eltype == ELTYPES.APLPNTR)
         {
             Pocket* refs = Pocket.Make(ELTYPES.APLREF, types->count);
@@ -36,12 +36,5 @@ internal static unsafe partial class Host
         info.names = Slot(names);
         info.types = Slot(types);
         return Ref(Module1.SaveObject(Module1.MakeDataType(&info, typeof(TelsalinRow), rows, root, (int)names->count)));
-    }
-
-    private static Pocket* Nest(Pocket* p)
-    {
-        Pocket* r = Pocket.Make(ELTYPES.APLPNTR, 1);
-        *(Pocket**)Pocket.Data(r) = p;
-        return r;
     }
 }
