@@ -179,11 +179,7 @@ internal partial class Module1
             {
                 tagGCHANDLE* trslt;
                 if ((should_save_as_object(result, (MethodInfo)method, &trslt) & MethodFlags.MF_SAVE_AS_OBJECT) != 0)
-                {
-                    Pocket* rp = Pocket.Make(ELTYPES.APLREF);
-                    *(tagGCHANDLE**)Pocket.Data(rp) = SaveObject(result);
-                    values.Add((IntPtr)rp);
-                }
+                    values.Add((IntPtr)RefPock(SaveObject(result)));
                 else
                     values.Add((IntPtr)ObjectToPock(sdyalog, result));
                 from_apl->rtype = trslt;

@@ -41,14 +41,14 @@ internal partial class Module1
 	[ThreadStatic]
 	private static uint lastError;
 
-	private static readonly string[] systemMessages = {
-		"0", "The operation completed successfully.",
-		"2", "The system cannot find the file specified.",
-		"3", "The system cannot find the path specified.",
-		"5", "Access is denied.",
-		"32", "The process cannot access the file because it is being used by another process.",
-		"80", "The file exists.",
-		"87", "The parameter is incorrect.",
+	private static readonly System.Collections.Generic.Dictionary<uint, string> systemMessages = new System.Collections.Generic.Dictionary<uint, string> {
+		{ 0, "The operation completed successfully." },
+		{ 2, "The system cannot find the file specified." },
+		{ 3, "The system cannot find the path specified." },
+		{ 5, "Access is denied." },
+		{ 32, "The process cannot access the file because it is being used by another process." },
+		{ 80, "The file exists." },
+		{ 87, "The parameter is incorrect." },
 	};
 
 	/// <summary>
@@ -58,13 +58,12 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static partial uint FormatMessageW(uint p0, void* p1, uint p2, uint p3, char* p4, uint p5, byte** p6)
 	{
-		int i = Array.IndexOf(systemMessages, p2.ToString());
-		if ((p0 & 0x1000) == 0 || i < 0 || i % 2 != 0)
+		if ((p0 & 0x1000) == 0 || !systemMessages.TryGetValue(p2, out string message))
 		{
 			lastError = (p0 & 0x1000) == 0 ? 87u : 317u;
 			return 0;
 		}
-		string text = systemMessages[i + 1] + "\r\n";
+		string text = message + "\r\n";
 		if ((p0 & 0x100) != 0)
 		{
 			char* buf = (char*)Marshal.AllocHGlobal(Math.Max(text.Length + 1, (int)p5) * 2);
