@@ -1,6 +1,6 @@
 /*
- * Pieces of the bridge for Windows Forms hosting, install support, application domains and
- * metadata.
+ * Smaller pieces of the bridge: wide-string copies into callers' buffers, the list of live
+ * objects, the container that hosts a Windows Forms control, and the markup host's interface.
  */
 using System;
 using System.IO;
