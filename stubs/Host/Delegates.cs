@@ -39,10 +39,7 @@ internal static unsafe partial class Host
         Pocket* v = Value(rest);
         var list = new List<string>();
         for (long i = 0; i < v->count; i++)
-        {
-            Pocket* s = ((Pocket**)Pocket.Data(v))[i];
-            list.Add(new string((char*)Pocket.Data(s), 0, (int)s->count));
-        }
+            list.Add(Text(((Pocket**)Pocket.Data(v))[i]));
         list.Sort(d);
         var items = new IntPtr[list.Count];
         for (int i = 0; i < items.Length; i++)

@@ -70,11 +70,6 @@ internal static unsafe partial class Host
             return Ref(Module1._CreateDyalogException((int)ToDouble(items[0], 0), msg, stack, source, inner));
     }
 
-    private static string Text(Pocket* p)
-    {
-        return new string((char*)Pocket.Data(p), 0, (int)p->count);
-    }
-
     internal static Pocket* Cmd_exception(string rest)
     {
         return Ref(Module1._CreateException(Slot(Value(rest))));

@@ -266,6 +266,12 @@ internal static unsafe partial class Host
         return p;
     }
 
+    /// <summary>The text of a character array.</summary>
+    internal static string Text(Pocket* p)
+    {
+        return new string((char*)Pocket.Data(p), 0, (int)p->count);
+    }
+
     /// <summary>A numeric scalar in the smallest type that holds it.</summary>
     internal static Pocket* Number(double d)
     {
@@ -355,7 +361,7 @@ internal static unsafe partial class Host
         sb.Append(string.Join(" ", Pocket.Shape(p))).Append("]");
         byte* data = Pocket.Data(p);
         if (p->eltype == ELTYPES.APLWCHAR16 || p->eltype == ELTYPES.APLFN)
-            return sb.Append(" '").Append(new string((char*)data, 0, (int)p->count)).Append("'").ToString();
+            return sb.Append(" '").Append(Text(p)).Append("'").ToString();
         for (long i = 0; i < p->count; i++)
         {
             sb.Append(' ');
