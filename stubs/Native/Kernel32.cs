@@ -3,6 +3,7 @@
  * files, the last error and message text.
  * A library is a managed assembly: its handle is a handle to the loaded Assembly.
  * The process heap is the runtime's native heap; HEAP_ZERO_MEMORY (8) zeroes the block.
+ * The thread id is the operating system's id of the calling thread (gettid from the C library).
  * The file routines set a per-thread last-error value with Windows error codes (taken from the
  * runtime's exception, e.g. 2 file not found, 3 path not found, 5 access denied, 80 file exists);
  * FormatMessageW gives the system text of those codes.
@@ -91,9 +92,12 @@ internal partial class Module1
 		return 0;
 	}
 
+	[DllImport("libc", EntryPoint = "gettid")]
+	private static extern int gettid();
+
 	internal static partial uint GetCurrentThreadId()
 	{
-		return (uint)System.Threading.Thread.CurrentThread.ManagedThreadId;
+		return (uint)gettid();
 	}
 
 	internal unsafe static partial int CopyFileW(char* p0, char* p1, int p2)
