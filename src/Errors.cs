@@ -47,11 +47,8 @@ internal partial class Module1
 }
 
 /// <summary>An interpreter error raised in .NET, with the interpreter's stack and source.</summary>
-public class DyalogException : Exception
+public class DyalogException : DyalogErrorException
 {
-    /// <summary>The interpreter's error number.</summary>
-    public int en;
-
     private readonly string stack;
 
     public DyalogException(int err, string msg, string stack, string source, Exception inner) : base(msg, inner)

@@ -41,6 +41,7 @@ public unsafe class ErrorTests
     {
         var deep = new Exception("1", new Exception("2", new Exception("3", new DyalogErrorException("4") { en = 7 })));
         Assert.Equal(7, Module1.MapExceptionToError(deep));
+        Assert.Equal(44, Module1.MapExceptionToError(new Exception("1", new DyalogException(44, "VALUE ERROR", "", "f1", null))));
         Assert.Equal(0, Module1.MapExceptionToError(new Exception("1", new Exception("2"))));
         var tie = new TargetInvocationException(new TargetInvocationException(deep));
         Assert.Same(tie.InnerException, Module1.GetInnerException(tie));

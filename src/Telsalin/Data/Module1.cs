@@ -285,6 +285,9 @@ public class DyalogErrorException : Exception {
 		en = 0;
 	}
 
+	public DyalogErrorException(string msg, Exception inner) :
+		base(msg, inner) { }
+
 	public int en;
 }
 
