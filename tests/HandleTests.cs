@@ -19,6 +19,13 @@ public unsafe class HandleTests
     }
 
     [Fact]
+    public void IsTypeOrNamespaceMatchesFullNames()
+    {
+        Assert.Equal(1, Module1._IsTypeOrNamespace("System.Foo,System.Collections"));
+        Assert.Equal(-1, Module1._IsTypeOrNamespace("No.Such,Nowhere.Thing"));
+    }
+
+    [Fact]
     public void NullAndFreedHandles()
     {
         Assert.True(Module1.SaveObject(null) == null);

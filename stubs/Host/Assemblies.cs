@@ -4,7 +4,7 @@
  *   istype ac System.Xml.XmlDocument                     the type of that name, if any
  *   isnamespace ac System.Collections                    1 when it is a namespace
  *   nested type Name                                     a nested type of a type (or: nested null ac Name)
- *   typeorns System.Foo,System.Collections               index of the first type or namespace, or -1
+ *   typeorns System.Foo,System.Collections               index of the first type or namespace (full names), or -1
  */
 internal static unsafe partial class Host
 {
