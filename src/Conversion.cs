@@ -119,7 +119,8 @@ internal partial class Module1
     /// <summary>
     /// The whole array (el -1) or its element el, as type t; a null t takes the value as it
     /// comes: numbers as int or double, characters as char or string, references as their
-    /// objects, arrays as .NET arrays of their shape. A value that does not fit t throws.
+    /// objects, arrays as .NET arrays of their shape. A value that does not fit t goes through an
+    /// implicit operator of t that takes it as it comes, or throws.
     /// </summary>
     internal static unsafe object PockToType(sDyalogInterfaces* sdyalog, Pocket* p, int el, Type t)
     {
@@ -177,6 +178,9 @@ internal partial class Module1
                 throw new InvalidCastException(v + " is not an integer");
             return Convert.ChangeType(v, t);
         }
+        foreach (var mi in GetOpImplicits(t))
+            if (mi.GetParameters()[0].ParameterType.IsInstanceOfType(v))
+                return mi.Invoke(null, new[] { v });
         throw new InvalidCastException("Cannot convert " + v.GetType() + " to " + t);
     }
 

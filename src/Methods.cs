@@ -6,8 +6,9 @@
  * being argument i (a nested vector, or a simple one when all are simple scalars); no array (or
  * an empty vector) is no arguments. Each candidate is scored by what its arguments cost to
  * convert: the type an argument has as it comes costs 0, a widening of an integer 1-4, a base class
- * one per step, an interface 15, other conversions (narrowing, characters to text, typed arrays)
- * 10, object 30. The cheapest wins; on a tie, the one whose parameter types are all more specific.
+ * one per step, an interface 15, other conversions (narrowing, characters to text, typed arrays,
+ * implicit operators) 10, object 30. The cheapest wins; on a tie, the one whose parameter types
+ * are all more specific.
  * A property in a member list stands for its accessors, so reading and setting are told apart by
  * the number of arguments. Arguments passed by reference come back after the result: the result
  * slot then gets a nested vector of the result (when the member returns one) and the final values
@@ -126,7 +127,7 @@ internal partial class Module1
     private static bool MoreSpecific(ParameterInfo[] a, ParameterInfo[] b)
     {
         bool differ = false;
-        for (int i = 0; i < a.Length; i++)
+        for (int i = 0; i < a.Length && i < b.Length; i++)
         {
             Type ta = a[i].ParameterType, tb = b[i].ParameterType;
             if (!tb.IsAssignableFrom(ta))

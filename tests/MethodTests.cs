@@ -16,6 +16,8 @@ public unsafe class MethodTests
         public static string W(long l) { return "long"; }
         public static string W(double d) { return "double"; }
         public static string N(byte b) { return "byte"; }
+        public static string L(object o) { return "object"; }
+        public static string L(string s, object o) { return "string, object"; }
         public static int Twice(ref int a, out string s) { a *= 2; s = "done"; return 1; }
     }
 
@@ -61,6 +63,18 @@ public unsafe class MethodTests
         Assert.Equal("int", Chosen("F", "7"));
         Assert.Equal("string[]", Chosen("F", "'ab' 'cd'"));
         Assert.Equal("object", Chosen("F", "2.5"));
+        Assert.Equal("string, object", Chosen("L", "'ab' 7"));
+    }
+
+    [Fact]
+    public void ImplicitConversionInCallAndOperator()
+    {
+        Host.Start();
+        Host.Run("ac = load mscorlib.dll,System.Numerics.dll");
+        Host.Run("bi = istype ac System.Numerics.BigInteger");
+        Assert.Equal("REF [] #System.Numerics.BigInteger:5", Host.Show(Host.Run("call bi Abs -5")));
+        Host.Run("b = new bi 12");
+        Assert.Equal("REF [] #System.Numerics.BigInteger:36", Host.Show(Host.Run("op op_Multiply b 3")));
     }
 
     [Fact]
