@@ -206,8 +206,9 @@ partial class TelsalinNamespace
 
     /// <summary>
     /// Finishes the type: field initialisers, the constructors (one taking an interpreter, which
-    /// may be null, and a parameterless one passing null), a type initialiser for shared fields,
-    /// Dispose and Finalize.
+    /// may be null, and a parameterless one passing null), a type initialiser that makes the static
+    /// ToDyalog helper as the constructor does with a null interpreter and initialises the shared
+    /// fields, Dispose and Finalize.
     /// </summary>
     public Type CreateType()
     {
@@ -223,7 +224,12 @@ partial class TelsalinNamespace
         IL.Emit(OpCodes.Ldnull);
         IL.Emit(OpCodes.Call, ci);
         IL.Emit(OpCodes.Ret);
+        MethodBuilder si = _TypeBuilder.DefineMethod("$InitializeStatic", MethodAttributes.Static | MethodAttributes.Private, null, new[] { typeof(TelsalinInterpreter) });
+        EmitConstructorBody(IL = si.GetILGenerator(), 0);
+        IL.Emit(OpCodes.Ret);
         IL = _TypeBuilder.DefineTypeInitializer().GetILGenerator();
+        IL.Emit(OpCodes.Ldnull);
+        IL.Emit(OpCodes.Call, si);
         IL.Emit(OpCodes.Call, _InitializeSharedFields);
         IL.Emit(OpCodes.Ret);
         DefineFinalizers();

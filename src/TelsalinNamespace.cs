@@ -364,6 +364,9 @@ if (_ptrs != 0){
 		EmitToTelsalinFieldSetter(IL, 2, interpreter_arg_index);
 	}
 }
+// Index 0 is the interpreter argument of a static method (the type initializer's): only the helper.
+if (interpreter_arg_index == 0)
+	return;
 
 IL.Emit(OpCodes.Ldarg_0);
 // Runs the per-field initialisers only after the ToTelsalin object exists, because each

@@ -17,11 +17,11 @@ public unsafe class RunExportedTests
         Type t = ExportTests.Export("Rx1", "null", 0, "fn NS Add System.Int32(System.Int32 a, System.Int32 b)",
             "fn NS Longer static System.Int32(System.String a, System.String b)", "field NS Size property System.Int32").GetType("Rx1");
         long created = Diagnostics.CreateCount, disposed = Diagnostics.DisposeCount;
+        Assert.Equal(-1, t.GetMethod("Longer").Invoke(null, new object[] { "a", "bc" }));
         var a = (IDisposable)Activator.CreateInstance(t);
         var b = (IDisposable)Activator.CreateInstance(t);
         Assert.Equal(created + 2, Diagnostics.CreateCount);
         Assert.Equal(5, t.GetMethod("Add").Invoke(a, new object[] { 2, 3 }));
-        Assert.Equal(-1, t.GetMethod("Longer").Invoke(null, new object[] { "a", "bc" }));
         PropertyInfo size = t.GetProperty("Size");
         size.SetValue(a, 7);
         Assert.Equal(7, size.GetValue(a));
