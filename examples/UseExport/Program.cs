@@ -4,7 +4,7 @@
 //   dotnet build
 //   TELSALIN_ENGINE=$PWD/../../stubs/Host/bin/Debug/net48/TelsalinHost.exe mono bin/Debug/net48/UseExport.exe
 // The engine is named by TELSALIN_ENGINE or the appSettings key TelsalinEngine; without either,
-// making a Calc fails with the "Could not load" message.
+// the first use of Calc fails: a TypeInitializationException around the "Could not load" message.
 using System;
 using Telsalin;
 
@@ -16,6 +16,7 @@ class Program
     {
         try
         {
+            Console.WriteLine($"before any Calc: Calc.Longer(\"a\", \"bc\") = {Calc.Longer("a", "bc")}");
             Counts();
             using (var a = new Calc())
             using (var b = new Calc())
