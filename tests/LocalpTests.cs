@@ -66,7 +66,11 @@ public unsafe class LocalpTests
         Assert.Empty(a.shape(new[] { 0, 1 }));
         Assert.Equal("2", a.pocktostring(new[] { 0, 1 }));
         Assert.Equal("Invalid access to nested array", Message(() => a.resizevector(2, new[] { 0, 1 })));
+        string before = Host.Show((Pocket*)a.p);
         Assert.Equal("Invalid shape for APL array", Message(() => a.resizearray(new[] { -1 }, new[] { 0 })));
+        Assert.Equal("Invalid shape for APL array", Message(() => a.resizevector(-3, 0)));
+        Assert.Equal("Invalid shape for APL array", Message(() => a.mkarray(ELTYPES.APLLONG, -2, 1)));
+        Assert.Equal(before, Host.Show((Pocket*)a.p));
     }
 
     [Fact]

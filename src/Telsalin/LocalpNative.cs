@@ -170,14 +170,20 @@ namespace Telsalin
     /// <summary>Puts a new array of the type and shape at the path, its elements zero; returns the address of its data.</summary>
     public unsafe IntPtr mkarray(ELTYPES eltype, UInt64[] shape, UInt64[] path)
     {
-      return install(Pocket.Make(eltype, Array.ConvertAll(shape, n => (long)n)), path);
+      return install(Pocket.Make(eltype, extents(shape)), path);
+    }
+
+    /// <summary>The shape's lengths; one that is negative as a long (a negative int length) throws ShapeException.</summary>
+    private static long[] extents(UInt64[] shape)
+    {
+      return Array.ConvertAll(shape, n => (long)n < 0 ? throw new ShapeException() : (long)n);
     }
 
     /// <summary>Gives the array at the path a new shape, keeping its elements in order; new elements are zero (blank).</summary>
     public unsafe void resizearray(UInt64[] shape, UInt64[] path)
     {
       Pocket** pp = slot(path);
-      Pocket* r = Pocket.Make((*pp)->eltype, Array.ConvertAll(shape, n => (long)n));
+      Pocket* r = Pocket.Make((*pp)->eltype, extents(shape));
       long bytes = Math.Min((*pp)->count, r->count) * Pocket.ElementSize(r->eltype);
       Buffer.MemoryCopy(Pocket.Data(*pp), Pocket.Data(r), bytes, bytes);
       for (long i = (*pp)->count; i < r->count && Module1.IsChar(r->eltype); i++)
