@@ -1,6 +1,6 @@
 /*
  * Interpreter arrays that .NET methods receive by reference. A parameter of type Localp gets a
- * Localp over the argument's array, which the method reads and writes in place; one of type
+ * Localp over the argument's slot, whose array it reads, writes in place or replaces; one of type
  * ByRef gets a ByRef holding the argument's value, whose final value comes back to the
  * interpreter after the call's result, as a ref parameter's does.
  */
@@ -26,6 +26,8 @@ internal partial class Module1
         if (t == typeof(Localp))
         {
             value = new Localp(new Telsalin.TelsalinWorkspace(sdyalog)) { p = (IntPtr)p };
+            if (el < 0)
+                ((Localp)value).argslot = args;
             return true;
         }
         value = PockToObject(sdyalog, p);

@@ -22,6 +22,8 @@ public static class LocalpSample
         a.resizevector(5, 2);
     }
 
+    /// <summary>Widens element 0 and lengthens the vector: both put a new array in the argument's slot.</summary>
+    public static void Grow(Localp a) { a.int32topock(100000, 0); a.resizevector(5); }
     public static void Set(ByRef r) { r.Value = "set by .NET"; }
     public static void BadShape(Localp a) { a.mkarray(ELTYPES.APLBOOL, new[] { 2, -1 }); }
     public static int BadPath(Localp a) { return a.pocktoint32(new[] { 0, 9 }); }
@@ -48,6 +50,9 @@ public unsafe class LocalpTests
         Assert.Equal("WCHAR16 [11] '3 2 2.5 abc'", Host.Show(Host.Run("call ls Read lx")));
         Host.Run("call ls Write lx");
         Assert.Equal("PNTR [3] (DOUB [3] -7 2 0.5) (LONG [2 2] 0 0 0 100000) (WCHAR16 [5] 'abc  ')", Host.Show(Host.Value("lx")));
+        Host.Run("lv = 9 8 7");
+        Host.Run("call ls Grow lv");
+        Assert.Equal("LONG [5] 100000 8 7 0 0", Host.Show(Host.Value("lv")));
         Assert.Equal("WCHAR16 [11] 'set by .NET'", Host.Show(Host.Run("call ls Set 5")));
     }
 

@@ -12,20 +12,26 @@ namespace Telsalin
 {
   public partial class Localp
   {
+    /// <summary>The two slots that Regp makes; lp is the first unless argslot gives it another.</summary>
+    private unsafe LOCALP* own;
+
     /// <summary>
     /// Makes the slot this Localp owns, holding no array yet, and after it a slot for a copy of
     /// an element read through get_pp; the finalizer frees both.
     /// </summary>
     private unsafe void Regp()
     {
-      lp = (LOCALP*)Marshal.AllocHGlobal(2 * sizeof(LOCALP));
+      own = lp = (LOCALP*)Marshal.AllocHGlobal(2 * sizeof(LOCALP));
       lp[0].p = lp[1].p = null;
     }
 
     unsafe ~Localp()
     {
-      Module1.FreeLocalp(lp);
+      Module1.FreeLocalp(own);
     }
+
+    /// <summary>Makes this Localp work on the slot given, an argument's own, so that an array it installs stays there.</summary>
+    internal unsafe LOCALP* argslot { set { lp = value; } }
 
     /// <summary>
     /// The slot of the array at the path; for an element of a simple array, a slot holding a
@@ -36,9 +42,9 @@ namespace Telsalin
       Pocket** pp = walk(path, out long el);
       if (el < 0)
         return pp;
-      lp[1].p = Pocket.Make((*pp)->eltype);
-      put(lp[1].p, 0, *pp, el);
-      return &lp[1].p;
+      own[1].p = Pocket.Make((*pp)->eltype);
+      put(own[1].p, 0, *pp, el);
+      return &own[1].p;
     }
 
     /// <summary>The slot of the array at the path, which must not be an element of a simple array.</summary>

@@ -10,6 +10,7 @@
  * being argument i ('a' 1 2.5 or 3 4); none means no arguments. A property is read with no
  * arguments (or its indices) and set with one more, the value last. When the member has ref, out
  * or ByRef parameters the result is a nested vector: the member's result, then their final values.
+ * An argument given by name holds its final array afterwards (a Localp parameter may replace it).
  */
 internal static unsafe partial class Host
 {
@@ -69,6 +70,8 @@ internal static unsafe partial class Host
         call->result = Slot(null);
         Say("chosen " + Module1.GetMethodMatchMethod(call));
         int rc = Module1._InvokeMethodMatch(sd, call);
+        if (names.ContainsKey(args))
+            names[args] = (System.IntPtr)call->args->p;
         if (rc != 0)
             Say("error " + rc);
         else if (call->rtype != null)
