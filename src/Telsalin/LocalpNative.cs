@@ -12,20 +12,26 @@ namespace Telsalin
 {
   public partial class Localp
   {
+    /// <summary>The two slots that Regp makes; lp is the first unless argslot gives it another.</summary>
+    private unsafe LOCALP* own;
+
     /// <summary>
     /// Makes the slot this Localp owns, holding no array yet, and after it a slot for a copy of
     /// an element read through get_pp; the finalizer frees both.
     /// </summary>
     private unsafe void Regp()
     {
-      lp = (LOCALP*)Marshal.AllocHGlobal(2 * sizeof(LOCALP));
+      own = lp = (LOCALP*)Marshal.AllocHGlobal(2 * sizeof(LOCALP));
       lp[0].p = lp[1].p = null;
     }
 
     unsafe ~Localp()
     {
-      Module1.FreeLocalp(lp);
+      Module1.FreeLocalp(own);
     }
+
+    /// <summary>Makes this Localp work on the slot given, an argument's own, so that an array it installs stays there.</summary>
+    internal unsafe LOCALP* argslot { set { lp = value; } }
 
     /// <summary>
     /// The slot of the array at the path; for an element of a simple array, a slot holding a
@@ -36,9 +42,9 @@ namespace Telsalin
       Pocket** pp = walk(path, out long el);
       if (el < 0)
         return pp;
-      lp[1].p = Pocket.Make((*pp)->eltype);
-      put(lp[1].p, 0, *pp, el);
-      return &lp[1].p;
+      own[1].p = Pocket.Make((*pp)->eltype);
+      put(own[1].p, 0, *pp, el);
+      return &own[1].p;
     }
 
     /// <summary>The slot of the array at the path, which must not be an element of a simple array.</summary>
@@ -170,14 +176,20 @@ namespace Telsalin
     /// <summary>Puts a new array of the type and shape at the path, its elements zero; returns the address of its data.</summary>
     public unsafe IntPtr mkarray(ELTYPES eltype, UInt64[] shape, UInt64[] path)
     {
-      return install(Pocket.Make(eltype, Array.ConvertAll(shape, n => (long)n)), path);
+      return install(Pocket.Make(eltype, extents(shape)), path);
+    }
+
+    /// <summary>The shape's lengths; one that is negative as a long (a negative int length) throws ShapeException.</summary>
+    private static long[] extents(UInt64[] shape)
+    {
+      return Array.ConvertAll(shape, n => (long)n < 0 ? throw new ShapeException() : (long)n);
     }
 
     /// <summary>Gives the array at the path a new shape, keeping its elements in order; new elements are zero (blank).</summary>
     public unsafe void resizearray(UInt64[] shape, UInt64[] path)
     {
       Pocket** pp = slot(path);
-      Pocket* r = Pocket.Make((*pp)->eltype, Array.ConvertAll(shape, n => (long)n));
+      Pocket* r = Pocket.Make((*pp)->eltype, extents(shape));
       long bytes = Math.Min((*pp)->count, r->count) * Pocket.ElementSize(r->eltype);
       Buffer.MemoryCopy(Pocket.Data(*pp), Pocket.Data(r), bytes, bytes);
       for (long i = (*pp)->count; i < r->count && Module1.IsChar(r->eltype); i++)
