@@ -299,7 +299,7 @@ public int EmitBaseConstructor(TypeBuilder tb, ILGenerator IL)
 	bconstr =  t.GetConstructor(BindingFlags.Instance|BindingFlags.Public|BindingFlags.NonPublic, null, params0, p);
 	if (bconstr != null){
 		IL.Emit(OpCodes.Ldarg_0);
-		IL.Emit(OpCodes.Callvirt, bconstr);
+		IL.Emit(OpCodes.Call, bconstr);
 	}
 
 	bool retval = bconstr != null;
@@ -323,7 +323,9 @@ if (_ptrs != 0){
 	ConstructorInfo tc;
 	Type [] c = { typeof(IntPtr), typeof(IntPtr), typeof(int), typeof(int) };
 	tc = tToTelsalin.GetConstructor(c);
-    IL.Emit(OpCodes.Ldarg_0);
+	// this is the target of the instance store below only.
+	if (interpreter_arg_index < 0)
+		IL.Emit(OpCodes.Ldarg_0);
 	// The native pointer value of sdyalog is baked into the IL as a 64-bit constant, so the
 	// emitted constructor only works in the process that generated it.
 	IL.Emit(OpCodes.Ldc_I8, (long) sdyalog);
@@ -357,7 +359,7 @@ if (_ptrs != 0){
 		IL.Emit(OpCodes.Call, typeof(Type).GetMethod("GetTypeFromHandle"));
 		IL.Emit(OpCodes.Ldnull);
 		IL.Emit(OpCodes.Ldnull);
-		IL.Emit(OpCodes.Ldarg, interpreter_arg_index);
+		IL.Emit(OpCodes.Ldarg, (short) interpreter_arg_index);
 		IL.Emit(OpCodes.Newobj, tc);
 		// Pass 2 stores the new object and picks the field according to whether the interpreter
 		// argument is null at run time.
@@ -741,7 +743,7 @@ if (BaseMi != null){
 	// The loop runs ArgTypes.Length + 1 times, because argument 0 is this; two parameters give
 	// ldarg 0, 1 and 2.
 	for(i=0; (i <= ArgTypes.Length); i++)
-	IL.Emit(OpCodes.Ldarg,  i);
+	IL.Emit(OpCodes.Ldarg, (short) i);
 
 	IL.Emit(OpCodes.Call, BaseMi);
 	IL.Emit(OpCodes.Ret);
@@ -769,7 +771,7 @@ public void EmitToTelsalinFieldGetter(ILGenerator IL, byte static_member)
 		IL.Emit(OpCodes.Ldarg_0);
 		IL.Emit(OpCodes.Ldfld, _InstanceToTelsalinField);
 		IL.Emit(OpCodes.Ldnull);
-		IL.Emit(OpCodes.Cgt_Un, 0);
+		IL.Emit(OpCodes.Cgt_Un);
 		IL.Emit(OpCodes.Brtrue_S, LabelNonStatic);
 		
 		IL.Emit(OpCodes.Ldarg_0);
@@ -797,9 +799,9 @@ public void EmitToTelsalinFieldSetter(ILGenerator IL, int pass, int interpreter_
 	}else if (pass == 2){
 		Label LabelInstance = IL.DefineLabel();
 		Label LabelExit = IL.DefineLabel();
-		IL.Emit(OpCodes.Ldarg, interpreter_arg_index);
+		IL.Emit(OpCodes.Ldarg, (short) interpreter_arg_index);
 		IL.Emit(OpCodes.Ldnull);
-		IL.Emit(OpCodes.Cgt_Un, 0);
+		IL.Emit(OpCodes.Cgt_Un);
 		IL.Emit(OpCodes.Brtrue_S, LabelInstance);		
 		IL.Emit(OpCodes.Stfld, _StaticToTelsalinField);
 		IL.Emit(OpCodes.Br_S, LabelExit);
