@@ -656,11 +656,11 @@ internal partial class Module1
 		try
 		{
 			string searchNS = new string(cp);
-			string[] arrayNSS = null;
+			string[] arrayNSS = { "" };
 			if (quns != null)
 			{
-				// quns holds namespaces separated by commas. When quns is null, arrayNSS stays
-				// null.
+				// quns holds namespaces separated by commas. When quns is null, searchNS is searched
+				// on its own.
 				char[] @chars = new char[]
 				{
 					','

@@ -23,6 +23,10 @@ public unsafe class CompletionTests
         Assert.Equal(new[] { "Escape" }, Names("sense cAc System.Text.RegularExpressions.Regex.Esc"));
         Assert.Empty(Names("sense cAc System.String.Nope.Le"));
         Assert.Empty(Names("sense cAc Zzz"));
+        // No namespace list: the text is searched on its own
+        LOCALP* lp = Host.Slot(null);
+        fixed (char* cp = "System.Console.Wr")
+            Assert.Equal(2, Module1._SenseSearch(Host.sd, Host.Handle("cAc"), lp, null, cp));
     }
 
     [Fact]
