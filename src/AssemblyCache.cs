@@ -108,13 +108,16 @@ public class AssemblyCache
     }
     /// <summary>
     /// Reads each assembly's exported types directly rather than the caches, and returns the first
-    /// type Module1.HasGenericName accepts, in dictionary order, or null.
+    /// type Module1.HasGenericName accepts, in dictionary order, or null. Dynamic assemblies, which
+    /// cannot list exported types, are skipped.
     /// </summary>
     public Type GetGenericType(String typeName)
     {
         String fullGenericName = typeName + "`";
         foreach (Assembly curAssembly in this.assemblyDict.Keys)
         {
+            if (curAssembly.IsDynamic)
+                continue;
             Type[] exportedTypes = curAssembly.GetExportedTypes();
             int    noOfTypes     = exportedTypes.Length;
             for (int j = 0; j < noOfTypes; j++)
@@ -201,7 +204,7 @@ public class AssemblyCache
                this.assemblyDict.Remove(ass);
         }
         if ((AssemblyBuilder)null != assemblyBuilder)
-           this.assemblyDict.Add(assemblyBuilder, (AssemblyMetaDataCache)null);
+           this.assemblyDict[assemblyBuilder] = (AssemblyMetaDataCache)null;
         GC.KeepAlive(this);
         return;
     }

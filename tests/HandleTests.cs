@@ -1,4 +1,6 @@
 using System;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Runtime.InteropServices;
 using Xunit;
 
@@ -14,6 +16,10 @@ public unsafe class HandleTests
         Assert.Equal("BOOL [] 0", Host.Show(Host.Run("isnamespace ac System.Xml.XmlDocument")));
         Assert.True(Module1._IsType(Host.Handle("ac"), "System.Collections.Generic.List").IsGenericTypeDefinition);
         Assert.True(Host.Run("istype ac No.Such.Type") == null);
+        // A cache holding a dynamic assembly still answers a name it does not know
+        var ab = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("HandleTestsDyn"), AssemblyBuilderAccess.Run);
+        fixed (char* cp = "mscorlib.dll")
+            Assert.Null(Module1._IsType((AssemblyCache)Module1.GetSavedObject(Module1._LoadAssemblies(Host.sd, null, Module1.SaveObject(ab), cp)), "No.Such.Type"));
         Host.Run("t = istype ac System.Environment");
         Assert.Equal("REF [] #System.RuntimeType:System.Environment+SpecialFolder", Host.Show(Host.Run("nested t SpecialFolder")));
     }
