@@ -244,9 +244,9 @@ public unsafe partial class ToDyalog: INamespaceDisposer, IDisposable
             }
             catch(Exception exc)
             {
-                // The library is released on failure only when this object loaded it for itself. A
-                // shared interpreter keeps its library.
-                if (null == Interpreter) { Module1.FreeLibrary( _hDyalog); _hDyalog = null; }
+                // The library and the block are released on failure only when this object loaded
+                // them for itself. A shared interpreter keeps its library.
+                if (null == Interpreter) { Module1.FreeLibrary( _hDyalog); _hDyalog = null; Free_sdyalog(); }
                 throw exc;
             }
             // `idx_class` is set while the workspace loads. The constructor treats a return of 0

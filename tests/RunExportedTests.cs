@@ -71,5 +71,15 @@ public unsafe class RunExportedTests
         Host.Start();
         var td = new ToDyalog((IntPtr)Host.sd, IntPtr.Zero, 9999, 0);
         Assert.Throws<DyalogCreateInstanceException>(() => td.InstanceCreate(new object(), null));
+        // A workspace that cannot be read: the block made for it is released
+        var probe = new BlockProbe();
+        Assert.ThrowsAny<IOException>(() => probe._ToDyalog(typeof(RunExportedTests).Assembly, "Tests", "Nope", 0, null, null));
+        Assert.False(probe.HoldsBlock);
+    }
+
+    private class BlockProbe : ToDyalog
+    {
+        public BlockProbe() : base(IntPtr.Zero, IntPtr.Zero, 0, 0) { }
+        public bool HoldsBlock => sdyalog != null;
     }
 }
