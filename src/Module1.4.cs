@@ -521,7 +521,7 @@ partial class Module1
        char[] workspace8TXT = null;
        try
        {
-           Stream stream = File.Open(file, FileMode.Open, FileAccess.Read);
+           using (Stream stream = File.Open(file, FileMode.Open, FileAccess.Read))
            if (stream != null)
            {
                byte[] data = null;
@@ -549,7 +549,7 @@ partial class Module1
 
                    data = new byte[bytes_to_read];
 
-                   stream.Read(data, 0, bytes_to_read);
+                   bytes_to_read = stream.Read(data, 0, bytes_to_read);
 
                    UTF8Encoding dataUTF8 = new UTF8Encoding();
                    // Counting chars first lets the output array be sized exactly: 7 ASCII bytes
@@ -572,7 +572,7 @@ partial class Module1
                                     : bytes_to_read;
 
                    data = new byte[bytes_to_read];
-                   stream.Read(data, 0, bytes_to_read);
+                   bytes_to_read = stream.Read(data, 0, bytes_to_read);
 
                    // A default UnicodeEncoding decodes little-endian, which matches the FF FE mark
                    // tested above.

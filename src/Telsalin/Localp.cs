@@ -1039,8 +1039,8 @@ namespace Telsalin
       UInt64[] localindex = new_shape(index);
       int val;
       val = pocktoint32(localindex);
-      // Values above 1 throw OverflowException; 1 yields true and 0 yields false.
-      if (val <= 1)
+      // Values other than 0 and 1 throw OverflowException; 1 yields true and 0 yields false.
+      if ((uint) val <= 1)
       {
         bool retval = (val != 0);
         GC.KeepAlive(this);
@@ -1055,7 +1055,7 @@ namespace Telsalin
     public bool pocktobool(UInt64[] index)
     {
       int val = pocktoint32(index);
-      if ((int) val <= 1)
+      if ((uint) val <= 1)
       {
         bool retval = (val != 0);
         GC.KeepAlive(this);
