@@ -1048,8 +1048,8 @@ internal partial class Module1 {
   /// Returns the index of the first comma-separated entry recognised as a type or namespace, or -1.
   /// Type.GetType is tried first, and without an assembly-qualified name it only sees the core
   /// library and the calling assembly. Otherwise each entry followed by "*" is passed to
-  /// Module.FindTypes with a prefix filter on the type's full name, across every module of every
-  /// loaded assembly.
+  /// Module.FindTypes with a filter on the type's full name (the entry itself, or a namespace
+  /// holding the type), across every module of every loaded assembly.
   /// </summary>
   internal static Int32 _IsTypeOrNamespace(String list) {
 #region _IsTypeOrNamespace
@@ -1086,7 +1086,7 @@ internal partial class Module1 {
         // earliest assembly and module with any hit, not necessarily the lowest matching index.
         for (k = 0; k < NamespaceMatches.Length; k++) {
           var nm = NamespaceMatches[k];
-          res = m.FindTypes((ty, c) => ty.FullName.StartsWith(((String)c).TrimEnd('*'), StringComparison.Ordinal), nm);
+          res = m.FindTypes((ty, c) => (ty.FullName + ".").StartsWith(((String)c).TrimEnd('*') + ".", StringComparison.Ordinal), nm);
           if (res.Length != 0) {
             return k;
           }

@@ -29,6 +29,7 @@ public unsafe class HandleTests
     {
         Assert.Equal(1, Module1._IsTypeOrNamespace("System.Foo,System.Collections"));
         Assert.Equal(-1, Module1._IsTypeOrNamespace("No.Such,Nowhere.Thing"));
+        Assert.Equal(-1, Module1._IsTypeOrNamespace("System.Collections.Gen"));
     }
 
     [Fact]
