@@ -1,6 +1,6 @@
 /*
  * Replaces the Bignum routines of the double-conversion library, which no package here serves:
- * the big-number type and the calls that Module1.5.cs makes under short names.
+ * the big-number type and the calls that NumbersCompletionAndFiles.cs makes under short names.
  * A Bignum is a non-negative integer of up to 4096 bits held in place: d holds 32-bit digits,
  * least significant first, and used counts those in use (0 for zero, no leading zero digit).
  * Digits at or above used are not read. Growing past the capacity throws OverflowException.
