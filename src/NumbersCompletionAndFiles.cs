@@ -23,9 +23,9 @@ internal partial class Module1
 
 	internal unsafe static bool BignumLessEqual(Bignum* a, Bignum* b)
 	{
-		// The result depends only on the sign of bix, with zero included; BignumEqual and
+		// The result depends only on the sign of BignumCompare, with zero included; BignumEqual and
 		// BignumLess use the same sign test.
-		return bix(a, b) <= 0;
+		return BignumCompare(a, b) <= 0;
 	}
 
 	internal unsafe static void BignumEnsureCapacity(Bignum* a, int size)
@@ -54,78 +54,79 @@ internal partial class Module1
 	{
 		if (exponent == 0)
 		{
-			bid(a, 1);
+			BignumAssignUInt32(a, 1);
 		}
 		else
 		{
-			bjb(a);
+			BignumZero(a);
 			int shifts = 0;
-			// Factors of two are removed from @base and counted in shifts, and bin applies them
-			// once at the end as shifts * exponent; for @base 10 this leaves 5 with shifts equal
-			// to 1.
-			while ((ushort)(@base & 1) == 0)
+			// Factors of two are removed from @base and counted in shifts, and BignumShiftLeft
+			// applies them once at the end as shifts * exponent; for @base 10 this leaves 5 with
+			// shifts equal to 1.
+			while ((@base & 1) == 0)
 			{
 				@base = (ushort)(@base >> 1);
 				shifts++;
 			}
 			int bitSize = 0;
-			for (int num = @base; num != 0; num >>= 1)
+			for (int rest = @base; rest != 0; rest >>= 1)
 			{
 				bitSize++;
 			}
 			int mask = 1;
 			// mask ends at the first power of two above exponent, and shifting it right by two
-			// skips the top bit, which the starting value num4 = @base already covers. With
+			// skips the top bit, which the starting value power = @base already covers. With
 			// exponent 5 (binary 101), mask goes 1, 2, 4, 8 and then drops to 2.
 			while (exponent >= mask)
 			{
 				mask <<= 1;
 			}
 			mask >>= 2;
-			ulong num3 = @base;
-			ulong num4 = num3;
-			bool flag = false;
-			// This phase runs only while num4 fits in 32 bits, so squaring it cannot overflow 64
+			ulong baseValue = @base;
+			ulong power = baseValue;
+			bool multiplyDeferred = false;
+			// This phase runs only while power fits in 32 bits, so squaring it cannot overflow 64
 			// bits.
-			while (mask != 0 && num4 <= 0xFFFFFFFFuL)
+			while (mask != 0 && power <= 0xFFFFFFFFuL)
 			{
-				num4 *= num4;
+				power *= power;
 				if ((mask & exponent) != 0)
 				{
-					// The test passes when num4 is below 2^(64 - bitSize); because @base is below
+					// The test passes when power is below 2^(64 - bitSize); because @base is below
 					// 2^bitSize, the product then fits in 64 bits. Otherwise the multiply is
-					// skipped and flag records it. Trace for 5^5: 5 squared gives 25 (bit 2
-					// clear), 25 squared gives 625, bit 1 is set, so the result is 3125.
-					if ((~((1L << 64 - bitSize) - 1L) & (long)num4) == 0L)
+					// skipped and multiplyDeferred records it. Trace for 5^5: 5 squared gives 25
+					// (bit 2 clear), 25 squared gives 625, bit 1 is set, so the result is 3125.
+					if ((~((1L << 64 - bitSize) - 1L) & (long)power) == 0L)
 					{
-						num4 *= num3;
+						power *= baseValue;
 					}
 					else
 					{
-						flag = true;
+						multiplyDeferred = true;
 					}
 				}
 				mask >>= 1;
 			}
-			bie(a, num4);
-			// When flag is set, the multiply that was skipped above is applied here through bio,
-			// before the remaining bits of the exponent are processed.
-			if (flag)
+			BignumAssignUInt64(a, power);
+			// When multiplyDeferred is set, the multiply that was skipped above is applied here
+			// through BignumMultiplyByUInt32, before the remaining bits of the exponent are
+			// processed.
+			if (multiplyDeferred)
 			{
-				bio(a, @base);
+				BignumMultiplyByUInt32(a, @base);
 			}
-			// Any bits of the exponent still left in mask are handled on the Bignum, with bir once
-			// per bit and bio when the bit is set.
+			// Any bits of the exponent still left in mask are handled on the Bignum, with
+			// BignumSquare once per bit and BignumMultiplyByUInt32 when the bit is set.
 			while (mask != 0)
 			{
-				bir(a);
+				BignumSquare(a);
 				if ((mask & exponent) != 0)
 				{
-					bio(a, @base);
+					BignumMultiplyByUInt32(a, @base);
 				}
 				mask >>= 1;
 			}
-			bin(a, shifts * exponent);
+			BignumShiftLeft(a, shifts * exponent);
 		}
 	}
 
@@ -156,17 +157,17 @@ internal partial class Module1
 	{
 		// Counts hex digits by shifting four bits at a time, so 0x1A3 gives 3 and zero gives 0
 		// digits rather than 1.
-		int num = 0;
+		int digits = 0;
 		if (number != 0u)
 		{
 			do
 			{
 				number >>= 4;
-				num++;
+				digits++;
 			}
 			while (number != 0u);
 		}
-		return num;
+		return digits;
 	}
 
 	internal static int Min(int a, int b)
@@ -183,31 +184,31 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static uint* UIntVectorAt(le* a, int index)
+	internal unsafe static uint* UIntVectorAt(UIntVector* a, int index)
 	{
 		// The first eight bytes of a hold a base address, and index is scaled by four bytes per
 		// uint; ByteVectorAt and CharVectorAt apply the same pattern with a one-byte step.
 		return (uint*)(*(long*)a + index * 4L);
 	}
 
-	internal unsafe static byte* ByteVectorAt(ld* a, int index)
+	internal unsafe static byte* ByteVectorAt(ByteVector* a, int index)
 	{
 		return (byte*)(*(long*)a + index);
 	}
 
 	internal unsafe static void BignumTimes10(Bignum* a)
 	{
-		bio(a, 10u);
+		BignumMultiplyByUInt32(a, 10u);
 	}
 
 	internal unsafe static bool BignumEqual(Bignum* a, Bignum* b)
 	{
-		return bix(a, b) == 0;
+		return BignumCompare(a, b) == 0;
 	}
 
 	internal unsafe static bool BignumLess(Bignum* a, Bignum* b)
 	{
-		return bix(a, b) < 0;
+		return BignumCompare(a, b) < 0;
 	}
 
 	internal unsafe static ulong DoubleAsUInt64(Double* a)
@@ -220,25 +221,25 @@ internal partial class Module1
 		// The mask selects the IEEE 754 exponent field. A zero field marks a denormal, which takes
 		// the fixed exponent -1074. Otherwise the bias 1023 and the 52 fraction bits are
 		// subtracted, so 1.0 (field 1023) gives -52.
-		ulong num = (ulong)(*(long*)a);
-		if ((num & 9218868437227405312uL) == 0L)
+		ulong bits = (ulong)(*(long*)a);
+		if ((bits & 9218868437227405312uL) == 0L)
 		{
 			return -1074;
 		}
-		return ((int)(num >> 52) & 2047) - 1075;
+		return ((int)(bits >> 52) & 2047) - 1075;
 	}
 
 	internal unsafe static ulong DoubleSignificand(Double* a)
 	{
-		ulong num = (ulong)(*(long*)a);
-		ulong num2 = num & 4503599627370495uL;
+		ulong bits = (ulong)(*(long*)a);
+		ulong fraction = bits & 4503599627370495uL;
 		// Normal values get the implicit leading bit 2^52 added to the fraction, so 1.0 gives
 		// 2^52, and 2^52 × 2^-52 = 1.
-		if ((num & 9218868437227405312uL) != 0L)
+		if ((bits & 9218868437227405312uL) != 0L)
 		{
-			return checked(num2 + 4503599627370496L);
+			return checked(fraction + 4503599627370496L);
 		}
-		return num2;
+		return fraction;
 	}
 
 	internal unsafe static bool DoubleIsDenormal(Double* a)
@@ -260,25 +261,25 @@ internal partial class Module1
 
 	internal unsafe static int SingleExponent(Single* a)
 	{
-		uint num = (uint)(*(int*)a);
+		uint bits = (uint)(*(int*)a);
 		// Single-precision version of the same layout: denormals get -149, and normals subtract
 		// 127 + 23 = 150 from the 8-bit exponent field.
-		if ((num & 2139095040u) == 0u)
+		if ((bits & 2139095040u) == 0u)
 		{
 			return -149;
 		}
-		return (int)unchecked(num >> 23 & 255u) - 150;
+		return (int)unchecked(bits >> 23 & 255u) - 150;
 	}
 
 	internal unsafe static uint SingleSignificand(Single* a)
 	{
-		uint num = (uint)(*(int*)a);
-		uint num2 = num & 8388607u;
-		if ((num & 2139095040u) != 0u)
+		uint bits = (uint)(*(int*)a);
+		uint fraction = bits & 8388607u;
+		if ((bits & 2139095040u) != 0u)
 		{
-			return checked(num2 + 8388608u);
+			return checked(fraction + 8388608u);
 		}
-		return num2;
+		return fraction;
 	}
 
 	internal unsafe static bool SingleIsDenormal(Single* a)
@@ -315,62 +316,63 @@ internal partial class Module1
 		// (exponent + 52) × log10(2) estimates the decimal magnitude. Subtracting 1e-10 stops
 		// Math.Ceiling from rounding an exact integer upward, so any error is on the low side. For
 		// 1.0 the exponent is -52, which gives ceil(-1e-10) = 0.
-		return (int)Math.Ceiling(checked((double)(exponent + 52) * 0.30102999566398114 - 1e-10));
+		return (int)Math.Ceiling(checked((exponent + 52) * 0.30102999566398114 - 1e-10));
 	}
 
 	internal unsafe static void InitialScaledStartValuesPositiveExponent(ulong significand, int exponent, int estimated_power, bool need_boundary_deltas, Bignum* numerator, Bignum* denominator, Bignum* delta_minus, Bignum* delta_plus)
 	{
-		bie(numerator, significand);
-		bin(numerator, exponent);
+		BignumAssignUInt64(numerator, significand);
+		BignumShiftLeft(numerator, exponent);
 		// The numerator starts from the significand and exponent, and the denominator starts from
 		// 10^estimated_power.
 		BignumAssignPower(denominator, 10, estimated_power);
 		if (need_boundary_deltas)
 		{
-			// With boundary deltas, the numerator and the denominator get the same bin step, so
-			// any common factor it adds cancels out in their ratio.
-			bin(denominator, 1);
-			bin(numerator, 1);
-			bid(delta_plus, 1);
-			bin(delta_plus, exponent);
-			bid(delta_minus, 1);
-			bin(delta_minus, exponent);
+			// With boundary deltas, the numerator and the denominator get the same BignumShiftLeft
+			// step, so any common factor it adds cancels out in their ratio.
+			BignumShiftLeft(denominator, 1);
+			BignumShiftLeft(numerator, 1);
+			BignumAssignUInt32(delta_plus, 1);
+			BignumShiftLeft(delta_plus, exponent);
+			BignumAssignUInt32(delta_minus, 1);
+			BignumShiftLeft(delta_minus, exponent);
 		}
 	}
 
 	internal unsafe static void InitialScaledStartValuesNegativeExponentPositivePower(ulong significand, int exponent, int estimated_power, bool need_boundary_deltas, Bignum* numerator, Bignum* denominator, Bignum* delta_minus, Bignum* delta_plus)
 	{
-		bie(numerator, significand);
+		BignumAssignUInt64(numerator, significand);
 		BignumAssignPower(denominator, 10, estimated_power);
 		// A negative binary exponent is moved to the denominator as -exponent, which keeps the
 		// numerator an integer.
-		bin(denominator, checked(-exponent));
+		BignumShiftLeft(denominator, checked(-exponent));
 		if (need_boundary_deltas)
 		{
-			bin(denominator, 1);
-			bin(numerator, 1);
-			bid(delta_plus, 1);
-			bid(delta_minus, 1);
+			BignumShiftLeft(denominator, 1);
+			BignumShiftLeft(numerator, 1);
+			BignumAssignUInt32(delta_plus, 1);
+			BignumAssignUInt32(delta_minus, 1);
 		}
 	}
 
 	internal unsafe static void InitialScaledStartValuesNegativeExponentNegativePower(ulong significand, int exponent, int estimated_power, bool need_boundary_deltas, Bignum* numerator, Bignum* denominator, Bignum* delta_minus, Bignum* delta_plus)
 	{
 		// A negative estimated power moves the power of ten to the numerator. The deltas copy it
-		// through bif before bip folds in the significand, so this order of steps matters.
+		// through BignumAssignBignum before BignumMultiplyByUInt64 folds in the significand, so
+		// this order of steps matters.
 		BignumAssignPower(numerator, 10, -estimated_power);
 		if (need_boundary_deltas)
 		{
-			bif(delta_plus, numerator);
-			bif(delta_minus, numerator);
+			BignumAssignBignum(delta_plus, numerator);
+			BignumAssignBignum(delta_minus, numerator);
 		}
-		bip(numerator, significand);
-		bid(denominator, 1);
-		bin(denominator, checked(-exponent));
+		BignumMultiplyByUInt64(numerator, significand);
+		BignumAssignUInt32(denominator, 1);
+		BignumShiftLeft(denominator, checked(-exponent));
 		if (need_boundary_deltas)
 		{
-			bin(numerator, 1);
-			bin(denominator, 1);
+			BignumShiftLeft(numerator, 1);
+			BignumShiftLeft(denominator, 1);
 		}
 	}
 
@@ -383,77 +385,70 @@ internal partial class Module1
 		else if (estimated_power >= 0)
 		{
 			// Repeats the steps of InitialScaledStartValuesNegativeExponentPositivePower inline.
-			bie(numerator, significand);
+			BignumAssignUInt64(numerator, significand);
 			BignumAssignPower(denominator, 10, estimated_power);
-			bin(denominator, checked(-exponent));
+			BignumShiftLeft(denominator, checked(-exponent));
 			if (need_boundary_deltas)
 			{
-				bin(denominator, 1);
-				bin(numerator, 1);
-				bid(delta_plus, 1);
-				bid(delta_minus, 1);
+				BignumShiftLeft(denominator, 1);
+				BignumShiftLeft(numerator, 1);
+				BignumAssignUInt32(delta_plus, 1);
+				BignumAssignUInt32(delta_minus, 1);
 			}
 		}
 		else
 		{
 			InitialScaledStartValuesNegativeExponentNegativePower(significand, exponent, estimated_power, need_boundary_deltas, numerator, denominator, delta_minus, delta_plus);
 		}
-		// For a power of two, delta_plus gets the extra bin step that delta_minus does not. This
-		// makes the two deltas differ, to match the uneven gaps on either side of the value.
+		// For a power of two, delta_plus gets the extra BignumShiftLeft step that delta_minus does
+		// not. This makes the two deltas differ, to match the uneven gaps on either side of the
+		// value.
 		if (need_boundary_deltas && lower_boundary_is_closer)
 		{
-			bin(denominator, 1);
-			bin(numerator, 1);
-			bin(delta_plus, 1);
+			BignumShiftLeft(denominator, 1);
+			BignumShiftLeft(numerator, 1);
+			BignumShiftLeft(delta_plus, 1);
 		}
 	}
 
 	internal unsafe static void FixupMultiply10(int estimated_power, bool is_even, int* decimal_point, Bignum* numerator, Bignum* denominator, Bignum* delta_minus, Bignum* delta_plus)
 	{
-		bool flag;
+		bool estimateTooLow;
 		// Even significands use a non-strict test, so a numerator plus delta_plus that equals the
 		// denominator still counts; odd significands need a strictly greater value.
 		if (is_even)
 		{
-			int num;
-			if (biy(numerator, delta_plus, denominator) < 0)
-			{
-				num = 0;
-			}
-			else
-			{
-				num = 1;
-			}
-			flag = num != 0;
+			estimateTooLow = BignumPlusCompare(numerator, delta_plus, denominator) >= 0;
 		}
 		else
 		{
-			flag = (biy(numerator, delta_plus, denominator) > 0);
+			estimateTooLow = (BignumPlusCompare(numerator, delta_plus, denominator) > 0);
 		}
 		// When the test passes, the estimate was one too low and the decimal point moves up. For
 		// 1.0 with estimated_power 0, the ratio is 1, so decimal_point becomes 1.
-		if (flag)
+		if (estimateTooLow)
 		{
-			*(int*)decimal_point = checked(estimated_power + 1);
+			*decimal_point = checked(estimated_power + 1);
 			return;
 		}
-		*(int*)decimal_point = estimated_power;
+		*decimal_point = estimated_power;
 		// Otherwise the estimate stands, and the numerator and both deltas are scaled by the same
-		// bio(..., 10u) step that BignumTimes10 wraps, so that digit generation can continue.
-		bio(numerator, 10u);
+		// BignumMultiplyByUInt32(..., 10u) step that BignumTimes10 wraps, so that digit generation
+		// can continue.
+		BignumMultiplyByUInt32(numerator, 10u);
 		// When the deltas compare equal, delta_minus is scaled once and copied into delta_plus
-		// with bif, so the two stay equal after only one scaling.
-		if (bix(delta_minus, delta_plus) == 0)
+		// with BignumAssignBignum, so the two stay equal after only one scaling.
+		if (BignumCompare(delta_minus, delta_plus) == 0)
 		{
-			bio(delta_minus, 10u);
-			bif(delta_plus, delta_minus);
+			BignumMultiplyByUInt32(delta_minus, 10u);
+			BignumAssignBignum(delta_plus, delta_minus);
 			return;
 		}
-		bio(delta_minus, 10u);
-		bio(delta_plus, 10u);
+		BignumMultiplyByUInt32(delta_minus, 10u);
+		BignumMultiplyByUInt32(delta_plus, 10u);
 	}
 
-	internal unsafe static byte* CharVectorAt(lf* a, int index)
+	internal unsafe static byte* CharVectorAt(CharVector* a, int index)
 	{
 		return (byte*)(*(long*)a + index);
 	}
@@ -465,22 +460,22 @@ internal partial class Module1
 
 	internal unsafe static bool DoubleIsNan(Double* a)
 	{
-		ulong num = (ulong)(*(long*)a);
+		ulong bits = (ulong)(*(long*)a);
 		// NaN needs every exponent bit set and a non-zero fraction; DoubleIsSpecial checks only
 		// the exponent bits, so it accepts both infinities and NaNs.
-		return (num & 4503599627370495uL) != 0L & (num & 9218868437227405312uL) == 9218868437227405312uL;
+		return (bits & 4503599627370495uL) != 0L & (bits & 9218868437227405312uL) == 9218868437227405312uL;
 	}
 
 	internal unsafe static bool DoubleIsInfinite(Double* a)
 	{
 		// Clearing the sign bit first lets positive and negative infinity both match.
-		return (ulong)(*(long*)a & 9223372036854775807L) == 9218868437227405312uL;
+		return (ulong)(*(long*)a & long.MaxValue) == 9218868437227405312uL;
 	}
 
 	internal unsafe static int DoubleSign(Double* a)
 	{
 		int result = 1;
-		if ((*(long*)a & -9223372036854775808L) != 0L)
+		if ((*(long*)a & long.MinValue) != 0L)
 		{
 			result = -result;
 		}
@@ -633,14 +628,14 @@ internal partial class Module1
 			// Each namespace is tried as a prefix. An empty namespace, or one the cache does not
 			// hold, adds nothing to the prefix, so sName is searched on its own for that entry.
 			// Matches from every namespace build up in one list.
-			foreach (string text in namespaces)
+			foreach (string ns in namespaces)
 			{
-				string text2 = "";
-				if (!string.IsNullOrEmpty(text) && ac.ContainsNamespace(text))
+				string prefix = "";
+				if (!string.IsNullOrEmpty(ns) && ac.ContainsNamespace(ns))
 				{
-					text2 = text2 + text + ".";
+					prefix = prefix + ns + ".";
 				}
-				ac.SearchPartialMatch(text2 + sName, list);
+				ac.SearchPartialMatch(prefix + sName, list);
 			}
 			*(long*)lp = ObjectListToPock<string>(sdyalog, list);
 			return list.Count;
@@ -661,11 +656,11 @@ internal partial class Module1
 			{
 				// quns holds namespaces separated by commas. When quns is null, searchNS is searched
 				// on its own.
-				char[] @chars = new char[]
+				char[] separators = new char[]
 				{
 					','
 				};
-				arrayNSS = new string(quns).Split(@chars);
+				arrayNSS = new string(quns).Split(separators);
 			}
 			if (ac != null)
 			{
@@ -758,7 +753,7 @@ internal partial class Module1
 
 	internal unsafe static void DeleteShadowCopies(string path, string name)
 	{
-		int num = 0;
+		int i = 0;
 		// Matches names that contain _ad_ and end with name in the given folder only. Each path is
 		// copied to unmanaged memory for DeleteFileW and freed afterwards, and the delete result
 		// is not checked.
@@ -767,12 +762,12 @@ internal partial class Module1
 		{
 			do
 			{
-				char* ptr = StringToHGlobal(files[num]);
+				char* ptr = StringToHGlobal(files[i]);
 				DeleteFileW(ptr);
 				FreeHGlobal(ptr);
-				num++;
+				i++;
 			}
-			while (num < files.Length);
+			while (i < files.Length);
 		}
 	}
 
@@ -783,8 +778,8 @@ internal partial class Module1
 
 	internal static string Q(string msg)
 	{
-		string text = "\"";
-		return text + msg + text;
+		string quote = "\"";
+		return quote + msg + quote;
 	}
 
 	internal static string NormalizeDir(string dir)
@@ -807,19 +802,19 @@ internal partial class Module1
 
 	internal static string AssemblyDir(Assembly ass)
 	{
-		string text = new Uri(ass.CodeBase).LocalPath;
-		if (text != null)
+		string dir = new Uri(ass.CodeBase).LocalPath;
+		if (dir != null)
 		{
-			if (0 == text.Length)
+			if (0 == dir.Length)
 			{
-				text = null;
+				dir = null;
 			}
 			else
 			{
-				text = Path.GetDirectoryName(text);
+				dir = Path.GetDirectoryName(dir);
 			}
 		}
-		return text;
+		return dir;
 	}
 
 	internal static string BridgeDir()
@@ -832,19 +827,19 @@ internal partial class Module1
 		// The whole file is read into memory and the stream is closed before the bytes go to
 		// LoadDataWorkspace.
 		FileStream fileStream = File.OpenRead(d_path);
-		byte[] array = new byte[(int)fileStream.Length];
-		fileStream.Read(array, 0, (int)fileStream.Length);
+		byte[] image = new byte[(int)fileStream.Length];
+		fileStream.Read(image, 0, (int)fileStream.Length);
 		fileStream.Close();
-		LoadDataWorkspace(sdyalog, array, name);
+		LoadDataWorkspace(sdyalog, image, name);
 	}
 
 	internal unsafe static sDyalogInterfaces* LoadDataLibrary(string ws, string data)
 	{
-		string dLLPath = null;
+		string err = null;
 		sDyalogInterfaces* result = null;
 		// ws is the library that gets loaded, and it is also the file that LoadWorkspace reads.
 		// The result is null when no library handle comes back.
-		HINSTANCE__* ptr = LoadCachedLibrary(ISOLATION.ISOLATION_DYADIC_MAPPER, 0, null, ws, null, ref dLLPath);
+		HINSTANCE__* ptr = LoadCachedLibrary(ISOLATION.ISOLATION_DYADIC_MAPPER, 0, null, ws, null, ref err);
 		if (ptr != null)
 		{
 			result = (sDyalogInterfaces*)AllocAndInitSDyalogForDLL(ptr);
@@ -859,22 +854,22 @@ internal partial class Module1
 		// calls SetItem(col, name, object), with both methods looked up on btype, which may be
 		// non-public or inherited.
 		PropertyBuilder propertyBuilder = _TypeBuilder.DefineProperty(name, PropertyAttributes.None, type, null);
-		MethodInfo method = typeof(Type).GetMethod("GetTypeFromHandle");
-		MethodBuilder methodBuilder = _TypeBuilder.DefineMethod("get_" + name, MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.Family | MethodAttributes.FamANDAssem, type, null);
-		ILGenerator getterIl = methodBuilder.GetILGenerator();
-		Type[] array = new Type[3];
-		array[0] = typeof(int);
-		array[1] = typeof(string);
-		array[2] = typeof(Type);
-		MethodInfo method2 = btype.GetMethod("GetItem", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy, null, array, null);
+		MethodInfo getTypeFromHandle = typeof(Type).GetMethod("GetTypeFromHandle");
+		MethodBuilder getter = _TypeBuilder.DefineMethod("get_" + name, MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.Public, type, null);
+		ILGenerator getterIl = getter.GetILGenerator();
+		Type[] getItemParams = new Type[3];
+		getItemParams[0] = typeof(int);
+		getItemParams[1] = typeof(string);
+		getItemParams[2] = typeof(Type);
+		MethodInfo getItem = btype.GetMethod("GetItem", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy, null, getItemParams, null);
 		getterIl.Emit(OpCodes.Ldarg_0);
 		getterIl.Emit(OpCodes.Ldc_I4, col);
 		getterIl.Emit(OpCodes.Ldstr, name);
 		// Ldtoken followed by GetTypeFromHandle pushes the Type object for type as the third
 		// argument to GetItem.
 		getterIl.Emit(OpCodes.Ldtoken, type);
-		getterIl.Emit(OpCodes.Call, method);
-		getterIl.Emit(OpCodes.Call, method2);
+		getterIl.Emit(OpCodes.Call, getTypeFromHandle);
+		getterIl.Emit(OpCodes.Call, getItem);
 		// GetItem returns an object, so value types are unboxed and copied out with Ldobj;
 		// reference types are returned as they are.
 		if (type.IsValueType)
@@ -883,16 +878,16 @@ internal partial class Module1
 			getterIl.Emit(OpCodes.Ldobj, type);
 		}
 		getterIl.Emit(OpCodes.Ret);
-		propertyBuilder.SetGetMethod(methodBuilder);
-		Type[] array2 = new Type[1];
-		array2[0] = type;
-		MethodBuilder methodBuilder2 = _TypeBuilder.DefineMethod("set_" + name, MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.Family | MethodAttributes.FamANDAssem, typeof(void), array2);
-		ILGenerator setterIl = methodBuilder2.GetILGenerator();
-		Type[] array3 = new Type[3];
-		array3[0] = typeof(int);
-		array3[1] = typeof(string);
-		array3[2] = typeof(object);
-		MethodInfo method3 = btype.GetMethod("SetItem", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy, null, array3, null);
+		propertyBuilder.SetGetMethod(getter);
+		Type[] setterParams = new Type[1];
+		setterParams[0] = type;
+		MethodBuilder setter = _TypeBuilder.DefineMethod("set_" + name, MethodAttributes.HideBySig | MethodAttributes.SpecialName | MethodAttributes.Public, typeof(void), setterParams);
+		ILGenerator setterIl = setter.GetILGenerator();
+		Type[] setItemParams = new Type[3];
+		setItemParams[0] = typeof(int);
+		setItemParams[1] = typeof(string);
+		setItemParams[2] = typeof(object);
+		MethodInfo setItem = btype.GetMethod("SetItem", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy, null, setItemParams, null);
 		setterIl.Emit(OpCodes.Ldarg_0);
 		setterIl.Emit(OpCodes.Ldc_I4, col);
 		setterIl.Emit(OpCodes.Ldstr, name);
@@ -902,9 +897,9 @@ internal partial class Module1
 		{
 			setterIl.Emit(OpCodes.Box, type);
 		}
-		setterIl.Emit(OpCodes.Call, method3);
+		setterIl.Emit(OpCodes.Call, setItem);
 		setterIl.Emit(OpCodes.Ret);
-		propertyBuilder.SetSetMethod(methodBuilder2);
+		propertyBuilder.SetSetMethod(setter);
 	}
 
 	internal static Type FindTypeWithProperties(Type[] types, string[] prop_names, Type[] prop_types)
@@ -913,29 +908,29 @@ internal partial class Module1
 		// match prop_names in number and in type, in any order. For names {A, B} with types {int,
 		// string}, a type with B:string and A:int matches. The result is null when no type
 		// matches.
-		for (int num = 0; num < types.Length; num++)
+		for (int i = 0; i < types.Length; i++)
 		{
-			Type type = types[num];
+			Type type = types[i];
 			PropertyInfo[] properties = type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly);
 			if (properties.Length == prop_names.Length)
 			{
 				IList<string> list = prop_names;
-				int num2 = 0;
-				while (num2 < prop_names.Length)
+				int matched = 0;
+				while (matched < prop_names.Length)
 				{
-					int num3 = list.IndexOf(properties[num2].Name);
-					if (-1 == num3)
+					int index = list.IndexOf(properties[matched].Name);
+					if (-1 == index)
 					{
 						break;
 					}
-					Type type2 = prop_types[num3];
-					if (!properties[num2].PropertyType.Equals(type2))
+					Type propType = prop_types[index];
+					if (!properties[matched].PropertyType.Equals(propType))
 					{
 						break;
 					}
-					num2++;
+					matched++;
 				}
-				if (num2 >= prop_names.Length)
+				if (matched >= prop_names.Length)
 				{
 					return type;
 				}

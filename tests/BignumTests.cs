@@ -65,19 +65,19 @@ public unsafe class BignumTests
         Bignum num, den, minus, plus;
         int point;
         // 9.5 with its upper boundary at exactly 10: an even significand counts as reaching it
-        Module1.bid(&num, 95); Module1.bid(&den, 100); Module1.bid(&minus, 4); Module1.bid(&plus, 5);
+        Module1.BignumAssignUInt32(&num, 95); Module1.BignumAssignUInt32(&den, 100); Module1.BignumAssignUInt32(&minus, 4); Module1.BignumAssignUInt32(&plus, 5);
         Module1.FixupMultiply10(0, true, &point, &num, &den, &minus, &plus);
         Assert.Equal(1, point);
         Assert.Equal(95, (int)V(&num));
         Module1.FixupMultiply10(0, false, &point, &num, &den, &minus, &plus);
         Assert.Equal(0, point);
         Assert.Equal(new BigInteger[] { 950, 40, 50 }, new[] { V(&num), V(&minus), V(&plus) });
-        Module1.bie(&num, ulong.MaxValue); Module1.bif(&plus, &num); Module1.bip(&plus, ulong.MaxValue);
-        Module1.bir(&num);
-        Assert.Equal(0, Module1.bix(&num, &plus));
-        Assert.Equal(1, Module1.biy(&num, &num, &plus));
-        Module1.bie(&den, uint.MaxValue); Module1.bid(&minus, 1); Module1.bie(&plus, 1UL << 32);
-        Assert.Equal((0, -1), (Module1.biy(&den, &minus, &plus), Module1.biy(&den, &den, &num)));
+        Module1.BignumAssignUInt64(&num, ulong.MaxValue); Module1.BignumAssignBignum(&plus, &num); Module1.BignumMultiplyByUInt64(&plus, ulong.MaxValue);
+        Module1.BignumSquare(&num);
+        Assert.Equal(0, Module1.BignumCompare(&num, &plus));
+        Assert.Equal(1, Module1.BignumPlusCompare(&num, &num, &plus));
+        Module1.BignumAssignUInt64(&den, uint.MaxValue); Module1.BignumAssignUInt32(&minus, 1); Module1.BignumAssignUInt64(&plus, 1UL << 32);
+        Assert.Equal((0, -1), (Module1.BignumPlusCompare(&den, &minus, &plus), Module1.BignumPlusCompare(&den, &den, &num)));
     }
 
     [Fact]

@@ -1,6 +1,6 @@
 /*
  * Replaces the Bignum routines of the double-conversion library, which no package here serves:
- * the big-number type and the calls that NumbersCompletionAndFiles.cs makes under short names.
+ * the big-number type and the calls that NumbersCompletionAndFiles.cs makes.
  * A Bignum is a non-negative integer of up to 4096 bits held in place: d holds 32-bit digits,
  * least significant first, and used counts those in use (0 for zero, no leading zero digit).
  * Digits at or above used are not read. Growing past the capacity throws OverflowException.
@@ -19,9 +19,9 @@ namespace double_conversion
     public struct DiyFp { public ulong f; public int e; }
     public struct Double { public long bits; }
     public struct Single { public int bits; }
-    public unsafe struct le { public uint* start; public int length; }
-    public unsafe struct ld { public byte* start; public int length; }
-    public unsafe struct lf { public byte* start; public int length; }
+    public unsafe struct UIntVector { public uint* start; public int length; }
+    public unsafe struct ByteVector { public byte* start; public int length; }
+    public unsafe struct CharVector { public byte* start; public int length; }
     public enum BignumDtoaMode { SHORTEST, SHORTEST_SINGLE, FIXED, PRECISION }
     public class DoubleToStringConverter
     {
@@ -32,7 +32,7 @@ namespace double_conversion
 internal partial class Module1
 {
     /// <summary>Sign of a - b.</summary>
-    internal unsafe static int bix(Bignum* a, Bignum* b)
+    internal unsafe static int BignumCompare(Bignum* a, Bignum* b)
     {
         if (a->used != b->used)
             return a->used < b->used ? -1 : 1;
@@ -43,41 +43,41 @@ internal partial class Module1
     }
 
     /// <summary>Sign of a + b - c.</summary>
-    internal unsafe static int biy(Bignum* a, Bignum* b, Bignum* c)
+    internal unsafe static int BignumPlusCompare(Bignum* a, Bignum* b, Bignum* c)
     {
         Bignum sum;
-        bif(&sum, a);
+        BignumAssignBignum(&sum, a);
         BignumAdd(&sum, b);
-        return bix(&sum, c);
+        return BignumCompare(&sum, c);
     }
 
-    internal unsafe static void bid(Bignum* a, uint value)
+    internal unsafe static void BignumAssignUInt32(Bignum* a, uint value)
     {
         a->d[0] = value;
         a->used = value != 0 ? 1 : 0;
     }
 
-    internal unsafe static void bie(Bignum* a, ulong value)
+    internal unsafe static void BignumAssignUInt64(Bignum* a, ulong value)
     {
         a->d[0] = (uint)value;
         a->d[1] = (uint)(value >> 32);
         a->used = value >> 32 != 0 ? 2 : value != 0 ? 1 : 0;
     }
 
-    internal unsafe static void bif(Bignum* a, Bignum* other)
+    internal unsafe static void BignumAssignBignum(Bignum* a, Bignum* other)
     {
         for (int i = 0; i < other->used; i++)
             a->d[i] = other->d[i];
         a->used = other->used;
     }
 
-    internal unsafe static void bjb(Bignum* a)
+    internal unsafe static void BignumZero(Bignum* a)
     {
         a->used = 0;
     }
 
     /// <summary>Multiplies a by 2^shift.</summary>
-    internal unsafe static void bin(Bignum* a, int shift)
+    internal unsafe static void BignumShiftLeft(Bignum* a, int shift)
     {
         int n = a->used, words = shift >> 5, bits = shift & 31;
         if (n == 0)
@@ -95,7 +95,7 @@ internal partial class Module1
         a->used = a->d[n + words] != 0 ? n + words + 1 : n + words;
     }
 
-    internal unsafe static void bio(Bignum* a, uint factor)
+    internal unsafe static void BignumMultiplyByUInt32(Bignum* a, uint factor)
     {
         ulong carry = 0;
         for (int i = 0; i < a->used; i++)
@@ -113,17 +113,17 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static void bip(Bignum* a, ulong factor)
+    internal unsafe static void BignumMultiplyByUInt64(Bignum* a, ulong factor)
     {
         Bignum high;
-        bif(&high, a);
-        bio(&high, (uint)(factor >> 32));
-        bin(&high, 32);
-        bio(a, (uint)factor);
+        BignumAssignBignum(&high, a);
+        BignumMultiplyByUInt32(&high, (uint)(factor >> 32));
+        BignumShiftLeft(&high, 32);
+        BignumMultiplyByUInt32(a, (uint)factor);
         BignumAdd(a, &high);
     }
 
-    internal unsafe static void bir(Bignum* a)
+    internal unsafe static void BignumSquare(Bignum* a)
     {
         int n = a->used;
         BignumRoom(2 * n);
@@ -142,7 +142,7 @@ internal partial class Module1
             square.d[i + n] = (uint)carry;
         }
         square.used = n > 0 && square.d[2 * n - 1] == 0 ? 2 * n - 1 : 2 * n;
-        bif(a, &square);
+        BignumAssignBignum(a, &square);
     }
 
     private unsafe static void BignumAdd(Bignum* a, Bignum* b)
