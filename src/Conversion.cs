@@ -255,7 +255,7 @@ internal partial class Module1
     }
 
     /// <summary>Whether the array is the interpreter's null: no array, or a reference to no object.</summary>
-    internal static unsafe bool bmw(long lp)
+    internal static unsafe bool IsNullPocket(long lp)
     {
         Pocket* p = (Pocket*)lp;
         return p == null || (p->eltype == ELTYPES.APLREF && p->count == 1 && GetSavedObject(*(tagGCHANDLE**)Pocket.Data(p)) == null);

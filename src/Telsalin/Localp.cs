@@ -163,8 +163,7 @@ namespace Telsalin
     /// </summary>
     internal unsafe Pocket** get_pp()
     {
-      Pocket** val = (Pocket**) lp;
-      return(val);
+      return (Pocket**) lp;
     }
 
     /// <summary>
@@ -253,8 +252,8 @@ namespace Telsalin
 
     /// <summary>
     /// Reads the top-level slot. When get_pp returns a null slot pointer, 0 is passed to
-    /// Module1.bmw in place of a pocket address, so a missing slot is tested as a zero pocket. U1
-    /// marshals the bool result as a single byte for unmanaged callers.
+    /// Module1.IsNullPocket in place of a pocket address, so a missing slot is tested as a zero
+    /// pocket. U1 marshals the bool result as a single byte for unmanaged callers.
     /// </summary>
     [return:MarshalAs(UnmanagedType.U1)]
     public unsafe bool isnull()
@@ -267,11 +266,11 @@ namespace Telsalin
 
       if (pp != null)
       {
-        ret = Module1.bmw((Int64)(*pp));
+        ret = Module1.IsNullPocket((Int64)(*pp));
       }
       else
       {
-        ret = Module1.bmw((Int64)0);
+        ret = Module1.IsNullPocket(0);
       }
       GC.KeepAlive(this);
       GC.KeepAlive(this);
@@ -292,11 +291,11 @@ namespace Telsalin
 
       if (pp != null)
       {
-        ret = Module1.bmw((Int64)(*pp));
+        ret = Module1.IsNullPocket((Int64)(*pp));
       }
       else
       {
-        ret = Module1.bmw((Int64)0);
+        ret = Module1.IsNullPocket(0);
       }
       GC.KeepAlive(this);
       GC.KeepAlive(this);
@@ -314,11 +313,11 @@ namespace Telsalin
 
       if (pp != null)
       {
-        ret = Module1.bmw((Int64)(*pp));
+        ret = Module1.IsNullPocket((Int64)(*pp));
       }
       else
       {
-        ret = Module1.bmw((Int64)0);
+        ret = Module1.IsNullPocket(0);
       }
       GC.KeepAlive(this);
       GC.KeepAlive(this);
@@ -339,11 +338,11 @@ namespace Telsalin
 
       if (pp != null)
       {
-        ret = Module1.bmw((Int64)(*pp));
+        ret = Module1.IsNullPocket((Int64)(*pp));
       }
       else
       {
-        ret = Module1.bmw((Int64)0);
+        ret = Module1.IsNullPocket(0);
       }
       GC.KeepAlive(this);
       GC.KeepAlive(this);
@@ -364,11 +363,11 @@ namespace Telsalin
 
       if (pp != null)
       {
-        ret = Module1.bmw((Int64)(*pp));
+        ret = Module1.IsNullPocket((Int64)(*pp));
       }
       else
       {
-        ret = Module1.bmw((Int64)0);
+        ret = Module1.IsNullPocket(0);
       }
       GC.KeepAlive(this);
       return ret;
@@ -1139,9 +1138,9 @@ namespace Telsalin
     /// </summary>
     public unsafe object pocktoobj(UInt64[] index, Type t)
     {
-      Pocket* new_stuff = *(get_pp(index));
+      Pocket* pocket = *(get_pp(index));
 
-      object val = Module1.PockToType(sdyalog, new_stuff ,-1, t);
+      object val = Module1.PockToType(sdyalog, pocket ,-1, t);
       GC.KeepAlive(this);
       return val;
     }
@@ -1183,9 +1182,9 @@ namespace Telsalin
     public unsafe IntPtr objtopock(object obj, UInt64[] index)
     {
       Pocket** pp = get_pp(index);
-      Pocket* poop = Module1.ObjectToPock(sdyalog, obj);
+      Pocket* pocket = Module1.ObjectToPock(sdyalog, obj);
       GC.KeepAlive(this);
-      return install(poop, index);
+      return install(pocket, index);
     }
 
     public IntPtr stringtopock(String s)
@@ -1222,9 +1221,9 @@ namespace Telsalin
     public unsafe IntPtr stringtopock(String s, UInt64[] index)
     {
       Pocket** pp = get_pp(index);
-      Pocket* poop = Module1.StringToPock(sdyalog, s);
+      Pocket* pocket = Module1.StringToPock(sdyalog, s);
       GC.KeepAlive(this);
-      return install(poop,index);
+      return install(pocket,index);
     }
 
     /// <summary>
@@ -1378,52 +1377,43 @@ namespace Telsalin
     /// </summary>
     public IntPtr booltopock([MarshalAs(UnmanagedType.U1)] bool i)
     {
-      int val2;
       UInt64[] localindex = null_index();
 
-      val2 = (i) ? 1 : 0;
-      IntPtr val=int32topock(val2, localindex);
+      IntPtr val=int32topock(i ? 1 : 0, localindex);
       GC.KeepAlive(this);
       return val;
     }
 
     public IntPtr booltopock([MarshalAs(UnmanagedType.U1)] bool i, int index)
     {
-      int val2;
       UInt64[] localindex = new_shape(index);
 
-      val2 = (i) ? 1 : 0;
-      IntPtr val=int32topock(val2, localindex);
+      IntPtr val=int32topock(i ? 1 : 0, localindex);
       GC.KeepAlive(this);
       return val;
     }
 
     public IntPtr booltopock([MarshalAs(UnmanagedType.U1)] bool i, UInt64 index)
     {
-      int val2;
       UInt64[] localindex = new_index(index);
 
-      val2 = (i) ? 1 : 0;
-      IntPtr val =int32topock(val2, localindex);
+      IntPtr val =int32topock(i ? 1 : 0, localindex);
       GC.KeepAlive(this);
       return val;
     }
 
     public IntPtr booltopock([MarshalAs(UnmanagedType.U1)] bool i, int[] index)
     {
-      int val2;
       UInt64[] localindex = new_shape(index);
 
-      val2 = (i) ? 1 : 0;
-      IntPtr val = int32topock(val2, localindex);
+      IntPtr val = int32topock(i ? 1 : 0, localindex);
       GC.KeepAlive(this);
       return val;
     }
 
     public IntPtr booltopock([MarshalAs(UnmanagedType.U1)] bool i, UInt64[] index)
     {
-      int val2 = (i) ? 1 : 0;
-      return int32topock(val2, index);
+      return int32topock(i ? 1 : 0, index);
     }
 
     /// <summary>

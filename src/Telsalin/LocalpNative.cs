@@ -1,5 +1,5 @@
 /*
- * Localp's native half: the slot it owns and the paths into nested interpreter arrays. A path
+ * Part of Localp: the slot it owns and the paths into nested interpreter arrays. A path
  * lists indices into the ravels of nested arrays, outermost first; its last index may instead
  * pick an element of a simple array. An array put at a path replaces the one in that slot; a
  * scalar put at an element is stored in the simple array there, which is widened, or made

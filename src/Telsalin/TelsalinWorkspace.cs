@@ -13,7 +13,7 @@ namespace Telsalin
 
     internal unsafe TelsalinWorkspace(IntPtr _idyalog)
     {
-      sdyalog = (sTelsalinInterfaces *)(void *)_idyalog;
+      sdyalog = (sTelsalinInterfaces *)_idyalog;
       GC.KeepAlive(this);
     }
     internal unsafe TelsalinWorkspace(sTelsalinInterfaces* _sdyalog)

@@ -26,7 +26,7 @@ internal partial class Module1 {
 
 		ILGenerator ILGen_;
 
-		FieldInfo FI_addr;
+		FieldInfo descriptorField;
 
 		int i;
 
@@ -34,7 +34,7 @@ internal partial class Module1 {
 
 		int k;
 
-		ILGenerator ILGen_2;
+		ILGenerator overrideIL;
 
 		MethodBuilder MethodBuilder_;
 
@@ -42,26 +42,9 @@ internal partial class Module1 {
 
 		FieldInfo FieldInfo_types;
 
-		string memberName;
-
-		Type type;
-
-		int length;
-
-		string text;
-
-		int length2;
-
-		string memberName2;
-
-		string memberName3;
-
-		string memberName4;
-
 		MethodInfo method;
 
-		string memberName5 = "GetTypeFromHandle";
-		method = typeof(Type).GetMethod(memberName5);
+		method = typeof(Type).GetMethod("GetTypeFromHandle");
 
 		for (i = 0; i < prop_names.Length; i++) {
 			DefineItemProperty(_TypeBuilder, btype, i, prop_names[i], prop_types[i]);
@@ -71,71 +54,63 @@ internal partial class Module1 {
 		// for the type and fills in its name and type arrays.
 		ConstructorBuilder ConstructorBuilder_ = _TypeBuilder.DefineTypeInitializer();
 
-		memberName4 = "_property_descriptor";
-		FI_addr = _TypeBuilder.DefineField(memberName4, typeof(DyalogRowPropertyDescriptor), FieldAttributes.Private | FieldAttributes.Static);
+		descriptorField = _TypeBuilder.DefineField("_property_descriptor", typeof(DyalogRowPropertyDescriptor), FieldAttributes.Private | FieldAttributes.Static);
 
-		memberName3 = "_prop_names";
-		FieldInfo_names = typeof(DyalogRowPropertyDescriptor).GetField(memberName3, BindingFlags.Instance | BindingFlags.Public);
+		FieldInfo_names = typeof(DyalogRowPropertyDescriptor).GetField("_prop_names", BindingFlags.Instance | BindingFlags.Public);
 
-		memberName2 = "_prop_types";
-		FieldInfo_types = typeof(DyalogRowPropertyDescriptor).GetField(memberName2, BindingFlags.Instance | BindingFlags.Public);
+		FieldInfo_types = typeof(DyalogRowPropertyDescriptor).GetField("_prop_types", BindingFlags.Instance | BindingFlags.Public);
 
 		ILGen_ = ConstructorBuilder_.GetILGenerator();
 		// The new descriptor is stored in the static field and then loaded again, so that it is on
 		// the stack as the target of the stfld that follows.
 		ILGen_.Emit(OpCodes.Newobj, typeof(DyalogRowPropertyDescriptor).GetConstructor(TelsalinNet.Utils.EmptyTypeArray));
-		ILGen_.Emit(OpCodes.Stsfld, FI_addr);
-		ILGen_.Emit(OpCodes.Ldsfld, FI_addr);
-		length = prop_names.Length;
-		ILGen_.Emit(OpCodes.Ldc_I4, length);
+		ILGen_.Emit(OpCodes.Stsfld, descriptorField);
+		ILGen_.Emit(OpCodes.Ldsfld, descriptorField);
+		ILGen_.Emit(OpCodes.Ldc_I4, prop_names.Length);
 		ILGen_.Emit(OpCodes.Newarr, typeof(String));
 		ILGen_.Emit(OpCodes.Stfld, FieldInfo_names);
 
 		// For each index j, this loads the descriptor's name array, then j, then the literal name,
 		// and stores with stelem.ref; this mirrors prop_names into the descriptor.
 		for (j = 0; j < prop_names.Length; j++) {
-			ILGen_.Emit(OpCodes.Ldsfld, FI_addr);
+			ILGen_.Emit(OpCodes.Ldsfld, descriptorField);
 			ILGen_.Emit(OpCodes.Ldfld, FieldInfo_names);
 			ILGen_.Emit(OpCodes.Ldc_I4, j);
-			text = prop_names[j];
-			ILGen_.Emit(OpCodes.Ldstr, text);
+			ILGen_.Emit(OpCodes.Ldstr, prop_names[j]);
 			ILGen_.Emit(OpCodes.Stelem_Ref);
 		}
 
-		ILGen_.Emit(OpCodes.Ldsfld, FI_addr);
-		length2 = prop_names.Length;
-		ILGen_.Emit(OpCodes.Ldc_I4, length2);
+		ILGen_.Emit(OpCodes.Ldsfld, descriptorField);
+		ILGen_.Emit(OpCodes.Ldc_I4, prop_names.Length);
 		ILGen_.Emit(OpCodes.Newarr, typeof(Type));
 		ILGen_.Emit(OpCodes.Stfld, FieldInfo_types);
 
 		for (k = 0; k < prop_names.Length; k++) {
-			ILGen_.Emit(OpCodes.Ldsfld, FI_addr);
+			ILGen_.Emit(OpCodes.Ldsfld, descriptorField);
 			ILGen_.Emit(OpCodes.Ldfld, FieldInfo_types);
 			ILGen_.Emit(OpCodes.Ldc_I4, k);
-			type = prop_types[k];
 			// ldtoken yields a runtime type handle, not a Type, so GetTypeFromHandle turns it into
 			// the Type object that the array holds.
-			ILGen_.Emit(OpCodes.Ldtoken, type);
+			ILGen_.Emit(OpCodes.Ldtoken, prop_types[k]);
 			ILGen_.Emit(OpCodes.Call, method);
 			ILGen_.Emit(OpCodes.Stelem_Ref);
 		}
 
 		ILGen_.Emit(OpCodes.Ret);
 
-		memberName = "MyProperties";
-		// FamANDAssem and Family combine into the Public access bits, so the override is public,
-		// as GetMethod needs of the base method. It returns the shared static descriptor.
-		MethodBuilder_ = _TypeBuilder.DefineMethod(memberName, MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.SpecialName, typeof(DyalogRowPropertyDescriptor), TelsalinNet.Utils.EmptyTypeArray);
+		// The override is public, as GetMethod needs of the base method. It returns the shared
+		// static descriptor.
+		MethodBuilder_ = _TypeBuilder.DefineMethod("MyProperties", MethodAttributes.Public | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.SpecialName, typeof(DyalogRowPropertyDescriptor), TelsalinNet.Utils.EmptyTypeArray);
 		_TypeBuilder.DefineMethodOverride(MethodBuilder_, btype.GetMethod("MyProperties"));
 
-		ILGen_2 = MethodBuilder_.GetILGenerator();
-		ILGen_2.Emit(OpCodes.Ldsfld, FI_addr);
-		ILGen_2.Emit(OpCodes.Ret);
+		overrideIL = MethodBuilder_.GetILGenerator();
+		overrideIL.Emit(OpCodes.Ldsfld, descriptorField);
+		overrideIL.Emit(OpCodes.Ret);
 	}
 
 	/// <summary>
-	/// Returns null when assembly is null, or the Type that bmt returns, or a newly created type.
-	/// Each new type goes in its own dynamic module of the assembly.
+	/// Returns null when assembly is null, or the Type that FindTypeWithProperties returns, or a
+	/// newly created type. Each new type goes in its own dynamic module of the assembly.
 	/// </summary>
 	internal unsafe static Type MakeDataType(DATA_HANDLER_INFO* info, Type btype, AssemblyBuilder assembly, string name_root, int nprops) {
 
@@ -147,28 +122,26 @@ internal partial class Module1 {
 
 		TypeBuilder TypeBuilder_;
 
-		string[] array;
+		string[] names;
 
 		Type[] types;
 
-		string text;
-
-		String text2;
+		string typeName;
 
 		types = null;
-		array = null;
+		names = null;
 		typeFromModule = null;
 
 		if (assembly != null) {
 
-			Type[] types2 = ModuleTypes(assembly);
+			Type[] moduleTypes = ModuleTypes(assembly);
 			types = null;
-			array = null;
+			names = null;
 
-			// array and types are reset to null and then filled by reference before bmt is asked
-			// for a matching type that already exists.
-			GetPropsFromNames(info, ref array, ref types, nprops);
-			typeFromModule = FindTypeWithProperties(types2, array, types);
+			// names and types are reset to null and then filled by reference before
+			// FindTypeWithProperties is asked for a matching type that already exists.
+			GetPropsFromNames(info, ref names, ref types, nprops);
+			typeFromModule = FindTypeWithProperties(moduleTypes, names, types);
 
 			if (null == typeFromModule) {
 
@@ -176,16 +149,15 @@ internal partial class Module1 {
 				// The name is made unique by the current number of types in the assembly, as eight
 				// hex digits. For example, root "Row" with 26 existing types gives "Row_0000001a"
 				// and the module "Row_0000001a_module".
-				stringBuilder.AppendFormat("{0}_{1:x8}", name_root, types2.Length);
-				text = stringBuilder.ToString();
+				stringBuilder.AppendFormat("{0}_{1:x8}", name_root, moduleTypes.Length);
+				typeName = stringBuilder.ToString();
 				stringBuilder.Length = 0;
 
-				stringBuilder.AppendFormat("{0}_module", text);
-				text2 = stringBuilder.ToString();
+				stringBuilder.AppendFormat("{0}_module", typeName);
 
-				ModuleBuilder moduleBuilder = assembly.DefineDynamicModule(text2);
+				ModuleBuilder moduleBuilder = assembly.DefineDynamicModule(stringBuilder.ToString());
 
-				TypeBuilder_ = moduleBuilder.DefineType(text, TypeAttributes.Public, btype);
+				TypeBuilder_ = moduleBuilder.DefineType(typeName, TypeAttributes.Public, btype);
 
 				// The emitted public parameterless constructor only calls the base type's
 				// parameterless constructor, so btype must have one.
@@ -194,7 +166,7 @@ internal partial class Module1 {
 				ILGen_.Emit(OpCodes.Call, btype.GetConstructor(TelsalinNet.Utils.EmptyTypeArray));
 				ILGen_.Emit(OpCodes.Ret);
 
-				DefineRowProperties(TypeBuilder_, btype, array, types);
+				DefineRowProperties(TypeBuilder_, btype, names, types);
 
 				typeFromModule = TypeBuilder_.CreateType();
 			}
@@ -374,17 +346,15 @@ namespace Telsalin {
 		public object Value {
 			set {
 				// Flag bit 4 means the new value is copied element by element into the original
-				// array. A value that is not an array leaves array2 null, so its Length throws
+				// array. A value that is not an array leaves values null, so its Length throws
 				// inside the try and becomes a ByRefException.
 				if ((_flags & 4u) != 0) {
-					Type type = _original?.GetType();
-					Type type2 = value?.GetType();
-					if (type != null && type2 != null) {
+					if (_original != null && value != null) {
 						Array array = _original as Array;
-						Array array2 = value as Array;
+						Array values = value as Array;
 						try {
-							for (int i = 0; i < array2.Length; i++) {
-								array.SetValue(array2.GetValue(i), i);
+							for (int i = 0; i < values.Length; i++) {
+								array.SetValue(values.GetValue(i), i);
 							}
 						} catch (Exception) {
 							throw new ByRefException();
@@ -451,10 +421,10 @@ namespace Telsalin {
 					array = new string[1];
 					array[0] = obj as string;
 				} else {
-					Array array2 = obj as Array;
-					array = new string[array2.Length];
-					for (int i = 0; i < array2.Length; i++) {
-						array[i] = array2.GetValue(i) as String;
+					Array source = obj as Array;
+					array = new string[source.Length];
+					for (int i = 0; i < source.Length; i++) {
+						array[i] = source.GetValue(i) as String;
 					}
 				}
 			} catch (Exception) {
