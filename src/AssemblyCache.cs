@@ -35,7 +35,7 @@ public class AssemblyCache
             Dictionary<Assembly, AssemblyMetaDataCache> ctDict  = new Dictionary<Assembly, AssemblyMetaDataCache>();
             foreach (Assembly ass in this.assemblyDict.Keys)
             {
-                ctDict.Add(ass, Globals.CCCheck(ass));
+                ctDict.Add(ass, Globals.CreateMetaDataCache(ass));
             }
             this.metaDataCacheInitialised = true;
             this.assemblyDict = ctDict;
@@ -55,14 +55,14 @@ public class AssemblyCache
         for (int assIdx = 0; assIdx < noOfAssemblies; assIdx++)
         {
             Assembly ass = assemblies[assIdx];
-            if ((Assembly)null == ass)
+            if (null == ass)
                continue;
             if (this.assemblyDict.ContainsKey(ass))
                continue;
             if (supressMetaDataCaching)
-               this.assemblyDict.Add(ass, (AssemblyMetaDataCache)null);
+               this.assemblyDict.Add(ass, null);
             else
-               this.assemblyDict.Add(ass, Globals.CCCheck(ass));
+               this.assemblyDict.Add(ass, Globals.CreateMetaDataCache(ass));
         }
         GC.KeepAlive(this);
         return;
@@ -79,11 +79,11 @@ public class AssemblyCache
         for (int assIdx = 0; assIdx < noOfAssemblies; assIdx++)
         {
             Assembly ass = assemblies[assIdx];
-            if ((Assembly)null == ass)
+            if (null == ass)
                continue;
             if (this.assemblyDict.ContainsKey(ass))
                continue;
-            this.assemblyDict.Add(ass, (AssemblyMetaDataCache)null);
+            this.assemblyDict.Add(ass, null);
         }
         GC.KeepAlive(this);
         return;
@@ -96,7 +96,7 @@ public class AssemblyCache
         this.InitMetaDataCache();
         foreach (AssemblyMetaDataCache curCache in this.assemblyDict.Values)
         {
-            if ((AssemblyMetaDataCache)null == curCache)
+            if (null == curCache)
                 continue;
             if (true == curCache.ContainsNamespace(nsName))
             {
@@ -131,14 +131,14 @@ public class AssemblyCache
                 }
             }
         }
-        return (Type)null;
+        return null;
     }
     public Type GetType(String typeName)
     {
         foreach (Assembly curAssembly in this.assemblyDict.Keys)
         {
             Type type = curAssembly.GetType(typeName);
-            if ((Type)null != type)
+            if (null != type)
             {
                 GC.KeepAlive(this);
                 return type;
@@ -151,7 +151,7 @@ public class AssemblyCache
         this.InitMetaDataCache();
         foreach (AssemblyMetaDataCache curCache in this.assemblyDict.Values)
         {
-            if ((AssemblyMetaDataCache)null == curCache)
+            if (null == curCache)
                 continue;
             curCache.SearchExactMatch(searchPattern, result);
         }
@@ -166,7 +166,7 @@ public class AssemblyCache
         this.InitMetaDataCache();
         foreach (AssemblyMetaDataCache curCache in this.assemblyDict.Values)
         {
-            if ((AssemblyMetaDataCache)null == curCache)
+            if (null == curCache)
                 continue;
             curCache.SearchPartialMatch(searchPattern, result);
         }
@@ -203,8 +203,8 @@ public class AssemblyCache
             foreach (Assembly ass in dynAss)
                this.assemblyDict.Remove(ass);
         }
-        if ((AssemblyBuilder)null != assemblyBuilder)
-           this.assemblyDict[assemblyBuilder] = (AssemblyMetaDataCache)null;
+        if (null != assemblyBuilder)
+           this.assemblyDict[assemblyBuilder] = null;
         GC.KeepAlive(this);
         return;
     }

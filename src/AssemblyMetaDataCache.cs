@@ -318,7 +318,7 @@ public class AssemblyMetaDataCache
                     {
                         if (MatchTypes.CLASS == prevContext.match)
                             _TypeMembers(Type.GetType(prevContext.fullName), ref curContext);
-                        if (((MatchTypes.UNKNOWN == curContext.match) && ((MemberInfo)null != context[(i - 1)].mi)))
+                        if (((MatchTypes.UNKNOWN == curContext.match) && (null != context[(i - 1)].mi)))
                             _TypeMembers(_TypeFromSearchPatternContext(context[(i - 1)]), ref curContext);
                     }
                 }
@@ -335,7 +335,7 @@ public class AssemblyMetaDataCache
             if ((msra >= (ctLen - 2)) && (msra < ctLen))
             {
                 Type ftype = _TypeFromSearchPatternContext(context[msra]);
-                if ((Type)null != ftype)
+                if (null != ftype)
                 {
                     match = context[msra].match;
                     if (BindingFlags.Default == bFlags)
@@ -390,7 +390,7 @@ public class AssemblyMetaDataCache
                     {
                         if (MatchTypes.CLASS == prevContext.match)
                             _TypeMembers(this.assembly.GetType(prevContext.fullName), ref curContext);
-                        if (((MatchTypes.UNKNOWN == curContext.match) && ((MemberInfo)null != context[(i - 1)].mi)))
+                        if (((MatchTypes.UNKNOWN == curContext.match) && (null != context[(i - 1)].mi)))
                             _TypeMembers(_TypeFromSearchPatternContext(context[(i - 1)]), ref curContext);
                     }
                 }
@@ -408,7 +408,7 @@ public class AssemblyMetaDataCache
             if ((msra >= (ctLen-2)) && (msra < ctLen))
             {
                 Type ftype = _TypeFromSearchPatternContext(context[msra]);
-                if ((Type)null != ftype)
+                if (null != ftype)
                 {
                     match = context[msra].match;
                     if (BindingFlags.Default == bFlags)

@@ -1,9 +1,9 @@
 /*
- * The exporter's missing half: a workspace exported as a .NET assembly. The interpreter makes the
- * workspace (_NewWorkspace), a class for each of its namespaces (_NewNamespace), the classes'
- * functions, fields and events (_EmitFunction, _EmitField, _EmitEvent), then finishes the types
- * and saves the assembly (_SaveAssembly). Each member calls back into the interpreter through the
- * class's ToDyalog helper.
+ * A workspace exported as a .NET assembly. The interpreter makes the workspace (_NewWorkspace),
+ * a class for each of its namespaces (_NewNamespace), the classes' functions, fields and events
+ * (_EmitFunction, _EmitField, _EmitEvent), then finishes the types and saves the assembly
+ * (_SaveAssembly). Each member calls back into the interpreter through the class's ToDyalog
+ * helper.
  *
  * What the interpreter passes:
  * - WORKSPACEINFO.versions: an n by 2 nested array of (attribute name, value) rows, or null.
@@ -241,7 +241,7 @@ internal partial class Module1
 {
     internal static unsafe tagGCHANDLE* _NewNamespace(tagGCHANDLE* ws, tagGCHANDLE* hac, char* name, tagGCHANDLE* baseType, uint flags)
     {
-        var oows = (GetSavedObject(ws) as DyalogWorkspace)!;
+        var oows = GetSavedObject(ws) as DyalogWorkspace;
         try
         {
             var ns = new DyalogNamespace(oows, hac, new string(name), GetSavedObject(baseType) as Type ?? typeof(object), flags);
@@ -261,7 +261,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe int _SaveAssembly(tagGCHANDLE* ws, char* wsid)
     {
-        var oows = (GetSavedObject(ws) as DyalogWorkspace)!;
+        var oows = GetSavedObject(ws) as DyalogWorkspace;
         try
         {
             oows.AddWorkspaceResource(wsid);
@@ -280,7 +280,7 @@ internal partial class Module1
     }
 
     /// <summary>The cache behind hac, with dynamic assemblies kept or dropped and ab added.</summary>
-    internal static unsafe AssemblyCache bfe(tagGCHANDLE* hac, AssemblyBuilder ab, uint flags)
+    internal static unsafe AssemblyCache FilteredAssemblyCache(tagGCHANDLE* hac, AssemblyBuilder ab, uint flags)
     {
         var ac = GetSavedObject(hac) as AssemblyCache;
         ac?.FilterDynamicAssemblies(ab, flags);
@@ -289,7 +289,6 @@ internal partial class Module1
 
     /// <summary>There is one bridge build, this assembly, so every choice selects it (0).</summary>
     internal static int SelectBridge(int bits, int variant, int flags) { return 0; }
-    internal static int bfb(int bits, int variant, int flags) { return SelectBridge(bits, variant, flags); }
 
     internal static char[] BridgeFileName(int bits, int variant, int flags)
     {

@@ -145,9 +145,8 @@ public void EmitIDXGetterCall(ILGenerator IL)
 
 public void DefineIDXGetterFunction()
 {
-    string name = "$get_idx";
     // Private virtual method returning int; EmitIDXGetterCall calls it through Callvirt.
-    _get_idx = _TypeBuilder.DefineMethod(name, MethodAttributes.Private | MethodAttributes.Virtual, typeof(int), null);
+    _get_idx = _TypeBuilder.DefineMethod("$get_idx", MethodAttributes.Private | MethodAttributes.Virtual, typeof(int), null);
     ILGenerator IL = _get_idx.GetILGenerator();
     IL.Emit(OpCodes.Ldarg_0);
     IL.Emit(OpCodes.Ldfld, _idxBuilder);
@@ -175,7 +174,7 @@ public unsafe TelsalinNamespace(sTelsalinInterfaces * _telsalin, tagGCHANDLE * h
     // later used by OverrideInterfaceMethod to resolve interface type names.
     _NamespaceDictionary = new Hashtable();
 	sdyalog = _telsalin;
-	_AssemblyCache = Module1.bfe(hac, null, 1);
+	_AssemblyCache = Module1.FilteredAssemblyCache(hac, null, 1);
     GC.KeepAlive(this);
     }
 
@@ -195,10 +194,9 @@ public MethodAttributes InterfaceAttributes()
 
 public MethodBuilder TypeBuilder_DefineOverrideMethod(TypeBuilder _TypeBuilder, string name, Type Result, Type[] ArgTypes)
 {
-	// FamANDAssem (2) combined with Family (4) gives 6, the Public access value. VtableLayoutMask
-	// (0x100) is the NewSlot bit, so the override gets a fresh vtable slot.
+	// NewSlot gives the override a fresh vtable slot.
 	MethodBuilder retval = _TypeBuilder.DefineMethod(name, 
-	InterfaceAttributes() | MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask, 
+	InterfaceAttributes() | MethodAttributes.Public | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot, 
 	Result, ArgTypes);
 	GC.KeepAlive(this);
 	return retval;
@@ -207,7 +205,7 @@ public MethodBuilder TypeBuilder_DefineOverrideMethod(TypeBuilder _TypeBuilder, 
 
 public MethodBuilder TypeBuilder_DefineVirtualMethod(TypeBuilder _TypeBuilder, string name, Type Result, Type[] ArgTypes) {
 	MethodBuilder retval = _TypeBuilder.DefineMethod(name, 
-	InterfaceAttributes() | MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Virtual | MethodAttributes.HideBySig, 
+	InterfaceAttributes() | MethodAttributes.Public | MethodAttributes.Virtual | MethodAttributes.HideBySig, 
 	Result, ArgTypes);
 	GC.KeepAlive(this);
 	return retval;
@@ -216,7 +214,7 @@ public MethodBuilder TypeBuilder_DefineVirtualMethod(TypeBuilder _TypeBuilder, s
 public MethodBuilder TypeBuilder_DefineMethod(TypeBuilder _TypeBuilder, string name, Type Result, Type[] ArgTypes)
 {
 	MethodBuilder retval = _TypeBuilder.DefineMethod(name, 
-	InterfaceAttributes() | MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig, 
+	InterfaceAttributes() | MethodAttributes.Public | MethodAttributes.HideBySig, 
 	Result, ArgTypes);
 	GC.KeepAlive(this);
 	return retval;
@@ -244,10 +242,9 @@ public MethodBuilder TypeBuilder_DefinePrivateMethod(TypeBuilder _TypeBuilder, s
 
 public MethodBuilder TypeBuilder_DefineStaticMethod(TypeBuilder _TypeBuilder, string name, Type Result, Type[] ArgTypes)
 {
-	// Static methods skip InterfaceAttributes, so they are never abstract; FamANDAssem together
-	// with Family again yields Public.
+	// Static methods skip InterfaceAttributes, so they are never abstract.
 	MethodBuilder retval = _TypeBuilder.DefineMethod(name, 
-	MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Static, 
+	MethodAttributes.Public | MethodAttributes.Static, 
 	Result, ArgTypes);
 	GC.KeepAlive(this);
 	return retval;
@@ -316,8 +313,6 @@ public int EmitBaseConstructor(TypeBuilder tb, ILGenerator IL)
 public unsafe void EmitConstructorBody(ILGenerator IL, int interpreter_arg_index)
 {
 Type tToTelsalin = typeof(ToTelsalin);
-string s = "ToString";
-MethodInfo ToString = typeof(object).GetMethod(s);
 
 if (_ptrs != 0){
 	ConstructorInfo tc;
@@ -386,8 +381,7 @@ IL.Emit(OpCodes.Stfld, _disposedBuilder);
 
 IL.Emit(OpCodes.Ldarg_0);
 IL.Emit(OpCodes.Ldnull);
-string s2 = "InstanceCreate";
-IL.Emit(OpCodes.Call, tToTelsalin.GetMethod(s2));
+IL.Emit(OpCodes.Call, tToTelsalin.GetMethod("InstanceCreate"));
 // Later getters and the dispose IL read the handle stored here instead of calling ToTelsalin
 // again.
 IL.Emit(OpCodes.Stfld, _idxBuilder);
@@ -409,24 +403,23 @@ public void EmitInstanceFieldInitializerIL(ILGenerator IL, FieldBuilder et)
 	IL.Emit(OpCodes.Ldtoken, _TypeBuilder);
 	IL.Emit(OpCodes.Call, GetTypeFromHandle);
 	IL.Emit(OpCodes.Ldstr, et.Name);
-	string s = "InitializeInstanceField";
-	IL.Emit(OpCodes.Call, tToTelsalin.GetMethod(s));
+	IL.Emit(OpCodes.Call, tToTelsalin.GetMethod("InitializeInstanceField"));
 	GC.KeepAlive(this);
 }
 
 public void DefineInstanceFieldInitializers()
 {
 	// A Ret is always emitted after the loop, so an empty list yields a method that does nothing.
-	IEnumerator action = _InitializedInstanceFields.GetEnumerator();
+	IEnumerator fields = _InitializedInstanceFields.GetEnumerator();
 	ILGenerator IL = _InitializeInstanceFields.GetILGenerator();
 
 	
-	if (action.MoveNext()){
+	if (fields.MoveNext()){
 		do{
-			FieldBuilder et = action.Current as FieldBuilder;
+			FieldBuilder et = fields.Current as FieldBuilder;
 			EmitInstanceFieldInitializerIL(IL, et);
 		}
-		while (action.MoveNext());
+		while (fields.MoveNext());
 	}
 	IL.Emit(OpCodes.Ret);
 	GC.KeepAlive(this);
@@ -447,8 +440,7 @@ public void EmitSharedFieldInitializerIL(ILGenerator IL, FieldBuilder et)
 	IL.Emit(OpCodes.Ldtoken, _TypeBuilder);
 	IL.Emit(OpCodes.Call, GetTypeFromHandle);
 	IL.Emit(OpCodes.Ldstr, et.Name);
-	string s = "InitializeSharedField";
-	IL.Emit(OpCodes.Call, tToTelsalin.GetMethod(s));
+	IL.Emit(OpCodes.Call, tToTelsalin.GetMethod("InitializeSharedField"));
 	GC.KeepAlive(this);
 
 }
@@ -460,7 +452,6 @@ public void EmitSharedFieldInitializerIL(ILGenerator IL, FieldBuilder et)
 public void InjectInstanceDisposeCall(ILGenerator IL)
 {
 Type tToTelsalin = typeof(ToTelsalin);
-string s;
 		EmitToTelsalinFieldGetter(IL,0);
 		// arg0 lptr
 		IL.Emit(OpCodes.Ldarg_0);
@@ -470,8 +461,7 @@ string s;
 		// arg2 calling_dispose
 		IL.Emit(OpCodes.Ldarg_0);
 		IL.Emit(OpCodes.Ldfld, _disposedBuilder);
-		s = "InstanceDispose";
-		IL.Emit(OpCodes.Call, tToTelsalin.GetMethod(s));
+		IL.Emit(OpCodes.Call, tToTelsalin.GetMethod("InstanceDispose"));
 		// result
 		IL.Emit(OpCodes.Pop);
 		IL.Emit(OpCodes.Ldarg_0);
@@ -499,8 +489,7 @@ public void InjectDisposeSequence(ILGenerator IL)
 public MethodInfo base_dispose()
 {
 	MethodInfo Dispose = null;
-	TypeBuilder TB = _TypeBuilder;
-	if (typeof(System.IDisposable).IsAssignableFrom(TB.BaseType))
+	if (typeof(System.IDisposable).IsAssignableFrom(_TypeBuilder.BaseType))
 	{ // requires NET 1.1
 		try{
 		InterfaceMapping im;
@@ -524,9 +513,9 @@ public bool base_disposes()
 
 public void InjectBaseDisposeCall(ILGenerator IL)
 {
-	bool z_base_disposes = base_disposes();
+	bool baseDisposes = base_disposes();
 	GC.KeepAlive(this);
-	if (z_base_disposes)
+	if (baseDisposes)
 	{
 		IL.Emit(OpCodes.Ldarg_0);
 		// Call, not Callvirt, invokes the base implementation directly instead of dispatching back
@@ -539,8 +528,7 @@ public void InjectBaseDisposeCall(ILGenerator IL)
 public void InjectSupressFinalize(ILGenerator IL)
 {
 	IL.Emit(OpCodes.Ldarg_0);
-	string s = "SuppressFinalize";
-	IL.Emit(OpCodes.Call, typeof(GC).GetMethod(s));
+	IL.Emit(OpCodes.Call, typeof(GC).GetMethod("SuppressFinalize"));
 	GC.KeepAlive(this);
 }
 
@@ -559,15 +547,15 @@ public void DefineFinalizers()
 	
 	MethodAttributes attributes;
 	
-	if (null == (object) fnBuilder)
+	if (null == fnBuilder)
 	{
-		attributes = MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Virtual | MethodAttributes.HideBySig;
+		attributes = MethodAttributes.Public | MethodAttributes.Virtual | MethodAttributes.HideBySig;
 		
-		bool z_base_disposes;
-		z_base_disposes = base_disposes();
+		bool baseDisposes;
+		baseDisposes = base_disposes();
 	GC.KeepAlive(this);
 	
-				if (z_base_disposes)
+				if (baseDisposes)
 		{
 		Dispose = base_dispose();
 		attributes = Dispose.Attributes;
@@ -576,25 +564,23 @@ public void DefineFinalizers()
 			// fails the test and falls through to the IDisposable route below.
 			if ((attributes & (MethodAttributes.Virtual|MethodAttributes.Final)) == (MethodAttributes.Virtual))
 			{
-				string s = "$Dispose";
-				fnBuilder = _TypeBuilder.DefineMethod(s, Dispose.Attributes, null, null);
+				fnBuilder = _TypeBuilder.DefineMethod("$Dispose", Dispose.Attributes, null, null);
 				_TypeBuilder.DefineMethodOverride(fnBuilder, Dispose);
 			}
 		}
 
-		if (null == (object) fnBuilder)
+		if (null == fnBuilder)
 		{
-		z_base_disposes = base_disposes();
+		baseDisposes = base_disposes();
 	GC.KeepAlive(this);
 		// The interface is added only when the base does not already provide it.
-		if (! z_base_disposes) 
+		if (! baseDisposes) 
 			_TypeBuilder.AddInterfaceImplementation(typeof(IDisposable));
 		
 		fnBuilder = _TypeBuilder.DefineMethod("$Dispose", attributes,  null, null);
 		
 
-		string s = "Dispose";
-		_TypeBuilder.DefineMethodOverride(fnBuilder, typeof(IDisposable).GetMethod(s));
+		_TypeBuilder.DefineMethodOverride(fnBuilder, typeof(IDisposable).GetMethod("Dispose"));
 		}
 		IL = fnBuilder.GetILGenerator();
 			
@@ -604,10 +590,8 @@ public void DefineFinalizers()
 		IL.Emit(OpCodes.Ret);
 }
 
-	string finalizeName = "Finalize";	
-
 	MethodBuilder FinalizeBuilder = _TypeBuilder.DefineMethod("Finalize",
-	InterfaceAttributes() | MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Virtual | MethodAttributes.HideBySig,
+	InterfaceAttributes() | MethodAttributes.Public | MethodAttributes.Virtual | MethodAttributes.HideBySig,
 	null, null);
 	GC.KeepAlive(this);
 	IL2 = FinalizeBuilder.GetILGenerator();
@@ -622,10 +606,9 @@ public void DefineFinalizers()
 	IL2.Emit(OpCodes.Pop);
 	IL2.EndExceptionBlock();
 
-	finalizeName = "Finalize";
 	// Looks up an instance Finalize on the base type, public or not; when one is found it is
 	// chained after the protected dispose call.
-	FinalizeBase = _TypeBuilder.BaseType.GetMethod(finalizeName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+	FinalizeBase = _TypeBuilder.BaseType.GetMethod("Finalize", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 	if (FinalizeBase != null)
 	{			
 		IL2.Emit(OpCodes.Ldarg_0);
@@ -637,18 +620,18 @@ public void DefineFinalizers()
 
 public void DefineSharedFieldInitializers()
 {
-	IEnumerator action = _InitializedSharedFields.GetEnumerator();
+	IEnumerator fields = _InitializedSharedFields.GetEnumerator();
 	ILGenerator IL = _InitializeSharedFields.GetILGenerator();
 
 
 	
 	// As with instance fields, the Ret below is always emitted, even for an empty list.
-	if (action.MoveNext()){
+	if (fields.MoveNext()){
 		do{
-			FieldBuilder et = action.Current as FieldBuilder;
+			FieldBuilder et = fields.Current as FieldBuilder;
 			EmitSharedFieldInitializerIL(IL, et);
 		}
-		while (action.MoveNext());
+		while (fields.MoveNext());
 	}
 	IL.Emit(OpCodes.Ret);
 	GC.KeepAlive(this);
@@ -657,12 +640,12 @@ public void DefineSharedFieldInitializers()
 public void AddWebMethodAttribute(MethodBuilder Fn)
 {
 	Object [] cp = Utils.EmptyObjectArray;
-	Type[] ctors = Utils.EmptyTypeArray;
+	Type[] noTypes = Utils.EmptyTypeArray;
 	CustomAttributeBuilder attr;
 	// The attribute type is resolved at run time from System.Web.Services and applied through its
 	// parameterless constructor with no named values.
 	attr = new CustomAttributeBuilder(
-	Assembly.LoadWithPartialName("System.Web.Services").GetType("System.Web.Services.WebMethodAttribute").GetConstructor(ctors), cp);
+	Assembly.LoadWithPartialName("System.Web.Services").GetType("System.Web.Services.WebMethodAttribute").GetConstructor(noTypes), cp);
 	
 	Fn.SetCustomAttribute(attr);
 	GC.KeepAlive(this);
@@ -704,11 +687,11 @@ Type	ty;
 MethodInfo mi;
 bool retval = false;
 string s,s2;
-int add_name_separator = name.LastIndexOf('.');
-s2 = name.Substring(0, add_name_separator);
+int name_separator = name.LastIndexOf('.');
+s2 = name.Substring(0, name_separator);
 s = GetPropertyAccessorName(name, flags, false);
 ty = Module1._IsType(_AssemblyCache, s2);
-if (null != (object) ty)
+if (null != ty)
 {
 	mi = ty.GetMethod(s, ArgTypes);
 	if (mi != null){
@@ -765,7 +748,7 @@ public void EmitToTelsalinFieldGetter(ILGenerator IL, byte static_member)
 	{
 		IL.Emit(OpCodes.Ldsfld, _StaticToTelsalinField);
 	}else{
-		Label LabelStatic = IL.DefineLabel();
+		Label LabelExit = IL.DefineLabel();
 		Label LabelNonStatic = IL.DefineLabel();
 
 		IL.Emit(OpCodes.Ldarg_0);
@@ -776,12 +759,12 @@ public void EmitToTelsalinFieldGetter(ILGenerator IL, byte static_member)
 		
 		IL.Emit(OpCodes.Ldarg_0);
 		IL.Emit(OpCodes.Ldfld, _StaticToTelsalinField);
-		IL.Emit(OpCodes.Br_S, LabelStatic);
+		IL.Emit(OpCodes.Br_S, LabelExit);
 		
 		IL.MarkLabel(LabelNonStatic);
 		IL.Emit(OpCodes.Ldarg_0);
 		IL.Emit(OpCodes.Ldfld, _InstanceToTelsalinField);
-		IL.MarkLabel(LabelStatic);
+		IL.MarkLabel(LabelExit);
 	}
 	GC.KeepAlive(this);
 }
@@ -821,7 +804,7 @@ public void EmitToTelsalinFieldSetter(ILGenerator IL, int pass, int interpreter_
 public unsafe MethodBuilder DefineTriggeredGetter(NETFIELDINFO * fld, string name, Type FieldType)
 {
 	ILGenerator IL;
-	MethodAttributes attr = MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.SpecialName;
+	MethodAttributes attr = MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.SpecialName;
 	MethodBuilder mb = _TypeBuilder.DefineMethod("get_" + name, attr, FieldType, null);
 	IL = mb.GetILGenerator();
 	EmitToTelsalinFieldGetter(IL,0);
@@ -830,8 +813,8 @@ public unsafe MethodBuilder DefineTriggeredGetter(NETFIELDINFO * fld, string nam
 	MethodInfo GetTypeFromHandle = typeof(Type).GetMethod("GetTypeFromHandle");
 	IL.Emit(OpCodes.Ldtoken, FieldType);
 	IL.Emit(OpCodes.Call, GetTypeFromHandle);
-	MethodInfo SetTriggeredField = typeof(ToTelsalin).GetMethod("GetTriggeredField");
-	IL.Emit(OpCodes.Call, SetTriggeredField);
+	MethodInfo GetTriggeredField = typeof(ToTelsalin).GetMethod("GetTriggeredField");
+	IL.Emit(OpCodes.Call, GetTriggeredField);
 	if (FieldType.IsValueType)
 		IL.Emit(OpCodes.Unbox_Any, FieldType);
 	IL.Emit(OpCodes.Ret);
@@ -847,7 +830,7 @@ public unsafe MethodBuilder DefineTriggeredSetter(NETFIELDINFO * fld, string nam
 {
 	ILGenerator IL;
 	Type[] params0 = { FieldType };
-	MethodBuilder mb = _TypeBuilder.DefineMethod("set_" + name, MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.SpecialName, 
+	MethodBuilder mb = _TypeBuilder.DefineMethod("set_" + name, MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.SpecialName, 
 	null, params0);
 	IL = mb.GetILGenerator();
 	EmitToTelsalinFieldGetter(IL,0);

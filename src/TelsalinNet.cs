@@ -53,7 +53,7 @@ namespace TelsalinNet
 
     internal static class Globals
     {
-        internal static AssemblyMetaDataCache CCCheck(Assembly a)
+        internal static AssemblyMetaDataCache CreateMetaDataCache(Assembly a)
         {
             return new AssemblyMetaDataCache(a);
         }

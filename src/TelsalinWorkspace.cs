@@ -143,10 +143,8 @@ partial class TelsalinWorkspace
     unsafe public void AddPartiallyTrustedAttribute()
     {
         CustomAttributeBuilder CAB;
-        var a2 = TelsalinNet.Utils.EmptyObjectArray;
-        var a1 = TelsalinNet.Utils.EmptyTypeArray;
         CAB = new CustomAttributeBuilder(
-            typeof(System.Security.AllowPartiallyTrustedCallersAttribute).GetConstructor(a1), a2);
+            typeof(System.Security.AllowPartiallyTrustedCallersAttribute).GetConstructor(TelsalinNet.Utils.EmptyTypeArray), TelsalinNet.Utils.EmptyObjectArray);
 
         _AssemblyBuilder.SetCustomAttribute(CAB);
         GC.KeepAlive(this);
@@ -173,7 +171,7 @@ partial class TelsalinWorkspace
             String Warning2 = "\" that accepts a single string parameter.\n" +
                 "Custom attributes that require different constructor parameters should be specified in the assembly's APL code rather than the Version Information Dialog.\n" +
                 "This attribute has been omitted.";
-            Module1.OutputStatusString(this.sdyalog, 0, Warning1 + t.Name+ Warning2, 4); // send as a warning
+            Module1.OutputStatusString(this.sdyalog, 0, Warning1 + t.Name+ Warning2, StatusOutputSource.SessionDebug); // send as a warning
             return;
         }
 
@@ -252,7 +250,7 @@ partial class TelsalinWorkspace
 
             if (t == null)
             {
-                Module1.OutputStatusString(this.sdyalog, 0, "CustomAttribute type \"" + Name + "\" could not be found in any of the referenced assemblies. Omitted.", 4);
+                Module1.OutputStatusString(this.sdyalog, 0, "CustomAttribute type \"" + Name + "\" could not be found in any of the referenced assemblies. Omitted.", StatusOutputSource.SessionDebug);
                 continue; // ignore the form and move on to the next
             }
 
@@ -311,7 +309,7 @@ partial class TelsalinWorkspace
                         String msg = Warning1 + Info + Warning2 + Warning3;
                         msg = msg + ex.Message + Warning4;
                         msg = msg + Warning5 + Warning6 + Warning7;
-                        Module1.OutputStatusString(this.sdyalog, 0, msg, 4); // send as a warning
+                        Module1.OutputStatusString(this.sdyalog, 0, msg, StatusOutputSource.SessionDebug); // send as a warning
                     }
 
                     // Only the first matching row is used; later duplicates are ignored.
@@ -334,7 +332,7 @@ partial class TelsalinWorkspace
         TypeBuilder btb =
         _ModuleBuilder.DefineType("Telsalin.TelsalinLocalBridgeLoader", TypeAttributes.Public);
 
-        btb.DefineField("$LocalBridgeAssembly", typeof(Assembly), FieldAttributes.Private | FieldAttributes.FamANDAssem | FieldAttributes.Static);
+        btb.DefineField("$LocalBridgeAssembly", typeof(Assembly), FieldAttributes.Assembly | FieldAttributes.Static);
 
         String BridgeSolutionPath1;
 
@@ -375,7 +373,7 @@ partial class TelsalinWorkspace
 
         var ilg = btb.DefineTypeInitializer().GetILGenerator();
 
-        if (this._isolation == 3) // If it is a local web object, prepend the bridge's location
+        if (this._isolation == (int)ISOLATION.ISOLATION_LOCAL) // If it is a local web object, prepend the bridge's location
         {
             // The emitted code takes the executing assembly's CodeBase, drops its first eight
             // characters and reduces it to a directory, leaving that directory as the only value

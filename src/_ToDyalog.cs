@@ -85,7 +85,7 @@ public unsafe partial class ToDyalog: INamespaceDisposer, IDisposable
         // passed to a constructor is left to its owner.
         if (bFree_sdyalog) {
             if (sdyalog != null) {
-                Module1.ProcessFree((void *)sdyalog);
+                Module1.ProcessFree(sdyalog);
                 sdyalog = null;
             }
         }
@@ -188,7 +188,7 @@ public unsafe partial class ToDyalog: INamespaceDisposer, IDisposable
 						set = ISOLATION.ISOLATION_LOCAL;
 
 		att = GetIsolationAttribute(ass);
-		if ((Int32)att > (Int32)set)
+		if (att > set)
 			return att;
 		else
 			return set;
@@ -203,7 +203,7 @@ public unsafe partial class ToDyalog: INamespaceDisposer, IDisposable
 
         // Debug level 0 gives `binaryMode` 1, and any nonzero level gives 0.
         binaryMode = (dbg == 0 ? 1 : 0);
-        Module1.bfb(64, binaryMode, 1);
+        Module1.SelectBridge(64, binaryMode, 1);
 		oerror = null;
 		_isolation = GetIsolationSetting(ass);
         _interpreter = Interpreter;
@@ -221,7 +221,7 @@ public unsafe partial class ToDyalog: INamespaceDisposer, IDisposable
             {
                 // With an interpreter, its existing interface block is shared and must not be
                 // freed here.
-                sdyalog = (sDyalogInterfaces*)(IntPtr)Interpreter.sdyalog;
+                sdyalog = Interpreter.sdyalog;
                 bFree_sdyalog = false;
             }
             else
@@ -427,9 +427,9 @@ public unsafe partial class ToDyalog: INamespaceDisposer, IDisposable
         return null;
     }
     [HandleProcessCorruptedStateExceptions]
-	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-        if (A_0)
+        if (disposing)
             cancelRef();
         else
         {
