@@ -56,17 +56,16 @@ partial class Module1
     _EnumeratorGetNext(sTelsalinInterfaces *sdyalog, tagGCHANDLE *handle, LOCALP *lp)
    {  
      int result;
-     IEnumerator isEnumerator;
+     IEnumerator en;
 
      try
      {
-         isEnumerator = (IEnumerator)GetSavedObject(handle);
+         en = (IEnumerator)GetSavedObject(handle);
          // The slot at lp is written only when an element exists; the element is converted by
          // ObjectToPock and stored as a 64-bit value.
-         if (isEnumerator.MoveNext())
+         if (en.MoveNext())
          {
-             Object OB = isEnumerator.Current;
-             *(Int64*)lp = (Int64)ObjectToPock(sdyalog, OB);
+             *(Int64*)lp = (Int64)ObjectToPock(sdyalog, en.Current);
          }
          result = 0;
 
@@ -131,9 +130,7 @@ partial class Module1
    static internal
     XmlAttribute SelectOrCreateAttribute(XmlNode node, string name)
     {
-       XmlAttributeCollection  aColl = node.Attributes;
-
-       return aColl[name];
+       return node.Attributes[name];
     }
     
     /// <summary>
@@ -366,8 +363,8 @@ partial class Module1
     /// </summary>
     unsafe internal static Int32
     AddAPLSupport(void *hInstall)
-    {   Int32 i = _AddAPLSupport(0);
-        return i;
+    {
+        return _AddAPLSupport(0);
     }
 
     unsafe internal static Int32
@@ -393,7 +390,7 @@ partial class Module1
 
         if (c != null) return c.Handle.ToInt64();
         else
-            return (long)0;
+            return 0;
     }
 
     /// <summary>
@@ -442,7 +439,7 @@ partial class Module1
             {   Object[] pp = null;
                 
                 ConstructorInfo[] constructorInfo = t.GetConstructors();
-                constructor = (ConstructorInfo)FindMatch(sdyalog,constructorInfo, args, (FindFlags)1, null);
+                constructor = (ConstructorInfo)FindMatch(sdyalog,constructorInfo, args, FindFlags.Constructor, null);
                  
                 if (constructor != null)
                 {
@@ -458,7 +455,7 @@ partial class Module1
                 *pInner = gc_result;
             } 
             catch (Exception e)
-            {  Exception ie = GetInnerException(e);
+            {
             }            
         }
         return pConstructor;

@@ -79,7 +79,7 @@ internal static class AssemblyAlias
     /// A simple name of an assembly loaded in the domain gives that assembly's full name; any
     /// other name comes back as it is.
     /// </summary>
-    internal static string ResolveAssemmblyAlias(string name)
+    internal static string ResolveAssemblyAlias(string name)
     {
         string simple = name.EndsWith(".dll", StringComparison.OrdinalIgnoreCase) ? name.Substring(0, name.Length - 4) : name;
         foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())

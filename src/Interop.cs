@@ -252,8 +252,6 @@ internal struct _EXCEPTION_POINTERS { public IntPtr ExceptionRecord; public IntP
 /// <summary>The progress state kept at fixed addresses in Module1.</summary>
 internal struct Progress { }
 
-namespace h { }
-
 namespace Telsalin.Interop
 {
     internal unsafe interface ISTelsalinProvider

@@ -7,7 +7,6 @@
  * to the caller, who must release it through the matching routine here. Decimal operations that
  * round follow the mode last set through fe_dec_setround, which persists between calls.
  */
-using h;
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.ConstrainedExecution;

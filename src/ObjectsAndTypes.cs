@@ -189,8 +189,7 @@ internal partial class Module1
         // Two passes are used: the first counts the surviving lines so the result array can be
         // sized exactly, and the second copies those lines in their original order.
         count = 0;
-        var ssLength = ss.Length;
-        for (i = 0; i < ssLength; i++)
+        for (i = 0; i < ss.Length; i++)
             if (ss[i] is not null)
                 count++;
         var ts = new string[count];
@@ -198,10 +197,10 @@ internal partial class Module1
         count = 0;
         for (i = 0; i < ss.Length; i++)
         {
-            var @as = ss[i];
-            if (@as is not null)
+            var s = ss[i];
+            if (s is not null)
             {
-                ts[count] = @as;
+                ts[count] = s;
                 count++;
             }
         }
@@ -257,9 +256,9 @@ internal partial class Module1
             // passes null for gc_indexer, so it must not reach this branch again.
             if (0 == aa.Length && t.IsArray)
             {
-                var aaa = new object[1] { obj };
+                var ctorArgs = new object[1] { obj };
                 var tt = GetArrayIndexerType((Array)obj, t.GetElementType());
-                var ii = Activator.CreateInstance(tt, aaa);
+                var ii = Activator.CreateInstance(tt, ctorArgs);
                 *gc_indexer = SaveObject(ii);
                 return _FindNetDefaultProp(sdyalog, ii, tt, null, fnsyn);
             }
@@ -271,14 +270,14 @@ internal partial class Module1
                                                 BindingFlags.Instance |
                                                 BindingFlags.Static,
                                                 Type.FilterName,
-                                                (object)nm);
+                                                nm);
                 // fnsyn is reset here, and bit 4 is set once if any overload takes index
                 // parameters.
                 var o = new PropertyInfo[mm.Length];
                 *fnsyn = 0;
                 for (var i = 0; i < mm.Length; i++)
                 {
-                    o[i] = (object)mm[i] as PropertyInfo;
+                    o[i] = mm[i] as PropertyInfo;
                     // in SAPL, the display syntax something like 
                     // <object>.Item[ <indexes> ] is meaningless, as 
                     // we interpret it as being parts of NAME (<object>)
@@ -322,8 +321,7 @@ internal partial class Module1
     {
         // For example, all = {int, string} and some = {bool} yield {int, string, bool}.
         int i, j;
-        var aa = all.Length;
-        var ii = new Type[some.Length + aa];
+        var ii = new Type[some.Length + all.Length];
         i = 0;
         while (i < all.Length)
         {
@@ -460,7 +458,7 @@ internal partial class Module1
                 // A closing failure, such as unmet constraints or a non-MethodInfo entry, is
                 // caught so that the other overloads are still tried. Only the last exception is
                 // kept.
-                mi = ((object)mbs[i] as MethodInfo);
+                mi = (mbs[i] as MethodInfo);
                 if (mi.GetGenericArguments().Length == tt.Length)
                 {
                     mi = mi.MakeGenericMethod(tt);
@@ -491,10 +489,10 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool HasGenericName(Type t, string name)
     {
-        string[] aa;
+        string[] parts;
         ulong i;
-        bool ii;
-        string jj;
+        bool allDigits;
+        string suffix;
 
         // Matches a generic type definition whose full name starts with name and whose text after
         // the last backtick is all digits. For example, "System.Collections.Generic.List`1"
@@ -505,13 +503,13 @@ internal partial class Module1
         if (false == t.FullName.StartsWith(name))
             return false;
 
-        aa = t.FullName.Split(new[] { '`' });
-        jj = aa[aa.Length - 1];
+        parts = t.FullName.Split(new[] { '`' });
+        suffix = parts[parts.Length - 1];
 
-        ii = true;
-        for (i = 0L; i < (ulong)jj.Length; i++)
-            ii &= char.IsDigit(jj[(int)i]);
-        return ii;
+        allDigits = true;
+        for (i = 0L; i < (ulong)suffix.Length; i++)
+            allDigits &= char.IsDigit(suffix[(int)i]);
+        return allDigits;
     }
 
     internal static unsafe tagGCHANDLE* _ConstructType(sDyalogInterfaces* sdyalog, tagGCHANDLE* classtype, tagGCHANDLE** argtypes)
@@ -710,9 +708,7 @@ internal partial class Module1
             // handles give 0, not 1.
             if ((null != o1) && (null != o2))
             {
-                int ret;
-                ret = object.ReferenceEquals(o1, o2) ? 1 : 0;
-                return ret;
+                return object.ReferenceEquals(o1, o2) ? 1 : 0;
             }
 
             return 0;
@@ -807,7 +803,7 @@ internal partial class Module1
     // dotnet
     internal static unsafe void* AllocAndInitSDyalogForDLL(HINSTANCE__* hDll)
     {
-        return AllocAndInitSDyalogForDLL(hDll, (DyalogInterpreter)null);
+        return AllocAndInitSDyalogForDLL(hDll, null);
     }
 
     /// <summary>

@@ -152,7 +152,7 @@ internal partial class Module1 {
           ci = t.GetConstructors();
           // When no constructor fits, rx is null and SaveObject is still called with the null
           // result.
-          rx = (ConstructorInfo)FindMatch(sdyalog, (MethodBase[])ci, args, FindFlags.Constructor, null);
+          rx = (ConstructorInfo)FindMatch(sdyalog, ci, args, FindFlags.Constructor, null);
           if (rx != null) {
             parms = CoerceParameters(sdyalog, rx, args);
             result = rx.Invoke(parms);
@@ -269,13 +269,11 @@ internal partial class Module1 {
   /// </summary>
   internal unsafe static String MethodName(tagGCHANDLE * methods) {
     Object obj;
-    String name;
 
     try {
       obj = GetSavedObject(methods);
       if (obj != null) {
-        name = ((MemberInfo[])obj)[0].Name;
-        return name;
+        return ((MemberInfo[])obj)[0].Name;
       }
     } catch (Exception) {
     }
@@ -291,13 +289,11 @@ internal partial class Module1 {
   internal unsafe static Int32 _GetField(sDyalogInterfaces * sdyalog, tagGCHANDLE * handle, tagGCHANDLE * method, LOCALP * args, ThreadMap * map) {
     Object obj = GetSavedObject(handle);
     FieldInfo[] fi;
-    Int32 rv;
     Object result;
 
 
     try {
       fi = Array.ConvertAll((MemberInfo[])GetSavedObject(method), m => (FieldInfo)m);
-      String name = fi[0].Name;
       result = fi[0].GetValue(obj);
       *(Int64 *)args = (Int64)ObjectToPock(sdyalog, result);
     } catch (Exception e) {
@@ -309,8 +305,7 @@ internal partial class Module1 {
           SetRequestException(map, e);
         }
       } else {
-        rv = ReturnException(sdyalog, e);
-        return rv;
+        return ReturnException(sdyalog, e);
       }
     }
     return 0;
@@ -323,13 +318,11 @@ internal partial class Module1 {
   /// </summary>
   internal unsafe static Int32 _SetField(sDyalogInterfaces * sdyalog, tagGCHANDLE * handle, tagGCHANDLE * method, LOCALP * args, ThreadMap * map) {
     FieldInfo[] fi;
-    Int32 rv;
 
 
     try {
       Object obj = GetSavedObject(handle);
       fi = Array.ConvertAll((MemberInfo[])GetSavedObject(method), m => (FieldInfo)m);
-      String name = fi[0].Name;
       Int64 arg = *(Int64 *)args;
       Object value = PockToType(sdyalog, arg, -1, fi[0].FieldType);
       fi[0].SetValue(obj, value);
@@ -343,8 +336,7 @@ internal partial class Module1 {
         }
       }
       else {
-        rv = ReturnException(sdyalog, e);
-        return rv;
+        return ReturnException(sdyalog, e);
       }
     }
     return 0;
@@ -404,17 +396,17 @@ internal partial class Module1 {
 
   /// <summary>
   /// Removes inherited duplicates. Each entry not declared on t is nulled when another non-null
-  /// entry has the same ToString text, and newarr drops by one; the survivors are then packed in
-  /// order into an array of exactly newarr elements. For example, if both t and its base class
+  /// entry has the same ToString text, and count drops by one; the survivors are then packed in
+  /// order into an array of exactly count elements. For example, if both t and its base class
   /// supply "Void Foo()", the base entry goes and one element remains.
   /// </summary>
   internal static MemberInfo[] CheckBaseClasses(Type t, MemberInfo[] mInfo) {
-    Int32 i, j, newarr;
+    Int32 i, j, count;
     MemberInfo mmi;
     MemberInfo[] MiStuff;
     MemberInfo m, mm;
 
-    for (i = 0, newarr = mInfo.Length; i < mInfo.Length; i++) {
+    for (i = 0, count = mInfo.Length; i < mInfo.Length; i++) {
       mm = mInfo[i];
       if (mm != null &&!(mm.DeclaringType.Equals(t))) {
         for (j = 0; j < mInfo.Length; j++) {
@@ -426,7 +418,7 @@ internal partial class Module1 {
                 mInfo[j].DeclaringType.IsSubclassOf(mk.DeclaringType);
 
                 mInfo[i] = null;
-                newarr--;
+                count--;
               }
             }
           }
@@ -434,7 +426,7 @@ internal partial class Module1 {
       }
     }
 
-    MiStuff = new MemberInfo[newarr];
+    MiStuff = new MemberInfo[count];
     for (i = j = 0; i < mInfo.Length; i++) {
       mmi = mInfo[i];
       if (mmi != null) {
@@ -528,7 +520,7 @@ internal partial class Module1 {
 
       // With non-public members included, other assemblies' internal methods are nulled, which is
       // why the loop skips null entries.
-      if ((((int)binding & (int)BindingFlags.NonPublic) != 0)) {
+      if ((binding & BindingFlags.NonPublic) != 0) {
         CheckAssemblyAccess(t, mi);
       }
 
@@ -755,7 +747,6 @@ internal partial class Module1 {
   /// </summary>
   internal unsafe static Type _IsType(tagGCHANDLE *ac, String s) {
     try {
-      Object o = GetSavedObject(ac);
       if (ac != null && s.Length != 0)
         return _IsType((AssemblyCache)GetSavedObject(ac), s);
     } catch (Exception) {
@@ -869,7 +860,7 @@ internal partial class Module1 {
     return a;
   }
 
-  internal static String ResolveAssemblyAlias(String Name) { return AssemblyAlias.ResolveAssemmblyAlias(Name); }
+  internal static String ResolveAssemblyAlias(String Name) { return AssemblyAlias.ResolveAssemblyAlias(Name); }
 
   /// <summary>
   /// Builds an AssemblyCache from a comma-separated name list. Each name is first matched against
@@ -907,7 +898,7 @@ internal partial class Module1 {
         o = GetSavedObject(ass);
         ab = o as AssemblyBuilder;
         seenass[0] = ab;
-        if (null == (Assembly)ab)
+        if (null == ab)
           seenass[0] = o as Assembly;
 
         asscount = 1;
@@ -933,10 +924,7 @@ internal partial class Module1 {
             if ((-1 != path.IndexOf("\\"))) {
               seenass[which] = Assembly.LoadFrom(path);
             } else {
-              var newfile = "\\";
-
-
-              complete = ExeFilePath() + newfile + path;
+              complete = ExeFilePath() + "\\" + path;
               a = LoadSingleAssembly(complete, ref ea);
               seenass[which] = a;
 
@@ -1017,7 +1005,7 @@ internal partial class Module1 {
       Object o = GetSavedObject(ac);
       String fn = new String(name);
       if (o != null && fn.Length != 0 )
-        if (((AssemblyCache)GetSavedObject(ac)).ContainsNamespace(fn))
+        if (((AssemblyCache)o).ContainsNamespace(fn))
           return true;
     } catch (Exception) {
     }

@@ -2,12 +2,12 @@
  * The interpreter stand-in: a console program that keeps interpreter arrays (pockets) under
  * names, fills the interface block with its services, and reads commands from standard input,
  * one per line. Each command makes the calls that the interpreter would make into the bridge
- * for one job and prints the result array. It does no bridge work itself.
+ * for one command and prints the result array. It does no bridge work itself.
  *
  * A line is `[name =] command arguments`, or `[name =] value`. Values are written as literals:
  * numbers (1 2.5 -3), 'text' (one character is a scalar), (nested) items, `2 3 rho 1 2 3 4 5 6`,
  * or the name of an earlier result. Each command is a static method Cmd_<command>(string) of Host, in the file of
- * its job; each Init_<part>() runs once at the start.
+ * its group; each Init_<part>() runs once at the start.
  */
 using System;
 using System.Collections.Generic;

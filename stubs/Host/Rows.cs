@@ -3,7 +3,7 @@
  *   t = rowtype Row ('Name' 'Age') (s i)   the row type with these columns of these types, deriving
  *                                          from TelsalinRow, in the session's dynamic assembly
  * Instances are made, their properties read and set, and their descriptors read with the commands
- * of the objects and fields jobs: r = new t, call r Age 42, call r Age, d = call r MyProperties,
+ * of the object and field commands: r = new t, call r Age 42, call r Age, d = call r MyProperties,
  * getfield d _prop_names.
  */
 using System;
